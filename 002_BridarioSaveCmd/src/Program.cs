@@ -1,0 +1,10 @@
+namespace BridarioSaveCmd
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            SaveCmd.Save(args);
+        }
+    }
+}

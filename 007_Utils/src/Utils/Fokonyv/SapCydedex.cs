@@ -1,0 +1,95 @@
+using ExcelHelper;
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using Db.Utils;
+using LinqToDB;
+using static ExcelHelper.ExcelHelper;
+
+namespace Utils.Fokonyv
+{
+    public class SapCydedex
+    {
+        private XmlNodeList mezokList;
+
+        public SapCydedex(XmlNodeList mezokList)
+        {
+            this.mezokList = mezokList;
+        }
+
+        public static int SapCydedexExcel(string guid)
+        {
+            SapCydedex sapCydedexExcel = new SapCydedex(LoadParams(guid));
+            return sapCydedexExcel.UpdateSapCydedexExcel();
+        }
+
+        public static XmlNodeList LoadParams(string guid)
+        {
+            Db.Model.Ceg.QueueParamter param = Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(param.Paramter.ToString());
+            return doc.DocumentElement.SelectNodes("/XML");
+        }
+
+        public int UpdateSapCydedexExcel()
+        {
+            try
+            {
+                sumIFParams sapCydedex = CreateExcelHelper();
+                Update(sapCydedex);
+                return 1;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString());
+                return 0;
+            }
+        }
+
+        private sumIFParams CreateExcelHelper()
+        {
+            return new sumIFParams
+            {
+                ifColName = GetStringParamField("ifColName"),
+                firstIfRow = GetIntParamField("firstIfRow"),
+                lastIfRow = GetIntParamField("lastIfRow"),
+                sumColName = GetStringParamField("sumColName"),
+                firstSumRow = GetIntParamField("firstSumRow"),
+                lastSumRow = GetIntParamField("lastSumRow"),
+                resColName = GetStringParamField("resColName"),
+                resRowNum = GetIntParamField("resRowNum"),
+                condition = GetStringParamField("condition")
+            };
+        }
+
+        private void Update(sumIFParams sapCydedexExcel)
+        {
+            try
+            {
+                DoUpdate(sapCydedexExcel);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void DoUpdate(sumIFParams sapCydedexExcel)
+        {
+   
+            string fileName = GetStringParamField("FileName");
+            sapCydedexExcel.SumIf(fileName);
+        }
+
+        public int GetIntParamField(string fieldName)
+        {
+            return int.Parse(GetStringParamField(fieldName));
+        }
+
+        public string GetStringParamField(string fieldName)
+        {
+            return mezokList[0][fieldName].InnerText;
+        }
+    }
+}
