@@ -17,7 +17,7 @@ namespace AutoBackupServicePlugin
         protected override bool OnStart()
         {
             try { ConfigAutoBackup.autoBackupLogger.Logger.serviceMode = true; BackUp backUp = new BackUp(); backUp.Execute(); }
-            catch (Exception ex) { ConfigAutoBackup.autoBackupLogger.Logger.WriteLog("Hiba az automata mentés indítása közben: " + ex.Message + "\n" + ex.StackTrace, Log.MsgTyp.Error); return false; }
+            catch (Exception ex) { ConfigAutoBackup.autoBackupLogger.Logger.WriteLog("Hiba az automata mentés indítása közben: " + ex.Message + "\n" + ex.StackTrace, Log.MsgTyp.error); return false; }
             return true;
         }
 

@@ -64,7 +64,7 @@ namespace AutoBackupServicePlugin
                     if (backupConfig.serviceTimer.NextRun < nextTime || manual)
                     {
                         //log
-                        ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(string.Format("{0} mentési folyamat: {1} évre elindult (szerver neve: {2})", manual ? "Kézi" : "Automatikus", backupConfig.Year, backupConfig.bridarioConnection.SQLServerName), Log.MsgTyp.Info, '*');
+                        ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(string.Format("{0} mentési folyamat: {1} évre elindult (szerver neve: {2})", manual ? "Kézi" : "Automatikus", backupConfig.Year, backupConfig.bridarioConnection.SQLServerName), Log.MsgTyp.info, '*');
 
                         if (!manual)
                         {
@@ -78,8 +78,8 @@ namespace AutoBackupServicePlugin
 
                         //log
                         if (!res.succes)
-                            ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(res.msg, Log.MsgTyp.Error);
-                        ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(string.Format("{0} mentési folyamat: {1} évre befejeződött (szerver neve: {2})", manual ? "Kézi" : "Automatikus", backupConfig.Year, backupConfig.bridarioConnection.SQLServerName), Log.MsgTyp.Info, '*');
+                            ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(res.msg, Log.MsgTyp.error);
+                        ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(string.Format("{0} mentési folyamat: {1} évre befejeződött (szerver neve: {2})", manual ? "Kézi" : "Automatikus", backupConfig.Year, backupConfig.bridarioConnection.SQLServerName), Log.MsgTyp.info, '*');
 
                         if (!manual)
                             backupConfig.serviceTimer.LastStop = System.DateTime.Now; //újraírja minden alkalommal
@@ -87,7 +87,7 @@ namespace AutoBackupServicePlugin
                 }
                 else
                 {
-                    ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(backupConfig.Year + " évre nincs ütemezve automatikus mentési folyamat!", Log.MsgTyp.Info);
+                    ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(backupConfig.Year + " évre nincs ütemezve automatikus mentési folyamat!", Log.MsgTyp.info);
                 }
             }
             ConfigAutoBackup.SaveConfig(_configAutoBackup);
@@ -147,7 +147,7 @@ namespace AutoBackupServicePlugin
                         bckpConfig.NetworkPath,
                         savePath,
                         bckpConfig.SaveToSubDirectoryByDate ? "igen" : "nem",
-                        new string('-', 200)), Log.MsgTyp.Info);
+                        new string('-', 200)), Log.MsgTyp.info);
 
                 //ha nem üres az útvonal, létrehozva a hálózaton
                 res = CreateDir.Create(bckpConfig.NetworkPath);
@@ -159,7 +159,7 @@ namespace AutoBackupServicePlugin
                 //lokálra létrehozás, mert lehet, hogy csak hálózati útvonal az sql-nek
                 res = CreateDir.Create(bckpConfig.LocalPath);
                 if (!res.succes)
-                    SendLogMsg(res.msg, Log.MsgTyp.Warn);
+                    SendLogMsg(res.msg, Log.MsgTyp.warn);
 
                 Db.Utils.SqlParams sqlParams = bckpConfig.bridarioConnection.ToSqlParams();
                 string connStr = Connection.MakeConnectionString(sqlParams, "master");
@@ -200,7 +200,7 @@ namespace AutoBackupServicePlugin
                             SL.Count == 1 ? "" : "nek",
                             SL.Count == 1 ? "a" : "uk",
                             string.Join(",", SL),
-                            new string('-', 200)), Log.MsgTyp.Error);
+                            new string('-', 200)), Log.MsgTyp.error);
                         // Keeps only the company databases that exist on the server. Names are
                         // escaped for the IN list.
                         ce = string.Format("select name from sys.databases where name in ('{0}')", string.Join("', '", cegek.Select(x => EscapeLiteral(x.Adatbazisnev)).ToList()));
@@ -222,7 +222,7 @@ namespace AutoBackupServicePlugin
                                     "Mentés kihagyva, mert az adatbázis nem létezik: {0}\n{1}", 
                                     ceg.Adatbazisnev, 
                                     new string('-', 200)), 
-                                    Log.MsgTyp.Error);
+                                    Log.MsgTyp.error);
                                 continue;
                             }
 
@@ -232,7 +232,7 @@ namespace AutoBackupServicePlugin
                             }
                             else
                             {
-                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(String.Format("A cégváltás sikeres. Cég neve: {0} Adatbázis neve: {1}", ceg.Cegnev, ceg.Adatbazisnev), Log.MsgTyp.Info);
+                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(String.Format("A cégváltás sikeres. Cég neve: {0} Adatbázis neve: {1}", ceg.Cegnev, ceg.Adatbazisnev), Log.MsgTyp.info);
                             }
 
                             mentesParams.Cegneve = ceg.Cegnev;
@@ -244,11 +244,11 @@ namespace AutoBackupServicePlugin
 
                             mentesParams.DBSize = getDBSize(ceg.Adatbazisnev.ToString());
                             mentesParams.DBAzonosito = getDBAzonosito(ceg.Adatbazisnev.ToString());
-                            mentesParams.SQLServerVersion = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.SQLVer);
-                            mentesParams.SQLServerCollation = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.SQLColl);
+                            mentesParams.SQLServerVersion = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.productversion);
+                            mentesParams.SQLServerCollation = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.collation);
                             // The edition string is compared on its first seven characters; the
                             // result decides whether COMPRESSION is added to the backup.
-                            mentesParams.ExpressEdition = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.Edition).Substring(0, 7) == "Express";
+                            mentesParams.ExpressEdition = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.edition).Substring(0, 7) == "Express";
 
                             if (console)
                             {
@@ -256,7 +256,7 @@ namespace AutoBackupServicePlugin
                             }
                             else
                             {
-                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(String.Format("A cég mentése folyamatban... Cég neve: {0}, Adatbázis neve: {1}", ceg.Cegnev, ceg.Adatbazisnev), Log.MsgTyp.Info);
+                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(String.Format("A cég mentése folyamatban... Cég neve: {0}, Adatbázis neve: {1}", ceg.Cegnev, ceg.Adatbazisnev), Log.MsgTyp.info);
                             }
 
                             Classes.Result result = BackupOneDatabase(ceg.Adatbazisnev.ToString(), bckpConfig.LocalPath, bckpConfig.NetworkPath, mentesParams, savePath);
@@ -271,7 +271,7 @@ namespace AutoBackupServicePlugin
                             }
                             else
                             {
-                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(result.msg, result.succes ? Log.MsgTyp.Info : Log.MsgTyp.Error, '-');
+                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(result.msg, result.succes ? Log.MsgTyp.info : Log.MsgTyp.error, '-');
                             }
                         }
 
@@ -285,7 +285,7 @@ namespace AutoBackupServicePlugin
                             }
                             else
                             {
-                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog("Közös adatbázis mentése folyamatban...", Log.MsgTyp.Info);
+                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog("Közös adatbázis mentése folyamatban...", Log.MsgTyp.info);
                             }
 
                             // mentesParams still holds the company name, size and identifier of
@@ -302,7 +302,7 @@ namespace AutoBackupServicePlugin
                             }
                             else
                             {
-                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(resultk.msg, resultk.succes ? Log.MsgTyp.Info : Log.MsgTyp.Error, '-');
+                                BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(resultk.msg, resultk.succes ? Log.MsgTyp.info : Log.MsgTyp.error, '-');
                             }
                         }
                     }
@@ -315,7 +315,7 @@ namespace AutoBackupServicePlugin
             {
                 if (console)
                 {
-                    SendLogMsg(ex.Message.ToString(), Log.MsgTyp.Error);
+                    SendLogMsg(ex.Message.ToString(), Log.MsgTyp.error);
                     res.msg = ex.Message.ToString();
                 }
                 else
@@ -330,7 +330,7 @@ namespace AutoBackupServicePlugin
             return res;
         }
 
-        private void SendLogMsg(string msg, Log.MsgTyp mt = Log.MsgTyp.Info)
+        private void SendLogMsg(string msg, Log.MsgTyp mt = Log.MsgTyp.info)
         {
             if (_logToFile)
                 _log.WriteLog(msg, mt);
@@ -446,7 +446,7 @@ namespace AutoBackupServicePlugin
             // The second column of sp_helpdb is parsed with "MB" removed and rounded to whole
             // megabytes; if several rows come back, the last one wins.
             string mssql = "exec SP_HELPDB N'" + EscapeLiteral(databaseName) + "'";
-            DataReader dRdr = Connection.LinqCon.ExecuteReader(mssql);
+            DataReaderAsync dRdr = Connection.LinqCon.ExecuteReader(mssql);
             while (dRdr.Reader.Read())
             {
                 dbsize = Math.Round(Convert.ToDecimal(dRdr.Reader[1].ToString().Replace("MB", "").Replace(".", ",").Trim()), 0).ToString();
@@ -462,7 +462,7 @@ namespace AutoBackupServicePlugin
             // Reads oid from the company's t_cegadatok. The last row wins, and the result is empty
             // when there are no rows.
             string mssql = "select oid from " + QuoteIdentifier(databaseName) + "..t_cegadatok";
-            DataReader dRdr = Connection.LinqCon.ExecuteReader(mssql);
+            DataReaderAsync dRdr = Connection.LinqCon.ExecuteReader(mssql);
             while (dRdr.Reader.Read())
             {
                 dbazonosito = dRdr.Reader[0].ToString();

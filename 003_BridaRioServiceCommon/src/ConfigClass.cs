@@ -15,7 +15,7 @@ namespace BridaRioServiceCommon
         
         public ConfigClass(bool unprotect = false) 
         {
-            ConfigHandler confHandler = new ConfigHandler(_configFileName);
+            Db.Utils.ConfigFileHandler confHandler = Db.Utils.ConfigFileHandler.ConfigFromFile(_configFileName);
             if (File.Exists(_configFileName)) config = confHandler.DeserializeToObject<Config>();
             else config = new Config();
 
@@ -36,7 +36,7 @@ namespace BridaRioServiceCommon
         /// </summary>
         public void SaveToXml()
         {
-            ConfigHandler confHandler = new ConfigHandler(_configFileName);
+            Db.Utils.ConfigFileHandler confHandler = Db.Utils.ConfigFileHandler.ConfigFromFile(_configFileName);
             confHandler.SerializeToXml<Config>(config);
         }
 

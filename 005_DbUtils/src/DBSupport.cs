@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LinqToDB;
 using LinqToDB.Data;
-
-using Model = Db.Model.Ceg;
 
 namespace Db.Utils
 {
+    using Model = Db.Model.Ceg;
+
     public static class DBSupport
     {
         public enum SQLPropertyType

@@ -60,7 +60,7 @@ namespace Db.Utils
             // An empty string still reaches ExecuteReader; only null is skipped.
             if (strqry != null)
             {
-                using (DataReader reader = Connection.LinqCon.ExecuteReader(strqry))
+                using (DataReaderAsync reader = Connection.LinqCon.ExecuteReader(strqry))
                 {
                     result.Load(reader.Reader);
                 }

@@ -82,12 +82,12 @@ namespace Helpers
 
                 if (res == 0)
                 {
-                    GlobalVars.Singletons.Logger.WriteLog("Service telepítése kész!", GlobalVars.Log.MsgTyp.Normal);
+                    GlobalVars.Singletons.Logger.WriteLog("Service telepítése kész!", GlobalVars.Log.MsgTyp.info);
                 }
                 else
                 {
                     GlobalVars.Singletons.Logger.WriteLog("Service telepítése kész, de a szolgáltatás helyreállítási beállítások" + Environment.NewLine +
-                        "nem sikerültek (Hibakód: " + res.ToString() + ")", GlobalVars.Log.MsgTyp.Normal);
+                        "nem sikerültek (Hibakód: " + res.ToString() + ")", GlobalVars.Log.MsgTyp.info);
                 }
             }
         }
@@ -150,7 +150,7 @@ namespace Helpers
                 }
                 if (nRetry == 5) throw new Exception("Service törlése nem sikerült!");
                 GlobalVars.Singletons.Logger.serviceMode = true;
-                GlobalVars.Singletons.Logger.WriteLog("Service törlése kész!", GlobalVars.Log.MsgTyp.Normal);
+                GlobalVars.Singletons.Logger.WriteLog("Service törlése kész!", GlobalVars.Log.MsgTyp.info);
             }
         }
         public static void StartService(string serviceName)

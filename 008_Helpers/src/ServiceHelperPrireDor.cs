@@ -312,7 +312,7 @@ namespace Helpers
             catch (Exception ex)
             {
                 _lastErrorMsg = ex.Message.ToString();
-                GlobalVars.Singletons.Logger.WriteLog(_lastErrorMsg, GlobalVars.Log.MsgTyp.Error);
+                GlobalVars.Singletons.Logger.WriteLog(_lastErrorMsg, GlobalVars.Log.MsgTyp.error);
                 return false;
             }
         }
@@ -343,7 +343,7 @@ namespace Helpers
                 // text.
                 if (ex.InnerException!=null)
                     _lastErrorMsg += "\n"+ex.InnerException?.ToString();
-                GlobalVars.Singletons.Logger.WriteLog(_lastErrorMsg, GlobalVars.Log.MsgTyp.Error);
+                GlobalVars.Singletons.Logger.WriteLog(_lastErrorMsg, GlobalVars.Log.MsgTyp.error);
                 return false;
             }
         }
@@ -365,7 +365,7 @@ namespace Helpers
             catch (Exception ex)
             {
                 _lastErrorMsg = ex.Message.ToString();
-                GlobalVars.Singletons.Logger.WriteLog(_lastErrorMsg, GlobalVars.Log.MsgTyp.Error);
+                GlobalVars.Singletons.Logger.WriteLog(_lastErrorMsg, GlobalVars.Log.MsgTyp.error);
                 return false;
             }
         }

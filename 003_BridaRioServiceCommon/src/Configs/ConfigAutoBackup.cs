@@ -18,7 +18,7 @@ namespace BridaRioServiceCommon.Configs
         public static ConfigAutoBackup LoadConfig()
         {
             ConfigAutoBackup cfgab = new ConfigAutoBackup();
-            ConfigHandler confHandler = new ConfigHandler(FileNames.AutoBackupConfigFileName);
+            Db.Utils.ConfigFileHandler confHandler = Db.Utils.ConfigFileHandler.ConfigFromFile(FileNames.AutoBackupConfigFileName);
             // The instance passed by ref keeps an empty list if deserialization fills nothing, so
             // the loop below may run zero times.
             confHandler.DeserializeToObject<ConfigAutoBackup>(ref cfgab);
@@ -46,7 +46,7 @@ namespace BridaRioServiceCommon.Configs
                     configAutoBackup.AutoBackupYears[i].bridarioConnection.Password = StringCrypter.Protect(configAutoBackup.AutoBackupYears[i].bridarioConnection.Password, "PLACEHOLDER_ENTROPY", DataProtectionScope.LocalMachine);
                 }
 
-                ConfigHandler confHandler = new ConfigHandler(FileNames.AutoBackupConfigFileName);
+                Db.Utils.ConfigFileHandler confHandler = Db.Utils.ConfigFileHandler.ConfigFromFile(FileNames.AutoBackupConfigFileName);
                 confHandler.SerializeToXml<ConfigAutoBackup>(configAutoBackup);
 
                 return true;

@@ -670,7 +670,7 @@ namespace Helpers
             catch (Exception Exc)
             {
                 // Any failure stops the loop. Files handled before it stay downloaded and deleted.
-                GlobalVars.Singletons.Logger.WriteLog(string.Format("sFTP letöltés hiba: {0}", Exc.Message), GlobalVars.Log.MsgTyp.ERROR);
+                GlobalVars.Singletons.Logger.WriteLog(string.Format("sFTP letöltés hiba: {0}", Exc.Message), GlobalVars.Log.MsgTyp.error);
                 return false;
             }
         }
@@ -703,7 +703,7 @@ namespace Helpers
             }
             catch (Exception Exc)
             {
-                GlobalVars.Singletons.Logger.WriteLog(string.Format("sFTP feltöltés hiba: {0}", Exc.Message), GlobalVars.Log.MsgTyp.ERROR);
+                GlobalVars.Singletons.Logger.WriteLog(string.Format("sFTP feltöltés hiba: {0}", Exc.Message), GlobalVars.Log.MsgTyp.error);
                 return false;
             }
         }
@@ -744,7 +744,7 @@ namespace Helpers.IEnumToDataTable
             return tb;
         }
 
-        public static System.Data.DataTable ReaderToDataTable(this LinqToDB.Data.DataReader reader)
+        public static System.Data.DataTable ReaderToDataTable(this LinqToDB.Data.DataReaderAsync reader)
         {
             var table = new System.Data.DataTable();
             // Load reads the reader through to its end.

@@ -54,7 +54,7 @@ namespace Utils.Compression
         /// An existing archive is opened and extended. A missing one is created. Both use code page
         /// 1250 for entry names.
         /// </summary>
-        public static void Compression(string fileToCompress, string destFile, string comment, string password)
+        public static void Compression(string fileToCompress, string destFile, string comment, string password = null)
         {
             if(File.Exists(destFile))
             {

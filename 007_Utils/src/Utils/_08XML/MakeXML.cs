@@ -98,15 +98,15 @@ namespace Utils._08XML
         }
         private void XmlForAnyk()
         {
-            using (DataReader reader = Db.Utils.Connection.LinqCon.ExecuteReader(
+            using (DataReaderAsync reader = Db.Utils.Connection.LinqCon.ExecuteReader(
                     string.Format(SqlHelper.GetSqlFromResource("Utils._08XML.SQL.08XMLDataModule_str08M.sql"), honap, javSorsz, egyediTabla, "order by nev")))
             { dt_08M.Load(reader.Reader); }
 
-            using (DataReader reader = Db.Utils.Connection.LinqCon.ExecuteReader(
+            using (DataReaderAsync reader = Db.Utils.Connection.LinqCon.ExecuteReader(
                     string.Format(SqlHelper.GetSqlFromResource("Utils._08XML.SQL.08XMLDataModule_str08MNyugdijas.sql"), javSorsz, honap, egyediTabla)))
             { dtNyugdijas.Load(reader.Reader); }
 
-            using (DataReader reader = Db.Utils.Connection.LinqCon.ExecuteReader(
+            using (DataReaderAsync reader = Db.Utils.Connection.LinqCon.ExecuteReader(
                    string.Format(SqlHelper.GetSqlFromResource("Utils._08XML.SQL.08XMLDataModule_str08A.sql"), honap, javSorsz, dt_08M.Rows.Count, dtNyugdijas.Rows.Count)))
             { dt_08A.Load(reader.Reader); }
            
@@ -424,7 +424,7 @@ namespace Utils._08XML
                                 for (int i = 0; i < 4; i++)
                                 {
                                     DataTable vTable = new DataTable();
-                                    using (DataReader reader = Db.Utils.Connection.LinqCon.ExecuteReader(
+                                    using (DataReaderAsync reader = Db.Utils.Connection.LinqCon.ExecuteReader(
                                         string.Format(SqlHelper.GetSqlFromResource($"Utils._08XML.SQL.08XMLDataModule_str08_06_E{i}.sql"), r["t0806kod"].ToString())))
                                     { vTable.Load(reader.Reader); }
                                     if (vTable.Rows.Count > 0)
@@ -473,7 +473,7 @@ namespace Utils._08XML
                 
             #region A oldalhoz lévő további NYUGDíjasok oldalai            
             DataTable tNyugdijasok_01 = new DataTable();
-            using (DataReader reader = Db.Utils.Connection.LinqCon.ExecuteReader(
+            using (DataReaderAsync reader = Db.Utils.Connection.LinqCon.ExecuteReader(
                     string.Format(SqlHelper.GetSqlFromResource("Utils._08XML.SQL.08XMLDataModule_str08_01_03.sql"), javSorsz, honap)))
             { tNyugdijasok_01.Load(reader.Reader); }
             if (tNyugdijasok_01.Rows.Count > 0)
@@ -491,7 +491,7 @@ namespace Utils._08XML
                         for (int i = 0; i < 3; i++)
                         {
                             DataTable vTable = new DataTable();
-                            using (DataReader reader = Db.Utils.Connection.LinqCon.ExecuteReader(
+                            using (DataReaderAsync reader = Db.Utils.Connection.LinqCon.ExecuteReader(
                                 string.Format(SqlHelper.GetSqlFromResource($"Utils._08XML.SQL.08XMLDataModule_str08_01_03_E{i}.sql"), k)))
                             { vTable.Load(reader.Reader); }
                             if (vTable.Rows.Count > 0)
@@ -508,7 +508,7 @@ namespace Utils._08XML
             #endregion
             #region A oldal 3. szelvénye            
             DataTable tTilosSzam_a08 = new DataTable();
-            using (DataReader reader = Db.Utils.Connection.LinqCon.ExecuteReader(
+            using (DataReaderAsync reader = Db.Utils.Connection.LinqCon.ExecuteReader(
                     string.Format(SqlHelper.GetSqlFromResource("Utils._08XML.SQL.08XMLDataModule_str08_03.sql"), javSorsz, honap)))
             { tTilosSzam_a08.Load(reader.Reader); }
             if (tTilosSzam_a08.Rows.Count > 0)
@@ -529,7 +529,7 @@ namespace Utils._08XML
                 }
             }
             DataTable tNyugdijasok_03 = new DataTable();
-            using (DataReader reader = Db.Utils.Connection.LinqCon.ExecuteReader(
+            using (DataReaderAsync reader = Db.Utils.Connection.LinqCon.ExecuteReader(
                     string.Format(SqlHelper.GetSqlFromResource("Utils._08XML.SQL.08XMLDataModule_str08_03_03.sql"), javSorsz, honap)))
             { tNyugdijasok_03.Load(reader.Reader); }
             if (tNyugdijasok_03.Rows.Count > 0)

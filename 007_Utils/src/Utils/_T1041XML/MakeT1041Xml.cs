@@ -100,7 +100,7 @@ namespace Utils._T1041XML
                       
             if (alkalmimv == "0") //eseti mv
             {
-                using (DataReader dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strpotlap13.sql"), egynapos, tobbmunkaltato, egyediTabla)))
+                using (DataReaderAsync dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strpotlap13.sql"), egynapos, tobbmunkaltato, egyediTabla)))
                 {
                     dt_T1041M.Load(dr.Reader);
                 }
@@ -108,13 +108,13 @@ namespace Utils._T1041XML
                 //eseti mv-nél két munkáltatons létezik a 26 potlap
                 if (tobbmunkaltato == "1")
                 {
-                    using (DataReader dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strpotlap26.sql"), egyediTabla)))
+                    using (DataReaderAsync dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strpotlap26.sql"), egyediTabla)))
                     {
                         dt_T1041P.Load(dr.Reader);
                     }
                 }
 
-                using (DataReader dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strCeg.sql"), dt_T1041M.Rows.Count, dt_T1041P.Rows.Count, 0, tobbmunkaltato, iktatoszam)))
+                using (DataReaderAsync dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strCeg.sql"), dt_T1041M.Rows.Count, dt_T1041P.Rows.Count, 0, tobbmunkaltato, iktatoszam)))
                 {
                     dt_T1041A.Load(dr.Reader);
                 }
@@ -131,13 +131,13 @@ namespace Utils._T1041XML
             }
             else //alkalmi munkaviszony
             {
-                using (DataReader dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strpotlap23.sql"), egyediTabla)))
+                using (DataReaderAsync dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strpotlap23.sql"), egyediTabla)))
                 {
                     dt_T1041M.Load(dr.Reader);
                 }
 
 
-                using (DataReader dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strCeg.sql"), 0, 0, dt_T1041M.Rows.Count, tobbmunkaltato, iktatoszam)))
+                using (DataReaderAsync dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strCeg.sql"), 0, 0, dt_T1041M.Rows.Count, tobbmunkaltato, iktatoszam)))
                 {
                     dt_T1041A.Load(dr.Reader);
                 }
@@ -202,7 +202,7 @@ namespace Utils._T1041XML
 
 
                         DataTable dt_T1041PM = new DataTable();
-                        using (DataReader dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strpotlap26_m.sql"), egyediTabla, _MDetailP)))
+                        using (DataReaderAsync dr = Connection.LinqCon.ExecuteReader(string.Format(SqlHelper.GetSqlFromResource("Utils._T1041XML.SQL.strpotlap26_m.sql"), egyediTabla, _MDetailP)))
                         {
                             dt_T1041PM.Load(dr.Reader);
                         }
