@@ -173,10 +173,9 @@ namespace Classes
             ManagementObjectSearcher mos = new ManagementObjectSearcher("select * from Win32_OperatingSystem");
             foreach (ManagementObject mo in mos.Get())
             {
-                // TotalVisibleMemorySize is reported in kilobytes, so dividing by 1024 gives whole
-                // mebibytes while the suffix still reads KiB. Example: 16 777 216 becomes "16 384
-                // KiB".
-                meminfo = (Convert.ToInt32(mo["TotalVisibleMemorySize"]) / 1024).ToString("#,0", fi) + " KiB";
+                // TotalVisibleMemorySize is reported in kilobytes. Example: 16 777 216 becomes
+                // "16 777 216 KiB".
+                meminfo = Convert.ToInt32(mo["TotalVisibleMemorySize"]).ToString("#,0", fi) + " KiB";
             }
 
 
@@ -193,9 +192,8 @@ namespace Classes
             ManagementObjectSearcher mos = new ManagementObjectSearcher("select * from Win32_Processor");
             foreach (ManagementObject mo in mos.Get())
             {
-                // CurrentClockSpeed is in MHz; dividing by 1000 and formatting with "#,0" rounds
-                // to whole GHz while the suffix reads Mhz. Example: 2 600 becomes "3 Mhz".
-                speed = (Convert.ToInt32(mo["CurrentClockSpeed"]) / 1000d).ToString("#,0", fi) + " Mhz";
+                // CurrentClockSpeed is in MHz. Example: 2 600 becomes "2 600 Mhz".
+                speed = Convert.ToInt32(mo["CurrentClockSpeed"]).ToString("#,0", fi) + " Mhz";
             }
 
 
