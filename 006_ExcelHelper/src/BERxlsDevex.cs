@@ -1,6 +1,6 @@
 using DevExpress.Spreadsheet;
 using System;
-using ExcelHelper.Classes;
+using Classes;
 using System.Windows.Forms;
 
 namespace ExcelHelper

@@ -51,7 +51,7 @@ namespace ExcelHelper
                     // layout.
                     worksheet.Import(dataTable, true, 0, 0);
                     Formaz(dataTable, worksheet, szinesSorok, firstSumColIndex, lastSumColIndex, colFormaz, osszFelirat, fejlecSorok, freezeRow, freezeCol);
-                    book.SaveDocument(exceloutFilePath, DocumentFormat.Xlsx);
+                    book.SaveDocument(exceloutFilePath, DevExpress.Spreadsheet.DocumentFormat.Xlsx);
                 }
                 result.succes = true;
             }

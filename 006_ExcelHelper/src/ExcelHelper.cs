@@ -1531,7 +1531,7 @@ namespace ExcelHelper
                         }
                     }
 
-                    return Tuple.Create(dt, fields2);
+                    return System.Tuple.Create(dt, fields2);
                 }
             }
             catch (Exception ex)
