@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ClosedXML.Excel;
+using DocumentFormat.OpenXml.Packaging;
+using ExcelHelper;
+using Xunit;
+using EH = ExcelHelper.ExcelHelper;
+
+namespace Bridario.Tests
+{
+    public class ExcelHelperTests
+    {
+        static string Tmp(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "bridario-excel");
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, name);
+            File.Delete(path);
+            return path;
+        }
+
+        static DataTable Table(string name)
+        {
+            var dt = new DataTable(name);
+            dt.Columns.Add("Név");
+            dt.Columns.Add("Dátum", typeof(DateTime));
+            dt.Columns.Add("Darab", typeof(int));
+            dt.Columns.Add("Összeg", typeof(decimal));
+            dt.Rows.Add("Kiss Anna", new DateTime(2024, 3, 15), 2, 1234.5m);
+            dt.Rows.Add("Nagy Béla", DBNull.Value, 3, 100m);
+            dt.Rows.Add("Tóth Cecília", new DateTime(2024, 4, 1), 5, 10m);
+            return dt;
+        }
+
+        // A made-up workbook as a user's spreadsheet program would save it (cells with references).
+        static string Workbook(string name, Action<IXLWorksheet> fill)
+        {
+            string path = Tmp(name);
+            using (var wb = new XLWorkbook()) { fill(wb.AddWorksheet("Munka1")); wb.SaveAs(path); }
+            return path;
+        }
+
+        [Fact]
+        public void SaveDataSetAsExcelWritesEveryTableAsAFormattedSheet()
+        {
+            string path = Tmp("lista.xlsx");
+            var other = Table("Második/lap?");
+            Assert.Equal(1, new EH().SaveDataSetAsExcel(new[] { Table("Első"), other }, path));
+
+            using (var wb = new XLWorkbook(path))
+            {
+                Assert.Equal(new[] { "Első", "Másodiklap" }, wb.Worksheets.Select(w => w.Name));
+                var ws = wb.Worksheet(2);
+                Assert.Equal("Név", ws.Cell("A1").GetString());
+                Assert.Equal("2024-03-15", ws.Cell("B2").GetString());
+                Assert.Equal("", ws.Cell("B3").GetString());
+                Assert.Equal(1234.5, ws.Cell("D2").GetDouble());
+                Assert.True(ws.Cell("A1").Style.Font.Bold);
+                Assert.Equal(XLBorderStyleValues.Thin, ws.Cell("C4").Style.Border.BottomBorder);
+            }
+        }
+
+        [Fact]
+        public void AddDataSetToExcelAddsASheetToTheFileThereIs()
+        {
+            string path = Tmp("hozzaad.xlsx");
+            var eh = new EH();
+            eh.AddDataSetToExcel(Table("Táppénz"), path);
+            eh.AddDataSetToExcel(Table("CSED"), path, false, null, 2, 3, new List<string> { "", "", "EzresEgesz", "EzresTort" });
+
+            using (var wb = new XLWorkbook(path))
+            {
+                Assert.Equal(new[] { "Táppénz", "CSED" }, wb.Worksheets.Select(w => w.Name));
+                var ws = wb.Worksheet("CSED");
+                Assert.Equal(4, ws.Cell("D2").Style.NumberFormat.NumberFormatId);
+                // The total row sums from row 1 (the header) to the last data row.
+                Assert.Equal("SUM(C1:C4)", ws.Cell("C5").FormulaA1);
+                Assert.Equal(10.0, ws.Cell("C5").GetDouble());
+            }
+        }
+
+        [Fact]
+        public void HeaderTotalAndCountRowsAsTheListsAskForThem()
+        {
+            // As KATAsegedlet and FizetesiJegyzekEllenorzo do it: save, format, sum, count.
+            string path = Tmp("kata.xlsx");
+            var dt = Table("KATA");
+            var formats = new List<string> { "", "", "EzresEgesz", "EzresTort" };
+            Assert.Equal(1, new EH().SaveDataSetAsExcel(dt, path, true));
+            Assert.Equal(1, EH.FejlecFormaz(path, "KATA", formats, new List<string> { "Cím", "", "Cég" }, 1, new List<int> { 2 }));
+            Assert.Equal(1, EH.OsszegSor(path, 2, 3, 5, "KATA", formats, "Mindösszesen"));
+            Assert.Equal(1, EH.COUNTfunction(path, 2, 3, 5, "KATA", formats, "Tétel összesen", true));
+            Assert.Equal(-1, EH.OsszegSor(path, 2, 3, 5, "Nincs ilyen"));
+
+            using (var wb = new XLWorkbook(path))
+            {
+                var ws = wb.Worksheet("KATA");
+                Assert.Equal("Cím", ws.Cell("A1").GetString());
+                Assert.True(ws.Range("A1:D1").IsMerged());
+                Assert.Equal("Név", ws.Cell("A4").GetString());
+                Assert.Equal(XLBorderStyleValues.Thin, ws.Cell("D5").Style.Border.LeftBorder);
+                Assert.Equal(4, ws.Cell("D5").Style.NumberFormat.NumberFormatId);
+                Assert.Equal("Mindösszesen", ws.Cell("A8").GetString());
+                Assert.Equal("SUM(C5:C7)", ws.Cell("C8").FormulaA1);
+                Assert.Equal(1344.5, ws.Cell("D8").GetDouble());
+                Assert.Equal("Tétel összesen", ws.Cell("A9").GetString());
+                Assert.Equal(3.0, ws.Cell("C9").GetDouble());
+                Assert.Equal(4, ws.SheetView.SplitRow);
+                Assert.Equal(1, ws.SheetView.SplitColumn);
+            }
+        }
+
+        [Fact]
+        public void SumIfPutsItsFormulaIntoTheResultCell()
+        {
+            string path = Workbook("sumif.xlsx", ws =>
+            {
+                ws.Cell("G2").SetValue("01"); ws.Cell("I2").Value = 10;
+                ws.Cell("G3").SetValue("02"); ws.Cell("I3").Value = 20;
+                ws.Cell("G4").SetValue("01"); ws.Cell("I4").Value = 5;
+                ws.Cell("C11").Value = 99;
+            });
+            var p = new EH.sumIFParams { ifColName = "G", firstIfRow = 2, lastIfRow = 4, sumColName = "I", firstSumRow = 2, lastSumRow = 4, resColName = "c", resRowNum = 11, condition = "01" };
+            Assert.Equal(1, p.SumIf(path));
+            p.resRowNum = 12;
+            Assert.Equal(-1, p.SumIf(path));
+
+            using (var wb = new XLWorkbook(path))
+            {
+                Assert.Equal("SUMIF($G2:$G4,\"01\",I2:I4)", wb.Worksheet(1).Cell("C11").FormulaA1);
+                Assert.Equal(15.0, wb.Worksheet(1).Cell("C11").GetDouble());
+            }
+        }
+
+        [Fact]
+        public void FillDataFromXlsReadsTheSheetBack()
+        {
+            string path = Workbook("beolvas.xlsx", ws =>
+            {
+                ws.Cell("A1").SetValue("Név"); ws.Cell("B1").SetValue("Kód"); ws.Cell("C1").SetValue("Összeg");
+                ws.Cell("A2").SetValue("Kiss Anna"); ws.Cell("C2").Value = 1234.5;
+                ws.Cell("A3").SetValue("Nagy Béla"); ws.Cell("B3").SetValue("X1"); ws.Cell("C3").Value = 7;
+            });
+            var dt = EH.FillDataFromXls(path, 1, true);
+            Assert.Equal(new[] { "Név", "Kód", "Összeg" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new object[] { "Kiss Anna", "", "1234.5" }, dt.Rows[0].ItemArray);
+            Assert.Equal(new object[] { "Nagy Béla", "X1", "7" }, dt.Rows[1].ItemArray);
+        }
+
+        [Fact]
+        public void FillTwoDataFromXlsReadsFromTheThirdRowUnderTheHeader()
+        {
+            // As JelenletiAtforgato reads an attendance sheet with its header on row 4.
+            string path = Workbook("jelenlet.xlsx", ws =>
+            {
+                ws.Cell("A4").SetValue("Név"); ws.Cell("B4").SetValue("1"); ws.Cell("C4").SetValue("2");
+                ws.Cell("A5").SetValue("nem olvassa");
+                ws.Cell("A7").SetValue("Kiss Anna"); ws.Cell("C7").SetValue("8");
+                ws.Cell("A8").SetValue("Nagy Béla"); ws.Cell("B8").SetValue("4"); ws.Cell("C8").SetValue("6");
+            });
+            var res = EH.FillTwoDataFromXls(path, 4);
+            Assert.Equal(new[] { "Név", "1", "2" }, res.Item2);
+            Assert.Equal(2, res.Item1.Rows.Count);
+            Assert.Equal(new object[] { "Kiss Anna", "", "8" }, res.Item1.Rows[0].ItemArray);
+            Assert.Equal(new object[] { "Nagy Béla", "4", "6" }, res.Item1.Rows[1].ItemArray);
+        }
+    }
+}
