@@ -116,6 +116,94 @@ namespace Bridario.Tests
         }
 
         [Fact]
+        public void BerAndTbHeadersAreApplied()
+        {
+            // SzamfBeallitasokFejlecFormaz: company and list name above a styled header.
+            string path = Tmp("szamfbeall.xlsx");
+            new EH().SaveDataSetAsExcel(Table("Szakszervezetek"), path);
+            Assert.Equal(1, BERExcelFormaz.SzamfBeallitasokFejlecFormaz(path, true, "Minta Kft.", "Szakszervezetek listája", "Szakszervezetek"));
+            // TPBalesetiJegyzekFejlec: title and the incapacity heading above the header row.
+            string balesetPath = Tmp("baleset.xlsx");
+            new EH().SaveDataSetAsExcel(Table("Baleseti jegyzék"), balesetPath);
+            Assert.Equal(1, TBExcelFormaz.TPBalesetiJegyzekFejlec(balesetPath, "Minta Kft.", "2024", "Baleseti jegyzék"));
+
+            using (var wb = new XLWorkbook(path))
+            {
+                var ws = wb.Worksheet(1);
+                Assert.Equal("Minta Kft.", ws.Cell("A1").GetString());
+                Assert.Equal("Szakszervezetek listája", ws.Cell("A2").GetString());
+                Assert.True(ws.Range("A2:D2").IsMerged());
+                Assert.Equal("Név", ws.Cell("A3").GetString());
+                Assert.True(ws.Cell("A3").Style.Font.Bold);
+                Assert.True(ws.Column(2).IsHidden);
+            }
+            using (var wb = new XLWorkbook(balesetPath))
+            {
+                var ws = wb.Worksheet(1);
+                Assert.Equal("Baleseti jegyzék 2024", ws.Cell("A1").GetString());
+                Assert.Equal("Baleseti keresőképtelenség", ws.Cell("E2").GetString());
+                Assert.Equal("Név", ws.Cell("A3").GetString());
+                Assert.Equal(16.0, ws.Cell("A1").Style.Font.FontSize);
+            }
+        }
+
+        [Fact]
+        public void TPegyszeriFejlecThroughItsOwnDomainAsTheListDoes()
+        {
+            string path = Tmp("egyszeri.xlsx");
+            var fej = new DataTable();
+            fej.Columns.Add("oszlA"); fej.Columns.Add("oszlB");
+            fej.Rows.Add("ADATSZOLGÁLTATÁS - csecsemőgondozási díj", "");
+            for (int i = 2; i <= 9; i++) fej.Rows.Add("Címke " + i, "Érték " + i);
+            var dom = DomainHelper.CreateDomain("ExcelHelper.ExcelHelper");
+            try
+            {
+                var eh = (EH)dom.CreateInstanceAndUnwrap(typeof(EH).Assembly.FullName, typeof(EH).FullName);
+                var formaz = (TBExcelFormaz)dom.CreateInstanceAndUnwrap(typeof(TBExcelFormaz).Assembly.FullName, typeof(TBExcelFormaz).FullName);
+                eh.AddDataSetToExcel(Table("CSED"), path);
+                Assert.Equal(1, formaz.TPegyszeriFejlec(path, "CSED", 4, fej, new List<string> { "", "", "EzresEgesz", "EzresTort" }));
+            }
+            finally { AppDomain.Unload(dom); }
+
+            using (var wb = new XLWorkbook(path))
+            {
+                var ws = wb.Worksheet("CSED");
+                Assert.Equal("ADATSZOLGÁLTATÁS - csecsemőgondozási díj", ws.Cell("A1").GetString());
+                Assert.True(ws.Range("A1:E1").IsMerged());
+                Assert.Equal("Érték 9", ws.Cell("C9").GetString());
+                Assert.Equal("4", ws.Cell("D10").GetString());
+                Assert.Equal("Név", ws.Cell("A11").GetString());
+                Assert.Equal(3, ws.Cell("C12").Style.NumberFormat.NumberFormatId);
+            }
+        }
+
+        [Fact]
+        public void SegelyPenztarFejlecLaysOutTheJournal()
+        {
+            string path = Tmp("penztar.xlsx");
+            var napló = new DataTable("Segélyezési pénztárnapló");
+            foreach (var c in "ABCDEFGHIJKLMNO") napló.Columns.Add(c.ToString(), typeof(int));
+            napló.Rows.Add(1, 0, 100, 200, 0, 0, 0, 0, 0, 50, 0, 0, 0, 0, 0);
+            napló.Rows.Add(2, 0, 10, 20, 0, 0, 0, 0, 0, 5, 0, 0, 0, 0, 0);
+            new EH().SaveDataSetAsExcel(napló, path);
+            var reszlet = new DataTable();
+            foreach (var c in new[] { "Erteknap", "Nev", "TAJszam", "tappenz", "kozeg", "gyap", "baleset", "csed", "gyed", "tpharmad" }) reszlet.Columns.Add(c);
+            reszlet.Rows.Add("2024.03.05", "Kiss Anna", "123456789", "1000", "0", "0", "0", "0", "0", "0");
+            new TBExcelFormaz().SegelyPenztarFejlec(path, "", "Minta Kft.", "2024. március", reszlet);
+
+            using (var wb = new XLWorkbook(path))
+            {
+                var ws = wb.Worksheet(1);
+                Assert.Equal("Segélyezési pénztárnapló", ws.Cell("A1").GetString());
+                Assert.Equal("Kifizetőhely neve: Minta Kft.", ws.Cell("A2").GetString());
+                Assert.Equal("Összesen:", ws.Cell("A7").GetString());
+                Assert.Equal(110.0, ws.Cell("C7").GetDouble());
+                Assert.Equal("Kiss Anna", ws.Cell("B11").GetString());
+                Assert.Equal(4, ws.SheetView.SplitRow);
+            }
+        }
+
+        [Fact]
         public void SumIfPutsItsFormulaIntoTheResultCell()
         {
             string path = Workbook("sumif.xlsx", ws =>

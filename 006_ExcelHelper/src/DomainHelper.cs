@@ -15,7 +15,7 @@ namespace ExcelHelper
             AppDomainSetup adSetup = new AppDomainSetup();
             adSetup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.ToString();
             Evidence evidence = new Evidence();
-            evidence.AddHostEvidence(new Zone(SecurityZone.MyComputer));
+            evidence.AddHost(new Zone(SecurityZone.MyComputer)); // AddHostEvidence<T> is missing under Mono
             return AppDomain.CreateDomain(domainName, evidence, adSetup);
         }
     }
