@@ -204,6 +204,83 @@ namespace Bridario.Tests
         }
 
         [Fact]
+        public void ExcelDevexHelperWritesAndAddsFormattedSheets()
+        {
+            string path = Tmp("devex.xlsx");
+            var r = ExcelDevexHelper.DataSetToExcel(Table("Lista"), path, new List<int> { 1 }, 2, 3, new List<string> { "", "yyyy.mm.dd", "", "#,##0.00" },
+                "Mindösszesen", new List<string> { "Cím", "Cég", "Alcím" }, true, 0, 0);
+            Assert.True(r.succes, r.msg);
+            Assert.True(ExcelDevexHelper.DataSetToExcel(Table("Második"), path, overWriteFile: false).succes);
+            var again = ExcelDevexHelper.DataSetToExcel(Table("Második"), path, overWriteFile: false);
+            Assert.False(again.succes);
+            Assert.Contains("Már létezik sheet ilyen névvel (Második)", again.msg);
+
+            using (var wb = new XLWorkbook(path))
+            {
+                var ws = wb.Worksheet("Lista");
+                Assert.Equal("Cím", ws.Cell("A1").GetString());
+                Assert.Equal(20.0, ws.Cell("A1").Style.Font.FontSize);
+                Assert.True(ws.Range("A3:D3").IsMerged());
+                Assert.Equal("Név", ws.Cell("A4").GetString());
+                Assert.Equal(new DateTime(2024, 3, 15), ws.Cell("B5").GetDateTime());
+                Assert.Equal("Mindösszesen", ws.Cell("A8").GetString());
+                Assert.Equal(10.0, ws.Cell("C8").GetDouble());
+                Assert.Equal(1344.5, ws.Cell("D8").GetDouble());
+                Assert.Equal(XLBorderStyleValues.Thin, ws.Cell("D7").Style.Border.RightBorder);
+                Assert.Equal("Kiss Anna", wb.Worksheet("Második").Cell("A2").GetString());
+            }
+        }
+
+        [Fact]
+        public void LedolgFejlecNapokGivesTheDayColumnsADateFormat()
+        {
+            string path = Workbook("napok.xlsx", ws => { ws.Cell("I1").Value = 45352; ws.Cell("AM1").Value = 45382; });
+            Assert.True(BERxlsDevex.LedolgFejlecNapok(path).succes);
+            Assert.False(BERxlsDevex.LedolgFejlecNapok(Tmp("nincs.xlsx")).succes);
+            using (var wb = new XLWorkbook(path))
+                Assert.Equal("[$-x-sysdate]dddd, mmmm dd, yyyy", wb.Worksheet(1).Cell("AM1").Style.NumberFormat.Format);
+        }
+
+        [Fact]
+        public void InsuranceSheetWriterAddsTheEmployerSheetAndBanners()
+        {
+            string path = Workbook("tphavi.xlsx", ws => { ws.Name = "Dolgozók"; ws.Cell("A1").SetValue("Név"); });
+            var fej = new DataTable();
+            foreach (var c in ("BejelentesDatuma GyujtesDatuma CAdosz Cegneve COrszag CIrsz CHely CUtca CKozterJelleg CHazszam CLph CEmAjt MAKTotalInsuredEmployees " +
+                "MAKTotalCSED KorrTotalCSED MAKTotalGYED KorrTotalGYED MAKTotalStudentGYED KorrTotalStudentGYED MAKTotalFosterParentGYED KorrTotalFosterParentGYED " +
+                "MAKTotalAdoptionFee KorrTotalAdoptionFee MAKTotalSickpay KorrTotalSickpay MAKTotalUBDecSickpay KorrTotalUBDecSickpay MAKTotalSevenCodeSickpay " +
+                "KorrTotalSevenCodeSickpay MAKTotalGYAP KorrTotalGYAP MAKTotalAccidentalSickpay KorrTotalAccidentalSickpay MAKTotalPaymentOfficeExpenses " +
+                "KorrTotalPaymentOfficeExpenses MAKTotalPostalCharges KorrTotalPostalCharges MAKTotalHealthInsExpenses MAKTotalSickpayContribution MAKTotalJANInterest " +
+                "MAKGYESGYETDeductedFromGYED MAKGYESGYETDeductedFromCSED MAKGYESGYETDeductedFromSickpay MAKGYESGYETDeductedFromAccSickpay MAKAmountAllocated").Split(' '))
+                if (c.StartsWith("MAK") || c.StartsWith("Korr")) fej.Columns.Add(c, typeof(int)).DefaultValue = 0; else fej.Columns.Add(c);
+            var row = fej.NewRow();
+            row["BejelentesDatuma"] = "2024.04.10"; row["CAdosz"] = "12345678-2-42"; row["Cegneve"] = "Minta Kft.";
+            row["MAKTotalCSED"] = 100000; row["KorrTotalCSED"] = -2500; row["MAKAmountAllocated"] = -1;
+            fej.Rows.Add(row);
+
+            var rc = InsuranceSheetWriter.TPhaviCeges(path, fej, 2024, 3); Assert.True(rc.succes, rc.msg);
+            Assert.True(InsuranceSheetWriter.TPhaviCegFejlecUzenet(path).succes);
+            Assert.True(InsuranceSheetWriter.TPhaviDolgFejlecUzenet(path).succes);
+            fej.Rows[0]["MAKTotalCSED"] = DBNull.Value;
+            Assert.False(InsuranceSheetWriter.TPhaviCeges(path, fej, 2024, 3).succes);
+
+            using (var wb = new XLWorkbook(path))
+            {
+                Assert.Equal(new[] { "Foglalkoztató adatai", "Dolgozók" }, wb.Worksheets.Select(w => w.Name));
+                var ws = wb.Worksheet(1);
+                // Two banners, each pushing the layout down one row.
+                Assert.Equal("Kérem javítsa a Hibalista fülön felsorolt hibákat!", ws.Cell("A1").GetString());
+                Assert.Equal("Kérem javítsa a Foglalkoztató adatai fülön felsorolt hibákat!", ws.Cell("A2").GetString());
+                Assert.Equal("2024. év 3. hó", ws.Cell("F3").GetString());
+                Assert.Equal("12345678-2-42", ws.Cell("F8").GetString());
+                Assert.Equal(XLColor.LightCoral, ws.Cell("C11").Style.Fill.BackgroundColor);
+                Assert.Equal(97500.0, ws.Cell("M22").GetDouble());
+                Assert.StartsWith("A 2.3.20. mező értéke nem lehet negatív.", ws.Cell("A42").GetString());
+                Assert.Equal("Név", wb.Worksheet(2).Cell("A1").GetString());
+            }
+        }
+
+        [Fact]
         public void SumIfPutsItsFormulaIntoTheResultCell()
         {
             string path = Workbook("sumif.xlsx", ws =>
