@@ -102,9 +102,10 @@ namespace Helpers.ANYK
 
 
         /// <summary>
-        /// Finds the field code for a caption. The last letter gives Oszlop and the middle digits
-        /// give Sor, with one leading zero dropped. For example, "012B" gives Oszlop 2, Sor 1, and
-        /// "15A" gives Oszlop 1, Sor 5. A last character outside Betuk throws.
+        /// Finds the field code for a caption. The last letter gives Oszlop and the characters
+        /// between the first and the last give Sor, with one leading zero dropped. For example,
+        /// "R012B" gives Oszlop 2, Sor 12, and "15A" gives Oszlop 1, Sor 5. A last character
+        /// outside Betuk throws.
         /// </summary>
         public void AddMezoByMdr(DataRow row, DataColumn column, int rowNum, string LapAzonosito = "", string NyomtatvanyAzon = "", bool kelladat = false, string xtype = "")
         {

@@ -1,0 +1,411 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Helpers;
+using Helpers.ANYK;
+using Helpers.CSV;
+using Helpers.Enums;
+using Helpers.IEnumToDataTable;
+using Helpers.List;
+using Helpers.Validate;
+using Xunit;
+
+namespace Bridario.Tests
+{
+    public class HelpersTests
+    {
+        private static readonly string Bin = GlobalVars.Paths.GetAssemblyPath();
+        private static readonly string Repo = Path.GetFullPath(Path.Combine(Bin, "..", "..", ".."));
+
+        private static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "helpers-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private static string Env(string name, string def) => Environment.GetEnvironmentVariable(name) ?? def;
+
+        // ---- CheckIds
+
+        [Theory]
+        [InlineData("adó", "12345676-1-42", "")]
+        [InlineData("adó", "12345675", "CDV hibás adószám!")]
+        [InlineData("adó", "1234 567", "Az adószámnak 8 hosszúnak kell lennie!")]
+        [InlineData("taj", "123 456 788", "")]
+        [InlineData("taj", "123456789", "Hibás TAJ szám!\nCDV hiba")]
+        [InlineData("taj", "12345678", "A TAJ számnak 9 karkater hosszúnak kell lennie!")]
+        [InlineData("", "kiss.janos@pelda.hu", "")]
+        [InlineData("", " ", "Az email cím megadása kötelező")]
+        [InlineData("", "kiss janos@pelda.hu", "Az e-mail nem tartalmazhat szóközt")]
+        [InlineData("", "kiss@pelda", "Az e-mail cím @ utáni részében szerepelnie kell egy pontnak")]
+        [InlineData("", "kiss@pelda..hu", "Dupla pont szerepel az email címben")]
+        [InlineData("", "kiss@pelda.h", "Az email cím pont utáni részének legalább 2 karakternek kell lennie")]
+        [InlineData("", "kiss..janos@pelda.hu", "Az e-mail cím @ előtti részében rossz helyen lévő ontok vannak")]
+        [InlineData("", "kiss.pelda.hu", "Érvénytelen email cím!")]
+        public void TaxNumberTajAndEmailChecks(string kind, string value, string msg)
+        {
+            var res = kind == "adó" ? CheckIds.CheckTaxNumber(value) : kind == "taj" ? CheckIds.CheckTAJ(value) : CheckIds.CheckEmail(value);
+            Assert.Equal((msg == "", msg), (res.succes, res.msg));
+        }
+
+        [Fact]
+        public void TaxIdFillsOrChecksTheBirthDate()
+        {
+            DateTime? szido = null;
+            Assert.True(CheckIds.CheckTaxID("8123456786", ref szido).succes);
+            Assert.Equal(new DateTime(1867, 1, 1).AddDays(12345), szido);
+            Assert.True(CheckIds.CheckTaxID("8123456786", ref szido).succes);
+            DateTime? other = new DateTime(1990, 1, 1);
+            Assert.Equal("Az adóazonosító 2-6 karaktere nem egyezik a születési dátummal!", CheckIds.CheckTaxID("8123456786", ref other).msg);
+            Assert.Equal("CDV hibás adóazonosító (10. számjegy)!", CheckIds.CheckTaxID("8123456785", ref szido).msg);
+            Assert.Equal("Az adóazonosítónak 8-assal kell kezdődnie!", CheckIds.CheckTaxID("7123456786", ref szido).msg);
+            Assert.Equal((false, ""), (CheckIds.CheckTAJ(" ").succes, CheckIds.CheckTAJ(" ").msg));
+        }
+
+        // ---- StringCrypter, WebServiceSetting
+
+        [Fact]
+        public void StringCrypterRoundTrips()
+        {
+            string secret = StringCrypter.Encrypt("Árvíztűrő jelszó", "kulcs");
+            Assert.Equal(secret, StringCrypter.Encrypt("Árvíztűrő jelszó", "kulcs"));
+            Assert.Equal("Árvíztűrő jelszó", StringCrypter.Decrypt(secret, "kulcs"));
+            Assert.NotEqual(secret, StringCrypter.Encrypt("Árvíztűrő jelszó"));
+
+            string prot = "titok".Protect();
+            Assert.Equal("titok", prot.Unprotect());
+            Assert.Equal("", prot.Unprotect("másik entrópia"));
+            Assert.Equal("", "nem base64!".Unprotect());
+
+            var ws = new Helpers.Service.WebServiceSetting();
+            Assert.Equal("", ws.UnprotectPassword);
+            ws.Password = "ws-jelszó".Protect("SHARED-SECRET-PLACEHOLDER");
+            Assert.Equal("ws-jelszó", ws.UnprotectPassword);
+        }
+
+        // ---- CSV
+
+        [Fact]
+        public void CsvWrittenIsReadBack()
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("Nev");
+            dt.Columns.Add("Osszeg", typeof(int));
+            dt.Rows.Add("Kiss; János", 1500);
+            dt.Rows.Add(DBNull.Value, 20);
+            string file = Path.Combine(TempDir(), "ki.csv");
+
+            Assert.True(CsvWriter.DataTableToCsv(dt, ";", file).succes);
+            string[] lines = File.ReadAllLines(file);
+            Assert.Equal(new[] { "Nev;Osszeg", "\"Kiss; János\";1500", ";20" }, lines);
+
+            var back = CsvReader.CsvToDataTable(lines.ToList(), true);
+            Assert.Equal(new[] { "Nev", "Osszeg" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal("Kiss; János", back.Rows[0]["Nev"]);
+            Assert.Equal("20", back.Rows[1]["Osszeg"]);
+
+            var noHeader = CsvReader.CsvToDataTable(lines.ToList());
+            Assert.Equal(3, noHeader.Rows.Count);
+            var bad = CsvWriter.DataTableToCsv(dt, ";", Path.Combine(file, "nincs", "x.csv"));
+            Assert.False(bad.succes);
+            Assert.NotEqual("", bad.msg);
+        }
+
+        // ---- ServiceTimerHelper
+
+        [Theory]
+        [InlineData("True False 1 True 8 30 False 0 False 0", "0 30 8 ? * *")]
+        [InlineData("True False 1 False 0 0 True 2 False 0", "0 2 * * * ? *")]
+        [InlineData("True False 1 False 0 0 False 0 True 5", "5 * * * * ? *")]
+        [InlineData("False True 15 True 6 0 False 0 False 0", "0 0 6 15 * ?")]
+        [InlineData("False True 15 False 0 0 True 3 False 0", "0 3 * 15 * ? *")]
+        [InlineData("True True 10 True 6 0 False 0 False 0", "0 0 6 10 * ?")]
+        [InlineData("False False 1 False 0 0 False 0 False 0", "* * * ? * * 2099")]
+        public void CronTimingFromTheSetup(string setup, string cron)
+        {
+            var res = ServiceTimerHelper.GenerateCronTiming(setup);
+            Assert.True(res.succes, res.msg);
+            Assert.Equal(cron, res.msg);
+        }
+
+        [Fact]
+        public void CronTimingErrorsAndNextRun()
+        {
+            Assert.False(ServiceTimerHelper.GenerateCronTiming("True False 1").succes);
+            Assert.False(ServiceTimerHelper.GenerateCronTiming("True False 1 True 25 0 False 0 False 0").succes);
+
+            DateTime next = ServiceTimerHelper.GetNextRun("0 30 8 ? * *");
+            Assert.Equal(new TimeSpan(8, 30, 0), next.TimeOfDay);
+            Assert.InRange(next - DateTime.Now, TimeSpan.Zero, TimeSpan.FromDays(1));
+        }
+
+        // ---- Compare, Converter, Enums, IEnumToDataTable
+
+        public class Adat
+        {
+            public string Nev { get; set; }
+            public int? Kor { get; set; }
+            public Adat Belso;
+            public int[] Szamok;
+            public List<Adat> Lista;
+            public string Alap = "alap";
+        }
+
+        [Fact]
+        public void ComparesAndConverts()
+        {
+            Assert.True(Helpers.Compare.ObjectsCompare.IsEqual(new Adat { Nev = "a", Kor = 1 }, new Adat { Nev = "a", Kor = 1 }));
+            var diff = Helpers.Compare.SimpleCompare.Differences(new Adat { Nev = null, Kor = 2 }, new Adat { Nev = "", Kor = 3 });
+            Assert.Equal(Tuple.Create("Kor", (object)2, (object)3), Assert.Single(diff));
+
+            System.Windows.Forms.TreeView tv1 = new System.Windows.Forms.TreeView(), tv2 = new System.Windows.Forms.TreeView();
+            tv1.Nodes.Add("a", "A").Nodes.Add("b", "B");
+            tv2.Nodes.Add("a", "más szöveg").Nodes.Add("b", "B");
+            Assert.True(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
+            tv2.Nodes[0].Nodes.Insert(0, "c", "C");
+            Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
+
+            var dt = Helpers.Converter.Converter.ToDataTable(new List<Dictionary<string, object>>
+                { new Dictionary<string, object> { { "Nev", "a" }, { "Kor", 1 } }, new Dictionary<string, object> { { "Kor", 2 } } });
+            Assert.Equal(new object[] { DBNull.Value, "2" }, dt.Rows[1].ItemArray);
+
+            var lt = new List<Adat> { new Adat { Nev = "x" } }.ListToDataTable();
+            Assert.Equal((typeof(int), (object)DBNull.Value), (lt.Columns["Kor"].DataType, lt.Rows[0]["Kor"]));
+        }
+
+        public enum Allapot
+        {
+            [Description("Megküldött")] megkuldott,
+            [Description("Elfogadott")] elfogadott,
+            nincs
+        }
+
+        [Fact]
+        public void EnumDescriptions()
+        {
+            Assert.Equal(new[] { "Megküldött", "Elfogadott" }, new DescriptionAttributes<Allapot>().Descriptions);
+            Assert.Equal(new[] { "elfogadott", "megkuldott" }, GetDataFromDescription.GetValuesFromDescriptions<Allapot>(new List<string> { "Elfogadott", "Ismeretlen", "Megküldött" }));
+            Assert.Equal(new[] { "megkuldott", "elfogadott" }, GetDataFromDescription.GetEnumNamesFromDescriptions(new List<string> { "Elfogadott", "Megküldött" }, typeof(Allapot)));
+            Assert.Equal("Megküldött", GetDataFromDescription.GetEnumDescription(Allapot.megkuldott));
+            Assert.Equal("nincs", GetDataFromDescription.GetEnumDescription(Allapot.nincs));
+        }
+
+        // ---- Support, ListHelper
+
+        [Fact]
+        public void DeepCopyCopiesEveryLevel()
+        {
+            var orig = new Adat { Nev = "a", Kor = 5, Belso = new Adat { Nev = "b" }, Szamok = new[] { 1, 2 }, Lista = new List<Adat> { new Adat { Nev = "c" } }, Alap = null };
+            var copy = Support.DeepCopy(orig);
+
+            copy.Belso.Nev = "B";
+            copy.Szamok[0] = 9;
+            copy.Lista[0].Nev = "C";
+            Assert.Equal(("a", 5, "b", 1, "c"), (copy.Nev, copy.Kor.Value, orig.Belso.Nev, orig.Szamok[0], orig.Lista[0].Nev));
+            Assert.Equal("alap", copy.Alap);
+            Assert.Throws<ArgumentNullException>(() => Support.DeepCopy<Adat>(null));
+
+            Assert.Equal("12345", Support.CsakSzamok("12-34 5"));
+            Assert.Equal("Árv", "Árvíz".Truncate(3));
+            Assert.Equal("Ár", "Ár".Truncate(3));
+        }
+
+        [Fact]
+        public void ListSlicing()
+        {
+            var items = Enumerable.Range(1, 65).ToList();
+            Assert.Equal(new[] { 30, 30, 5 }, items.Split().Select(s => s.Count));
+            Assert.Equal(31, items.Split()[1][0]);
+            Assert.Empty(new List<int>().Split());
+            var chunks = items.Take(7).ToList().ChunkBy(3);
+            Assert.Equal(new[] { 3, 3, 1 }, chunks.Select(s => s.Count));
+            Assert.Equal(7, chunks[2][0]);
+        }
+
+        // ---- ResourceHelper (this file is embedded in the tests' assembly)
+
+        [Fact]
+        public void ResourcesOfTheCallingAssembly()
+        {
+            const string name = "Bridario.Tests.HelpersTests.cs";
+            Assert.StartsWith("using System;", ResourceHelper.GetStrFromResource(name));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Repo, "tests", "HelpersTests.cs")), ResourceHelper.GetArrayFromResource(name));
+            var ms = new MemoryStream();
+            ms.GetMemStreamFromResource(name);
+            Assert.Equal(0, ms.Position);
+            Assert.Equal("", ResourceHelper.GetStrFromResource("nincs.ilyen"));
+            Assert.Null(ResourceHelper.GetArrayFromResource("nincs.ilyen"));
+        }
+
+        // ---- IniFile (stubs/kernel32)
+
+        [Fact]
+        public void IniFileWritesAndReads()
+        {
+            string file = Path.Combine(TempDir(), "beallitas.ini");
+            var ini = new Helpers.IO.IniFile(file);
+            ini.IniWriteValue("DataBase", "UserName", "SYSDBA");
+            ini.IniWriteValue("Masik", "x", "1");
+            ini.IniWriteValue("database", "username", "árvíz");
+            ini.IniWriteValue("Masik", "x", null);
+
+            Assert.Equal("[DataBase]\r\nUserName=árvíz\r\n[Masik]\r\n", File.ReadAllText(file));
+            Assert.Equal("árvíz", ini.IniReadValue("DATABASE", "USERNAME"));
+            Assert.Equal("", ini.IniReadValue("Masik", "x"));
+            Assert.Equal("", new Helpers.IO.IniFile(file + ".nincs").IniReadValue("DataBase", "UserName"));
+            ini.IniWriteValue("Hosszu", "v", new string('a', 300));
+            Assert.Equal(254, ini.IniReadValue("Hosszu", "v").Length);
+        }
+
+        // ---- MezoHelper
+
+        private static MezoHelper Mezo()
+        {
+            var mdr = new DataTable();
+            foreach (string c in new[] { "Nyomtatvany", "Lap", "Sor", "Oszlop", "Adoazon", "c5", "c6", "c7", "c8", "Eazon" })
+                mdr.Columns.Add(c);
+            mdr.Rows.Add("08", "01", "12", "2", "adoazon", null, null, null, null, "0A0001C012BA");
+            mdr.Rows.Add("08", "02", "5", "1", "Nev", null, null, null, null, "0A0002C005AXXXX");
+            return new MezoHelper { mdr = mdr, mezok = new XElement("mezok"), kellNulla = new[] { "05AX" } };
+        }
+
+        [Fact]
+        public void MezoHelperFieldCodes()
+        {
+            var m = Mezo();
+            var t = new DataTable();
+            t.Columns.Add("R012B");
+            t.Columns.Add("15A");
+            t.Columns.Add("AdoAzon");
+            t.Rows.Add("1500.00", "Kiss", "8123456786");
+
+            m.AddMezoByMdr(t.Rows[0], t.Columns["R012B"], 1);
+            m.AddMezoByMdr(t.Rows[0], t.Columns["15A"], 7, "02");
+            m.AddMezoByMdr(t.Rows[0], t.Columns["15A"], 7, "01");
+            m.AddMezoWithColumName(t.Rows[0], t.Columns["AdoAzon"], 1);
+            m.AddMezoWithValue("x", "Nev", 1);
+            m.AddMezoWithDirekt(t.Rows[0], t.Columns["15A"], "Nev", 3, "02", "08");
+
+            Assert.Equal(new[] { "0A0001C012BA=1500", "0A0002C005A0007=Kiss", "0A0001C012BA=8123456786", "0A0002C005A0001=x", "0A0002C005A0003=Kiss" },
+                m.mezok.Elements().Select(e => e.Attribute("eazon").Value + "=" + e.Value));
+        }
+
+        [Fact]
+        public void MezoKeepsZeroOnlyWhenAsked()
+        {
+            var m = Mezo();
+            m.AddMezo("0.00", "0A0001C012BA");
+            m.AddMezo("0,00", "0A0002C005AXXXX", 2);
+            m.AddMezo("0.00", "0A0001C012BA", 3, true);
+            m.AddMezo("", "0A0001C012BA", 4, true);
+            m.AddMezo("2020.03.05", "0A0001C012BA", 5, false, "D");
+            Assert.Equal(new[] { "0A0002C005A0002=0", "0A0001C012BA=0", "0A0001C012BA=20200305" },
+                m.mezok.Elements().Select(e => e.Attribute("eazon").Value + "=" + e.Value));
+        }
+
+        // ---- sFTP (OpenSSH at SFTP_HOST:SFTP_PORT, user SFTP_USER/SFTP_PASSWORD, as .ci/run sets them)
+
+        private static sFTP Sftp(string password, string host = null) => new sFTP(new sFTP.SFTPSetting
+        {
+            sFTPHost = host ?? Env("SFTP_HOST", "127.0.0.1"),
+            sFTPPort = int.Parse(Env("SFTP_PORT", "2222")),
+            sFTPUsername = Env("SFTP_USER", "bridsftp"),
+            sFTPPassword = password.Protect("SHARED-SECRET-PLACEHOLDER")
+        });
+
+        private static string[] Down(sFTP ftp, string remote, string ext, bool archive = false)
+        {
+            string dir = TempDir();
+            Assert.True(ftp.DownlodFiles(remote, dir, ext, archive));
+            return Directory.GetFiles(dir).Select(Path.GetFileName).ToArray();
+        }
+
+        [Fact]
+        public void SftpUploadsAndDownloadsWithAndWithoutArchive()
+        {
+            var ftp = Sftp(Env("SFTP_PASSWORD", "Teszt-sFTP-2023"));
+            Assert.True(ftp.ConnectionStatus.succes, ftp.ConnectionStatus.msg);
+            string local = TempDir(), remote = "helpers-" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(Path.Combine(local, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(local, "b.xml"), "b");
+
+            Assert.True(ftp.UploadFile(Path.Combine(local, "a.txt"), remote));
+            Assert.True(ftp.UploadFile(Path.Combine(local, "b.xml"), remote));
+            Assert.Equal(new[] { "a.txt" }, Down(ftp, remote, ".txt"));
+            Assert.Empty(Down(ftp, remote, ".txt"));
+
+            Assert.True(ftp.UploadFile(Path.Combine(local, "a.txt"), remote));
+            Assert.Equal(new[] { "a.txt" }, Down(ftp, remote, ".txt", true));
+            Assert.Empty(Down(ftp, remote, ".txt"));
+            Assert.Equal(new[] { "a.txt" }, Down(ftp, remote + "/Archive", ".txt"));
+            Assert.Equal(new[] { "b.xml" }, Down(ftp, remote, ".xml"));
+        }
+
+        [Fact]
+        public void SftpWithoutHostOrWithAWrongPassword()
+        {
+            var none = Sftp("x", "");
+            Assert.Equal("Az sFTP szerver nincs beállítva!", none.ConnectionStatus.msg);
+            Assert.False(none.UploadFile(Path.Combine(Repo, "README.md"), "x"));
+            Assert.False(none.DownlodFiles("x", TempDir(), ".txt", false));
+            Assert.False(Sftp("rossz jelszó").ConnectionStatus.succes);
+        }
+
+        // ---- ServiceHelper, ServiceHelperPrireDor (stubs/ServiceControl)
+
+        private static string ScDir;
+
+        /// <summary>Puts the service stand-in's executable next to the assemblies as name.exe.</summary>
+        private static void ServiceExe(string name)
+        {
+            string stub = Path.Combine(Repo, "stubs", "ServiceControl");
+            if (ScDir == null)
+            {
+                Environment.SetEnvironmentVariable("SC_SERVICES", ScDir = TempDir());
+                Environment.SetEnvironmentVariable("PATH", stub + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            }
+            File.Copy(Path.Combine(stub, "ServiceExe"), Path.Combine(Bin, name + ".exe"), true);
+        }
+
+        [Fact]
+        public void ServiceHelperInstallsStartsStopsAndRemoves()
+        {
+            const string name = "HelpersTesztSzolg";
+            ServiceExe(name);
+            Assert.Equal("Nincs telepítve!", ServiceHelper.ServiceStatus(name));
+            ServiceHelper.InstallService(name);
+            Assert.Equal("Telepítve, de nem fut!", ServiceHelper.ServiceStatus(name));
+            Assert.Equal("start=auto\n", File.ReadAllText(Path.Combine(ScDir, name, "config")));
+            ServiceHelper.StartService(name);
+            Assert.Equal("Telepítve és fut!", ServiceHelper.ServiceStatus(name));
+            ServiceHelper.StopService(name);
+            Assert.False(ServiceHelper.ServiceIsRunning(name));
+            ServiceHelper.UninstallService(name);
+            Assert.False(ServiceHelper.ServiceIsInstalled(name));
+        }
+
+        [Fact]
+        public void ServiceHelperPrireDorStartInstallsFirst()
+        {
+            const string name = "HelpersTesztPrire";
+            ServiceExe(name);
+            var svc = new ServiceHelperPrireDor(name);
+            Assert.Equal(ServiceHelperPrireDor.ServiceStatus.not_installed, svc.serviceStatus);
+            Assert.True(svc.StartService(), svc.LastErrorMsg);
+            Assert.Equal($"A szolgáltatás [{name}] fut", svc.serviceStatusMessage);
+            Assert.True(svc.StopService());
+            Assert.Equal(ServiceHelperPrireDor.ServiceStatus.not_running, svc.serviceStatus);
+            Assert.True(svc.UninstallService());
+            Assert.Equal(ServiceHelperPrireDor.ServiceStatus.not_installed, svc.serviceStatus);
+
+            var missing = new ServiceHelperPrireDor("HelpersNincsIlyen");
+            Assert.False(missing.StartService());
+            Assert.Contains("HelpersNincsIlyen", missing.LastErrorMsg);
+        }
+    }
+}
