@@ -153,9 +153,9 @@ namespace iText.Kernel.Pdf
             {
                 // A document closed without pages gets one empty page.
                 _doc = new TS.Document();
-                TP.PdfWriter.GetInstance(_doc, _writer.Stream).PageEmpty = false;
+                TP.PdfWriter empty = TP.PdfWriter.GetInstance(_doc, _writer.Stream);
                 _doc.Open();
-                _doc.NewPage();
+                empty.PageEmpty = false;
             }
             else Flush();
             _doc.Close();
