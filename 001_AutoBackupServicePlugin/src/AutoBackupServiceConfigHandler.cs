@@ -11,9 +11,9 @@ namespace AutoBackupServicePlugin
         public static BridaRioServiceCommon.AutoBackupConfig ReadConfig()
         {
             BridaRioServiceCommon.AutoBackupConfig abc = new BridaRioServiceCommon.AutoBackupConfig();
-            if (System.IO.File.Exists(GlobalVars.Paths.GetAssemblyPath() + "\\" + BridaRioServiceCommon.Classes.FileNames.AutoBackupConfigFileName))
+            if (System.IO.File.Exists(BridaRioServiceCommon.Classes.FileNames.AutoBackupConfigFileName))
             {
-                Db.Utils.ConfigFileHandler MyConfig = Db.Utils.ConfigFileHandler.ConfigFromFile(GlobalVars.Paths.GetAssemblyPath() + "\\" + BridaRioServiceCommon.Classes.FileNames.AutoBackupConfigFileName);
+                Db.Utils.ConfigFileHandler MyConfig = Db.Utils.ConfigFileHandler.ConfigFromFile(BridaRioServiceCommon.Classes.FileNames.AutoBackupConfigFileName);
                 MyConfig.DeserializeToObject<BridaRioServiceCommon.AutoBackupConfig>(ref abc);
             }
             return abc;
@@ -24,7 +24,7 @@ namespace AutoBackupServicePlugin
         /// </summary>
         public static void WriteConfig(BridaRioServiceCommon.AutoBackupConfig autoBackupConfig)
         {
-            Db.Utils.ConfigFileHandler MyConfig = Db.Utils.ConfigFileHandler.ConfigFromFile(GlobalVars.Paths.GetAssemblyPath() + "\\" + BridaRioServiceCommon.Classes.FileNames.AutoBackupConfigFileName);
+            Db.Utils.ConfigFileHandler MyConfig = Db.Utils.ConfigFileHandler.ConfigFromFile(BridaRioServiceCommon.Classes.FileNames.AutoBackupConfigFileName);
             MyConfig.SerializeToXml(autoBackupConfig);
         }
     }

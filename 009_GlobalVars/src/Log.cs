@@ -136,6 +136,7 @@ namespace GlobalVars
 
 		public void WriteLogsAndClearBuffer()
 		{
+			L4NWrapper.LogFilePath = _logFilePath;
 			try
 			{
                 // Distinct drops exact duplicate tuples, so the same text with a different order
