@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Reflection;
@@ -6,13 +7,17 @@ using AutoBackupServicePlugin;
 using BridaRioServiceCommon;
 using BridaRioServiceCommon.Classes;
 using BridaRioServiceCommon.Configs;
+using Db.Model.Ceg;
 using Db.Utils;
 using GlobalVars;
 using Helpers;
+using LinqToDB;
+using LinqToDB.Data;
 using Xunit;
 
 namespace Bridario.Tests
 {
+    [Collection(SqlServerFixture.Serial)]
     public class CoreTests
     {
         private static string NewDir()
@@ -243,6 +248,185 @@ namespace Bridario.Tests
             Assert.Matches("<CPUSpeed>[0-9 ]+ Mhz</CPUSpeed>", xml);
             Assert.Matches("<ProcessorType>.+</ProcessorType>", xml);
             Assert.Contains("<Megjegyzes />", xml);
+        }
+    }
+
+    /// <summary>The payroll database objects the core code reads, in their plainest T-SQL form.</summary>
+    public class CoreDbFixture : SqlServerFixture
+    {
+        public const string Kozos = Constants.KozosAdatbazis;
+
+        private static readonly string[] ConfigObjects =
+        {
+            "create table s_beallitasok (BeallitasNev varchar(100), BeallitasErtek varchar(max))",
+            "create table s_configxml (name varchar(100), value nvarchar(max))",
+            "create function dbo.ufn_GetConfig(@name varchar(100)) returns varchar(max) as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end",
+            @"create procedure dbo.scsp_SetConfig @name varchar(100), @value varchar(max) as
+              if exists (select 1 from s_beallitasok where BeallitasNev = @name) update s_beallitasok set BeallitasErtek = @value where BeallitasNev = @name
+              else insert into s_beallitasok (BeallitasNev, BeallitasErtek) values (@name, @value)",
+        };
+
+        public CoreDbFixture()
+        {
+            if (Server == null) return;
+            Execute("master", $"if db_id('{Kozos}') is not null drop database {Kozos}", $"create database {Kozos}");
+            Execute(Kozos, ConfigObjects);
+            Execute(ConfigObjects);
+            Execute("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), Clph varchar(10), CEmAjt varchar(10))",
+                "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', 'A', '2/3')",
+                "create table t_honapok (Honap int, Allapota int)",
+                "create table syn_Kozos_t_cegek (Cegnev varchar(100), Adatbazisnev varchar(100), ElozoEviAdatbazisnev varchar(100))",
+                $"insert into syn_Kozos_t_cegek values ('Teszt Kft.', '{Database}', '{Kozos}')",
+                "create function dbo.ufn_GetActYear() returns int as begin return 2023 end",
+                "create function dbo.ufn_GetActMonth() returns int as begin return 3 end",
+                "create function dbo.ufn_GetActMonthStart() returns datetime as begin return '20230301' end",
+                "create function dbo.ufn_GetActMonthEnd() returns datetime as begin return '20230331' end",
+                "create function dbo.fn_GetConditions() returns table as return (select 'MagnetInterface' as conditiongroupid)");
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            if (Server != null) Execute("master", $"drop database {Kozos}");
+        }
+    }
+
+    [Collection(SqlServerFixture.Serial)]
+    public class CoreDbTests : IClassFixture<CoreDbFixture>
+    {
+        private readonly CoreDbFixture fx;
+
+        public CoreDbTests(CoreDbFixture fx)
+        {
+            this.fx = fx;
+            if (SqlServerFixture.Server != null) fx.Open();
+        }
+
+        private static void Rows<T>(params T[] rows) where T : class
+        {
+            Connection.LinqCon.GetTable<T>().Delete();
+            foreach (T row in rows) Connection.LinqCon.Insert(row);
+        }
+
+        private static SBeallitasok B(string nev, string ertek) => new SBeallitasok { BeallitasNev = nev, BeallitasErtek = ertek };
+
+        // J17: settings kept in the database
+        [SqlFact]
+        public void SettingsAreReadAndWrittenInTheirOwnDatabase()
+        {
+            Singletons.CegCfg.SetString("NAV.XML.08Verzio", "2.0");
+            Singletons.KozosCfg.SetString("beallitasok.ANYKUtvonal", "/opt/abevjava");
+            Assert.Equal("2.0", Singletons.CegCfg.AsString("NAV.XML.08Verzio"));
+            Assert.Equal("/opt/abevjava", Singletons.KozosCfg.AsString("beallitasok.ANYKUtvonal"));
+            Assert.Equal("", Singletons.CegCfg.AsString("beallitasok.ANYKUtvonal"));
+
+            Singletons.CegCfgXml.SetString("Oszlopok", "<a/>");
+            Singletons.CegCfgXml.SetString("Oszlopok", "<b/>");
+            Singletons.KozosCfgXml.SetString("Oszlopok", "<k/>");
+            Assert.Equal("<b/>", Singletons.CegCfgXml.AsString("Oszlopok"));
+            Assert.Equal("<k/>", Singletons.KozosCfgXml.AsString("Oszlopok"));
+            Assert.Equal("nincs", Singletons.KozosCfgXml.AsString("Hianyzo", "nincs"));
+        }
+
+        [SqlFact]
+        public void GetValueDefaultsAndConversions()
+        {
+            var cfg = Singletons.CegCfg;
+            Assert.Equal(7, cfg.AsInt("Hianyzo", 7));
+            Assert.False(cfg.AsBool("Hianyzo"));
+            cfg.SetInt("Int", 42);
+            cfg.SetFloat("Float", 1.5f);
+            cfg.SetBool("Bool", true);
+            Assert.Equal(42, cfg.AsInt("Int"));
+            Assert.Equal("42", cfg.AsString("Int"));
+            Assert.Equal(1.5f, cfg.AsFloat("Float"));
+            Assert.True(cfg.AsBool("Bool", false));
+            cfg.SetBool("Bool", false);
+            Assert.False(cfg.AsBool("Bool", true));
+            cfg.SetString("Szoveg", "abc");
+            Assert.Throws<FormatException>(() => cfg.AsInt("Szoveg"));
+        }
+
+        [SqlFact]
+        public void SingletonsComeFromTheDatabase()
+        {
+            Singletons.ResetVars(out _);
+            Assert.Equal("Teszt Kft.", Singletons.CegNev);
+            Assert.Equal("Teszt", Singletons.CegRovidNev);
+            Assert.Equal(2023, Singletons.ActYear);
+            Assert.Equal(CoreDbFixture.Kozos, Singletons.ElozoEviCegAdatbazisNev);
+            Assert.Equal(1, Singletons.MagnetInterface);
+            Assert.Equal(0, Singletons.SalarifyInterface);
+            Singletons.ResetVars(out _);
+        }
+
+        // J18: DBSupport and SqlHelper
+        [SqlFact]
+        public void DbSupportQueries()
+        {
+            Assert.Equal(3, DBSupport.GetActMonth());
+            Assert.Equal(new DateTime(2023, 3, 1), DBSupport.GetActMonthStart());
+            Assert.Equal(new DateTime(2023, 3, 31), DBSupport.GetActMonthEnd());
+            Assert.Equal("1111 Budapest Fő utca 1. A 2/3", DBSupport.GetAktualisCegCime());
+            Assert.NotEmpty(DBSupport.GetSQLProperty(DBSupport.SQLPropertyType.productversion));
+            Assert.False(DBSupport.MasokIsHasznaljak());
+            var other = new SqlConnectionStringBuilder(SqlServerFixture.ConnectionString(fx.Database)) { WorkstationID = "MASIK-GEP", ApplicationName = "BaBér 2023" };
+            using (var con = new SqlConnection(other.ConnectionString))
+            {
+                con.Open();
+                Assert.True(DBSupport.MasokIsHasznaljak());
+            }
+        }
+
+        [SqlFact]
+        public void PreviousYearDatabaseMustExist()
+        {
+            Assert.Equal(CoreDbFixture.Kozos, DBSupport.GetElozoEviCegAdatbazisNev());
+            Connection.LinqCon.Execute("update syn_Kozos_t_cegek set ElozoEviAdatbazisnev = @n", new DataParameter("n", "sc2022Torolt"));
+            try { Assert.Equal("", DBSupport.GetElozoEviCegAdatbazisNev()); }
+            finally { Connection.LinqCon.Execute("update syn_Kozos_t_cegek set ElozoEviAdatbazisnev = @n", new DataParameter("n", CoreDbFixture.Kozos)); }
+        }
+
+        [SqlFact]
+        public void PaymentDays()
+        {
+            Rows<SBeallitasok>();
+            Assert.Equal(new DateTime(2023, 2, 28), DBSupport.TPfizetesNap(2023, 2));
+            Assert.Equal(new DateTime(0), DBSupport.BerfizetesNap(2023, 2));
+
+            Rows(B("TPfizetesHo", "T"), B("TPfizetesNap", "10"), B("BerfizetesHo", "T"), B("BerfizetesNap", "5"));
+            Assert.Equal(new DateTime(2023, 4, 10), DBSupport.TPfizetesNap(2023, 3));
+            Assert.Equal(new DateTime(2024, 1, 5), DBSupport.BerfizetesNap(2023, 12));
+
+            Rows(B("TPfizetesHo", "A"), B("TPfizetesNap", "31"), B("BerfizetesHo", "A"), B("BerfizetesNap", "x"));
+            Assert.Equal(new DateTime(2023, 2, 28), DBSupport.TPfizetesNap(2023, 2));
+            Assert.Equal(new DateTime(0), DBSupport.BerfizetesNap(2023, 2));
+            Rows(B("TPfizetesHo", "A"), B("TPfizetesNap", "10"), B("BerfizetesHo", "A"), B("BerfizetesNap", "31"));
+            Assert.Equal(new DateTime(2023, 3, 10), DBSupport.TPfizetesNap(2023, 3));
+            Assert.Throws<ArgumentOutOfRangeException>(() => DBSupport.BerfizetesNap(2023, 2));
+        }
+
+        [SqlFact]
+        public void AktualisHonapIsTheFirstOpenMonth()
+        {
+            Rows(new THonapok { Honap = 1, Allapota = 1 }, new THonapok { Honap = 2, Allapota = 3 }, new THonapok { Honap = 3, Allapota = 2 }, new THonapok { Honap = 4, Allapota = 0 });
+            Assert.Equal(3, DBSupport.AktualisHonap());
+            Assert.Equal(2, DBSupport.AktualisHonap(true));
+            Rows(new THonapok { Honap = 12, Allapota = 1 }, new THonapok { Honap = 13, Allapota = 2 });
+            Assert.Equal(12, DBSupport.AktualisHonap());
+            Rows<THonapok>();
+            Assert.Equal(12, DBSupport.AktualisHonap(true));
+        }
+
+        [SqlFact]
+        public void SqlHelperReadsResourcesAndTables()
+        {
+            Rows(new THonapok { Honap = 1, Allapota = 2 }, new THonapok { Honap = 2, Allapota = 0 });
+            DataTable dt = SqlHelper.GetDataTableFromString("select Honap, Allapota from t_honapok order by Honap");
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal(2, Convert.ToInt32(dt.Rows[0]["Allapota"]));
+            Assert.Contains("quartz.", SqlHelper.GetSqlFromResource("Quartz.quartz.config"));
+            Assert.Equal("", SqlHelper.GetSqlFromResource("Quartz.nincs.sql"));
         }
     }
 }

@@ -1,0 +1,67 @@
+using System;
+using System.Data.SqlClient;
+using Db.Utils;
+using LinqToDB.Data;
+using Xunit;
+
+namespace Bridario.Tests
+{
+    /// <summary>
+    /// Shared test fixture: a database of its own on the SQL Server stand-in for one test class
+    /// (IClassFixture&lt;SqlServerFixture&gt;), made at the start and dropped at the end.
+    /// BRIDARIO_TEST_SQL holds the server's connection string (.ci/run sets it, e.g.
+    /// "Data Source=127.0.0.1,14344;User ID=sa;Password=x"); without it [SqlFact] tests are skipped.
+    /// Classes that set the code's process-wide statics (Connection.LinqCon, L4NWrapper.LogFilePath,
+    /// IoHelper.BasePath) join [Collection(SqlServerFixture.Serial)], which runs alone.
+    /// </summary>
+    public class SqlServerFixture : IDisposable
+    {
+        public const string Serial = "Serial";
+        public static readonly string Server = Environment.GetEnvironmentVariable("BRIDARIO_TEST_SQL");
+
+        public readonly string Database = "t" + Guid.NewGuid().ToString("N").Substring(0, 16);
+
+        public SqlServerFixture()
+        {
+            if (Server != null) Execute("master", $"create database {Database}");
+        }
+
+        public static string ConnectionString(string database) =>
+            new SqlConnectionStringBuilder(Server) { InitialCatalog = database, Pooling = false }.ConnectionString;
+
+        /// <summary>Runs each T-SQL batch in the given database.</summary>
+        public static void Execute(string database, params string[] batches)
+        {
+            using (var db = new DataConnection("SqlServer", ConnectionString(database)))
+                foreach (string batch in batches) db.Execute(batch);
+        }
+
+        public void Execute(params string[] batches) => Execute(Database, batches);
+
+        /// <summary>Opens this database as Connection.LinqCon, the connection the code under test uses.</summary>
+        public DataConnection Open()
+        {
+            Connection.LinqCon?.Dispose();
+            return Connection.LinqCon = new DataConnection("SqlServer", ConnectionString(Database));
+        }
+
+        public virtual void Dispose()
+        {
+            Connection.LinqCon?.Dispose();
+            Connection.LinqCon = null;
+            if (Server != null) Execute("master", $"drop database {Database}");
+        }
+    }
+
+    [CollectionDefinition(SqlServerFixture.Serial, DisableParallelization = true)]
+    public class SerialCollection { }
+
+    /// <summary>A fact that needs the SQL Server stand-in: skipped when BRIDARIO_TEST_SQL is not set.</summary>
+    public sealed class SqlFactAttribute : FactAttribute
+    {
+        public SqlFactAttribute()
+        {
+            if (SqlServerFixture.Server == null) Skip = "BRIDARIO_TEST_SQL is not set";
+        }
+    }
+}
