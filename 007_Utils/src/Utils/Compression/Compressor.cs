@@ -229,7 +229,7 @@ namespace Utils.Compression
             var nds = doc.DocumentElement.SelectNodes("/XML");
             string fileArchiveLabel = nds[0]["archiveFile"].InnerText;
             string res = "";
-            using (ZipFile zf = ZipFile.Read(fileArchiveLabel))
+            using (ZipFile zf = ZipFile.Read(fileArchiveLabel, new ReadOptions { Encoding = Encoding.GetEncoding(1250) }))
             {
                 zf.ToList().ForEach(entry => 
                 {
