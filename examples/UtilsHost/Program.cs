@@ -1,7 +1,8 @@
 // Example host: does the payroll program's part of a Utils call, and no more. It writes the
 // parameters XML into Queue_Paramters under a new Id, sets Connection.LinqCon and calls
-// Class.Method(guid), then prints what the function returns.
-//   UtilsHost <connection string> <Namespace.Class.Method> <params.xml>
+// Class.Method(guid), then prints what the function returns. A method that takes two strings
+// (SQLExec.ScriptRunner.SSMSExecSQL) gets the connection string and the file's text instead.
+//   UtilsHost <connection string> <Namespace.Class.Method> <params.xml | script.sql>
 using System;
 using System.IO;
 using System.Reflection;
@@ -24,6 +25,11 @@ namespace UtilsHost
             string typeName = args[1].Substring(0, args[1].LastIndexOf('.'));
             string methodName = args[1].Substring(args[1].LastIndexOf('.') + 1);
             MethodInfo method = typeof(Utils.Utils).Assembly.GetType(typeName, true).GetMethod(methodName);
+            if (method.GetParameters().Length == 2)
+            {
+                Console.WriteLine(method.Invoke(null, new object[] { args[0], File.ReadAllText(args[2]) }));
+                return 0;
+            }
 
             using (Connection.LinqCon = new DataConnection("SqlServer", args[0]))
             {

@@ -54,8 +54,8 @@ namespace Utils.ExcelNyomtato
                     typeof(ExcelHelper.ExcelHelper).FullName);
 
                 // An empty Sum gives no total. Otherwise Sum names a kept column without its tab.
-                // For example, with "A\t","B\t","C\t" and Sum "B", this passes 2 and lastcolumn 2.
-                return string.IsNullOrEmpty(sumar) ?  helper.SaveDataSetAsExcel(res, fileNev, true) : helper.SaveDataSetAsExcel(res, fileNev, true, res.Columns[sumar+"\t"].Ordinal+1, lastcolumn);
+                // For example, with "A\t","B\t","C\t" and Sum "B", this passes 1 and lastcolumn 2.
+                return string.IsNullOrEmpty(sumar) ?  helper.SaveDataSetAsExcel(res, fileNev, true) : helper.SaveDataSetAsExcel(res, fileNev, true, res.Columns[sumar+"\t"].Ordinal, lastcolumn);
             }
             catch (Exception ex)
             {
