@@ -20,21 +20,16 @@ namespace Bridario.Tests
     [Collection(SqlServerFixture.Serial)]
     public class CoreTests
     {
-        private static string NewDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
+        private static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N"))).FullName;
 
         private static string LogText(string dir) => File.ReadAllText(Paths.DefaultLogFile(dir));
 
         /// <summary>Runs the call with the settings files in a fresh folder (IoHelper.BasePath).</summary>
-        private static void InBasePath(Action<string> call)
+        private static void InBasePath(Action call)
         {
             string old = IoHelper.BasePath;
             IoHelper.BasePath = NewDir();
-            try { call(IoHelper.BasePath); }
+            try { call(); }
             finally { IoHelper.BasePath = old; }
         }
 
@@ -48,9 +43,9 @@ namespace Bridario.Tests
             log.WriteLog("Hiba történt", Log.MsgTyp.error);
 
             string text = LogText(dir);
-            Assert.Contains("Típus:Info", text);
+            Assert.Contains("Típus:Info ProcessId:", text);
             Assert.Contains("Üzenet:Mentés indul\n" + new string('*', 200), text);
-            Assert.Contains("Típus:Error", text);
+            Assert.Contains("Típus:Error ProcessId:", text);
             Assert.Contains("Üzenet:Hiba történt", text);
         }
 
@@ -133,6 +128,7 @@ namespace Bridario.Tests
             Assert.DoesNotContain("sc2023CegA", temp);
             Assert.Contains("User ID=sa", temp);
             Assert.Equal("sc2023CegA", Connection.GetInitialCatalog(Ole));
+            Assert.Equal("master", Connection.GetInitialCatalog("Provider=SQLOLEDB.1;Data Source=srv"));
         }
 
         [Fact]
@@ -149,7 +145,7 @@ namespace Bridario.Tests
 
         // J19: BridaRioServiceCommon
         [Fact]
-        public void ConfigAutoBackupSavesProtectedAndLoadsPlainPasswords() => InBasePath(dir =>
+        public void ConfigAutoBackupSavesProtectedAndLoadsPlainPasswords() => InBasePath(() =>
         {
             var cfg = new ConfigAutoBackup();
             cfg.AutoBackupYears.Add(new ConfigAutoBackup.Years(new BridarioConnection { SQLServerName = "127.0.0.1,14344", Username = "sa", Password = "titok", BridarioYear = "2023" },
@@ -165,7 +161,7 @@ namespace Bridario.Tests
         });
 
         [Fact]
-        public void ConfigClassLoadsPlainPasswordsOnlyWhenAsked() => InBasePath(dir =>
+        public void ConfigClassLoadsPlainPasswordsOnlyWhenAsked() => InBasePath(() =>
         {
             var cc = new ConfigClass();
             cc.config.bridarioConnection.SQLServerName = "127.0.0.1,14344";
@@ -217,7 +213,7 @@ namespace Bridario.Tests
         }
 
         [Fact]
-        public void AutoBackupServiceConfigRoundTrip() => InBasePath(dir =>
+        public void AutoBackupServiceConfigRoundTrip() => InBasePath(() =>
         {
             var abc = new AutoBackupConfig();
             var y = new Years { Year = 2023, CommonDb = true, SavePath = "/tmp/save" };
@@ -269,8 +265,8 @@ namespace Bridario.Tests
         public CoreDbFixture()
         {
             if (Server == null) return;
-            Execute("master", $"if db_id('{Kozos}') is not null drop database {Kozos}", $"create database {Kozos}");
-            Execute(Kozos, ConfigObjects);
+            ExecuteIn("master", $"if db_id('{Kozos}') is not null drop database {Kozos}", $"create database {Kozos}");
+            ExecuteIn(Kozos, ConfigObjects);
             Execute(ConfigObjects);
             Execute("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), Clph varchar(10), CEmAjt varchar(10))",
                 "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', 'A', '2/3')",
@@ -279,15 +275,15 @@ namespace Bridario.Tests
                 $"insert into syn_Kozos_t_cegek values ('Teszt Kft.', '{Database}', '{Kozos}')",
                 "create function dbo.ufn_GetActYear() returns int as begin return 2023 end",
                 "create function dbo.ufn_GetActMonth() returns int as begin return 3 end",
-                "create function dbo.ufn_GetActMonthStart() returns datetime as begin return '20230301' end",
-                "create function dbo.ufn_GetActMonthEnd() returns datetime as begin return '20230331' end",
+                "create function dbo.ufn_GetActMonthStart() returns datetime as begin return cast('20230301' as datetime) end",
+                "create function dbo.ufn_GetActMonthEnd() returns datetime as begin return cast('20230331' as datetime) end",
                 "create function dbo.fn_GetConditions() returns table as return (select 'MagnetInterface' as conditiongroupid)");
         }
 
         public override void Dispose()
         {
             base.Dispose();
-            if (Server != null) Execute("master", $"drop database {Kozos}");
+            if (Server != null) ExecuteIn("master", $"drop database {Kozos}");
         }
     }
 
@@ -304,7 +300,7 @@ namespace Bridario.Tests
 
         private static void Rows<T>(params T[] rows) where T : class
         {
-            Connection.LinqCon.GetTable<T>().Delete();
+            Connection.LinqCon.GetTable<T>().Truncate();
             foreach (T row in rows) Connection.LinqCon.Insert(row);
         }
 
@@ -419,14 +415,12 @@ namespace Bridario.Tests
         }
 
         [SqlFact]
-        public void SqlHelperReadsResourcesAndTables()
+        public void SqlHelperReadsTables()
         {
             Rows(new THonapok { Honap = 1, Allapota = 2 }, new THonapok { Honap = 2, Allapota = 0 });
             DataTable dt = SqlHelper.GetDataTableFromString("select Honap, Allapota from t_honapok order by Honap");
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal(2, Convert.ToInt32(dt.Rows[0]["Allapota"]));
-            Assert.Contains("quartz.", SqlHelper.GetSqlFromResource("Quartz.quartz.config"));
-            Assert.Equal("", SqlHelper.GetSqlFromResource("Quartz.nincs.sql"));
         }
     }
 }

@@ -23,20 +23,20 @@ namespace Bridario.Tests
 
         public SqlServerFixture()
         {
-            if (Server != null) Execute("master", $"create database {Database}");
+            if (Server != null) ExecuteIn("master", $"create database {Database}");
         }
 
         public static string ConnectionString(string database) =>
             new SqlConnectionStringBuilder(Server) { InitialCatalog = database, Pooling = false }.ConnectionString;
 
         /// <summary>Runs each T-SQL batch in the given database.</summary>
-        public static void Execute(string database, params string[] batches)
+        public static void ExecuteIn(string database, params string[] batches)
         {
             using (var db = new DataConnection("SqlServer", ConnectionString(database)))
                 foreach (string batch in batches) db.Execute(batch);
         }
 
-        public void Execute(params string[] batches) => Execute(Database, batches);
+        public void Execute(params string[] batches) => ExecuteIn(Database, batches);
 
         /// <summary>Opens this database as Connection.LinqCon, the connection the code under test uses.</summary>
         public DataConnection Open()
@@ -49,7 +49,7 @@ namespace Bridario.Tests
         {
             Connection.LinqCon?.Dispose();
             Connection.LinqCon = null;
-            if (Server != null) Execute("master", $"drop database {Database}");
+            if (Server != null) ExecuteIn("master", $"drop database {Database}");
         }
     }
 

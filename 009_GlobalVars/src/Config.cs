@@ -70,9 +70,9 @@ namespace GlobalVars
 
 		public void SetBool(string _name,bool _value)
 		{
-			// The stored text is how the provider writes a bool parameter, so it must still read
-			// back through AsBool.
-			SetValue<bool>(_name,_value == true ? true : false);
+			// Stored as the text "True" or "False", which AsBool reads back (a bool parameter would
+			// be stored as "1" or "0").
+			SetValue<string>(_name, _value.ToString());
 		}
 	}
 	
