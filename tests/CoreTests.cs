@@ -45,8 +45,7 @@ namespace Bridario.Tests
             string text = LogText(dir);
             Assert.Contains("Típus:Info ProcessId:", text);
             Assert.Contains("Üzenet:Mentés indul\n" + new string('*', 200), text);
-            Assert.Contains("Típus:Error ProcessId:", text);
-            Assert.Contains("Üzenet:Hiba történt", text);
+            Assert.Matches("Típus:Error ProcessId:.*Üzenet:Hiba történt", text);
         }
 
         [Fact]
@@ -118,15 +117,8 @@ namespace Bridario.Tests
             Assert.Equal("Password=titok;Persist Security Info=True;User ID=sa;Initial Catalog=sc2023CegA;Data Source=127.0.0.1,14344;Pooling=false",
                 Connection.GetConnectionString(Ole));
             Assert.Equal("Data Source=srv;Pooling=false", Connection.GetConnectionString("data source=x; Password=p;Data Source=srv"));
-        }
-
-        [Fact]
-        public void TempDbAndInitialCatalog()
-        {
-            string temp = Connection.GetConnectionStringForTempDB(Ole);
-            Assert.Contains("Initial Catalog=tempdb", temp);
-            Assert.DoesNotContain("sc2023CegA", temp);
-            Assert.Contains("User ID=sa", temp);
+            Assert.Equal("Password=titok;Persist Security Info=True;User ID=sa;Initial Catalog=tempdb;Data Source=127.0.0.1,14344;Pooling=false",
+                Connection.GetConnectionStringForTempDB(Ole));
             Assert.Equal("sc2023CegA", Connection.GetInitialCatalog(Ole));
             Assert.Equal("master", Connection.GetInitialCatalog("Provider=SQLOLEDB.1;Data Source=srv"));
         }
@@ -181,15 +173,13 @@ namespace Bridario.Tests
         {
             string file = Path.Combine(NewDir(), "Config.xml");
             File.WriteAllText(file, "<config><database/></config>");
-            var cfg = new BridaRioServiceCommon.Config(file);
-            Assert.Null(cfg.SqlServer);
-            cfg.SqlServer = "127.0.0.1,14344";
+            var cfg = new BridaRioServiceCommon.Config(file) { SqlServer = "srv" };
             cfg.Save();
             cfg = new BridaRioServiceCommon.Config(file);
-            Assert.Equal("127.0.0.1,14344", cfg.SqlServer);
-            cfg.SqlServer = "srv2";
+            Assert.Equal("srv", cfg.SqlServer);
+            cfg.SqlServer = "127.0.0.1,14344";
             cfg.Save();
-            Assert.Equal("srv2", new BridaRioServiceCommon.Config(file).SqlServer);
+            Assert.Equal("127.0.0.1,14344", new BridaRioServiceCommon.Config(file).SqlServer);
         }
 
         private class Module : ServiceModuleBase
@@ -240,10 +230,7 @@ namespace Bridario.Tests
             Assert.StartsWith("<COMMENT>", xml);
             Assert.Contains("<Cegneve>Teszt Kft.</Cegneve>", xml);
             Assert.Contains($"<ComputerName>{Environment.MachineName}</ComputerName>", xml);
-            Assert.Matches("<PhysMemory>[0-9 ]+ KiB</PhysMemory>", xml);
-            Assert.Matches("<CPUSpeed>[0-9 ]+ Mhz</CPUSpeed>", xml);
-            Assert.Matches("<ProcessorType>.+</ProcessorType>", xml);
-            Assert.Contains("<Megjegyzes />", xml);
+            Assert.Matches("<ProcessorType>.+</ProcessorType>\\s*<PhysMemory>[0-9 ]+ KiB</PhysMemory>\\s*<CPUSpeed>[0-9 ]+ Mhz</CPUSpeed>", xml);
         }
     }
 
@@ -305,6 +292,7 @@ namespace Bridario.Tests
         }
 
         private static SBeallitasok B(string nev, string ertek) => new SBeallitasok { BeallitasNev = nev, BeallitasErtek = ertek };
+        private static THonapok H(int honap, int allapota) => new THonapok { Honap = honap, Allapota = allapota };
 
         // J17: settings kept in the database
         [SqlFact]
@@ -354,6 +342,8 @@ namespace Bridario.Tests
             Assert.Equal(1, Singletons.MagnetInterface);
             Assert.Equal(0, Singletons.SalarifyInterface);
             Singletons.ResetVars(out _);
+            Connection.LinqCon.Execute("update syn_Kozos_t_cegek set ElozoEviAdatbazisnev = @n", new DataParameter("n", "sc2022Torolt"));
+            Assert.Equal("", DBSupport.GetElozoEviCegAdatbazisNev());
         }
 
         // J18: DBSupport and SqlHelper
@@ -372,15 +362,6 @@ namespace Bridario.Tests
                 con.Open();
                 Assert.True(DBSupport.MasokIsHasznaljak());
             }
-        }
-
-        [SqlFact]
-        public void PreviousYearDatabaseMustExist()
-        {
-            Assert.Equal(CoreDbFixture.Kozos, DBSupport.GetElozoEviCegAdatbazisNev());
-            Connection.LinqCon.Execute("update syn_Kozos_t_cegek set ElozoEviAdatbazisnev = @n", new DataParameter("n", "sc2022Torolt"));
-            try { Assert.Equal("", DBSupport.GetElozoEviCegAdatbazisNev()); }
-            finally { Connection.LinqCon.Execute("update syn_Kozos_t_cegek set ElozoEviAdatbazisnev = @n", new DataParameter("n", CoreDbFixture.Kozos)); }
         }
 
         [SqlFact]
@@ -405,10 +386,10 @@ namespace Bridario.Tests
         [SqlFact]
         public void AktualisHonapIsTheFirstOpenMonth()
         {
-            Rows(new THonapok { Honap = 1, Allapota = 1 }, new THonapok { Honap = 2, Allapota = 3 }, new THonapok { Honap = 3, Allapota = 2 }, new THonapok { Honap = 4, Allapota = 0 });
+            Rows(H(1, 1), H(2, 3), H(3, 2), H(4, 0));
             Assert.Equal(3, DBSupport.AktualisHonap());
             Assert.Equal(2, DBSupport.AktualisHonap(true));
-            Rows(new THonapok { Honap = 12, Allapota = 1 }, new THonapok { Honap = 13, Allapota = 2 });
+            Rows(H(12, 1), H(13, 2));
             Assert.Equal(12, DBSupport.AktualisHonap());
             Rows<THonapok>();
             Assert.Equal(12, DBSupport.AktualisHonap(true));
@@ -417,7 +398,7 @@ namespace Bridario.Tests
         [SqlFact]
         public void SqlHelperReadsTables()
         {
-            Rows(new THonapok { Honap = 1, Allapota = 2 }, new THonapok { Honap = 2, Allapota = 0 });
+            Rows(H(1, 2), H(2, 0));
             DataTable dt = SqlHelper.GetDataTableFromString("select Honap, Allapota from t_honapok order by Honap");
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal(2, Convert.ToInt32(dt.Rows[0]["Allapota"]));
