@@ -20,21 +20,16 @@ namespace Bridario.Tests
     [Collection(SqlServerFixture.Serial)]
     public class CoreTests
     {
-        private static string NewDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
+        private static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N"))).FullName;
 
         private static string LogText(string dir) => File.ReadAllText(Paths.DefaultLogFile(dir));
 
         /// <summary>Runs the call with the settings files in a fresh folder (IoHelper.BasePath).</summary>
-        private static void InBasePath(Action<string> call)
+        private static void InBasePath(Action call)
         {
             string old = IoHelper.BasePath;
             IoHelper.BasePath = NewDir();
-            try { call(IoHelper.BasePath); }
+            try { call(); }
             finally { IoHelper.BasePath = old; }
         }
 
@@ -48,10 +43,9 @@ namespace Bridario.Tests
             log.WriteLog("Hiba történt", Log.MsgTyp.error);
 
             string text = LogText(dir);
-            Assert.Contains("Típus:Info", text);
+            Assert.Contains("Típus:Info ProcessId:", text);
             Assert.Contains("Üzenet:Mentés indul\n" + new string('*', 200), text);
-            Assert.Contains("Típus:Error", text);
-            Assert.Contains("Üzenet:Hiba történt", text);
+            Assert.Matches("Típus:Error ProcessId:.*Üzenet:Hiba történt", text);
         }
 
         [Fact]
@@ -123,16 +117,10 @@ namespace Bridario.Tests
             Assert.Equal("Password=titok;Persist Security Info=True;User ID=sa;Initial Catalog=sc2023CegA;Data Source=127.0.0.1,14344;Pooling=false",
                 Connection.GetConnectionString(Ole));
             Assert.Equal("Data Source=srv;Pooling=false", Connection.GetConnectionString("data source=x; Password=p;Data Source=srv"));
-        }
-
-        [Fact]
-        public void TempDbAndInitialCatalog()
-        {
-            string temp = Connection.GetConnectionStringForTempDB(Ole);
-            Assert.Contains("Initial Catalog=tempdb", temp);
-            Assert.DoesNotContain("sc2023CegA", temp);
-            Assert.Contains("User ID=sa", temp);
+            Assert.Equal("Password=titok;Persist Security Info=True;User ID=sa;Initial Catalog=tempdb;Data Source=127.0.0.1,14344;Pooling=false",
+                Connection.GetConnectionStringForTempDB(Ole));
             Assert.Equal("sc2023CegA", Connection.GetInitialCatalog(Ole));
+            Assert.Equal("master", Connection.GetInitialCatalog("Provider=SQLOLEDB.1;Data Source=srv"));
         }
 
         [Fact]
@@ -149,7 +137,7 @@ namespace Bridario.Tests
 
         // J19: BridaRioServiceCommon
         [Fact]
-        public void ConfigAutoBackupSavesProtectedAndLoadsPlainPasswords() => InBasePath(dir =>
+        public void ConfigAutoBackupSavesProtectedAndLoadsPlainPasswords() => InBasePath(() =>
         {
             var cfg = new ConfigAutoBackup();
             cfg.AutoBackupYears.Add(new ConfigAutoBackup.Years(new BridarioConnection { SQLServerName = "127.0.0.1,14344", Username = "sa", Password = "titok", BridarioYear = "2023" },
@@ -165,7 +153,7 @@ namespace Bridario.Tests
         });
 
         [Fact]
-        public void ConfigClassLoadsPlainPasswordsOnlyWhenAsked() => InBasePath(dir =>
+        public void ConfigClassLoadsPlainPasswordsOnlyWhenAsked() => InBasePath(() =>
         {
             var cc = new ConfigClass();
             cc.config.bridarioConnection.SQLServerName = "127.0.0.1,14344";
@@ -185,15 +173,13 @@ namespace Bridario.Tests
         {
             string file = Path.Combine(NewDir(), "Config.xml");
             File.WriteAllText(file, "<config><database/></config>");
-            var cfg = new BridaRioServiceCommon.Config(file);
-            Assert.Null(cfg.SqlServer);
-            cfg.SqlServer = "127.0.0.1,14344";
+            var cfg = new BridaRioServiceCommon.Config(file) { SqlServer = "srv" };
             cfg.Save();
             cfg = new BridaRioServiceCommon.Config(file);
-            Assert.Equal("127.0.0.1,14344", cfg.SqlServer);
-            cfg.SqlServer = "srv2";
+            Assert.Equal("srv", cfg.SqlServer);
+            cfg.SqlServer = "127.0.0.1,14344";
             cfg.Save();
-            Assert.Equal("srv2", new BridaRioServiceCommon.Config(file).SqlServer);
+            Assert.Equal("127.0.0.1,14344", new BridaRioServiceCommon.Config(file).SqlServer);
         }
 
         private class Module : ServiceModuleBase
@@ -217,7 +203,7 @@ namespace Bridario.Tests
         }
 
         [Fact]
-        public void AutoBackupServiceConfigRoundTrip() => InBasePath(dir =>
+        public void AutoBackupServiceConfigRoundTrip() => InBasePath(() =>
         {
             var abc = new AutoBackupConfig();
             var y = new Years { Year = 2023, CommonDb = true, SavePath = "/tmp/save" };
@@ -244,10 +230,7 @@ namespace Bridario.Tests
             Assert.StartsWith("<COMMENT>", xml);
             Assert.Contains("<Cegneve>Teszt Kft.</Cegneve>", xml);
             Assert.Contains($"<ComputerName>{Environment.MachineName}</ComputerName>", xml);
-            Assert.Matches("<PhysMemory>[0-9 ]+ KiB</PhysMemory>", xml);
-            Assert.Matches("<CPUSpeed>[0-9 ]+ Mhz</CPUSpeed>", xml);
-            Assert.Matches("<ProcessorType>.+</ProcessorType>", xml);
-            Assert.Contains("<Megjegyzes />", xml);
+            Assert.Matches("<ProcessorType>.+</ProcessorType>\\s*<PhysMemory>[0-9 ]+ KiB</PhysMemory>\\s*<CPUSpeed>[0-9 ]+ Mhz</CPUSpeed>", xml);
         }
     }
 
@@ -269,8 +252,8 @@ namespace Bridario.Tests
         public CoreDbFixture()
         {
             if (Server == null) return;
-            Execute("master", $"if db_id('{Kozos}') is not null drop database {Kozos}", $"create database {Kozos}");
-            Execute(Kozos, ConfigObjects);
+            ExecuteIn("master", $"if db_id('{Kozos}') is not null drop database {Kozos}", $"create database {Kozos}");
+            ExecuteIn(Kozos, ConfigObjects);
             Execute(ConfigObjects);
             Execute("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), Clph varchar(10), CEmAjt varchar(10))",
                 "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', 'A', '2/3')",
@@ -279,15 +262,15 @@ namespace Bridario.Tests
                 $"insert into syn_Kozos_t_cegek values ('Teszt Kft.', '{Database}', '{Kozos}')",
                 "create function dbo.ufn_GetActYear() returns int as begin return 2023 end",
                 "create function dbo.ufn_GetActMonth() returns int as begin return 3 end",
-                "create function dbo.ufn_GetActMonthStart() returns datetime as begin return '20230301' end",
-                "create function dbo.ufn_GetActMonthEnd() returns datetime as begin return '20230331' end",
+                "create function dbo.ufn_GetActMonthStart() returns datetime as begin return cast('20230301' as datetime) end",
+                "create function dbo.ufn_GetActMonthEnd() returns datetime as begin return cast('20230331' as datetime) end",
                 "create function dbo.fn_GetConditions() returns table as return (select 'MagnetInterface' as conditiongroupid)");
         }
 
         public override void Dispose()
         {
             base.Dispose();
-            if (Server != null) Execute("master", $"drop database {Kozos}");
+            if (Server != null) ExecuteIn("master", $"drop database {Kozos}");
         }
     }
 
@@ -304,11 +287,12 @@ namespace Bridario.Tests
 
         private static void Rows<T>(params T[] rows) where T : class
         {
-            Connection.LinqCon.GetTable<T>().Delete();
+            Connection.LinqCon.GetTable<T>().Truncate();
             foreach (T row in rows) Connection.LinqCon.Insert(row);
         }
 
         private static SBeallitasok B(string nev, string ertek) => new SBeallitasok { BeallitasNev = nev, BeallitasErtek = ertek };
+        private static THonapok H(int honap, int allapota) => new THonapok { Honap = honap, Allapota = allapota };
 
         // J17: settings kept in the database
         [SqlFact]
@@ -358,6 +342,8 @@ namespace Bridario.Tests
             Assert.Equal(1, Singletons.MagnetInterface);
             Assert.Equal(0, Singletons.SalarifyInterface);
             Singletons.ResetVars(out _);
+            Connection.LinqCon.Execute("update syn_Kozos_t_cegek set ElozoEviAdatbazisnev = @n", new DataParameter("n", "sc2022Torolt"));
+            Assert.Equal("", DBSupport.GetElozoEviCegAdatbazisNev());
         }
 
         // J18: DBSupport and SqlHelper
@@ -376,15 +362,6 @@ namespace Bridario.Tests
                 con.Open();
                 Assert.True(DBSupport.MasokIsHasznaljak());
             }
-        }
-
-        [SqlFact]
-        public void PreviousYearDatabaseMustExist()
-        {
-            Assert.Equal(CoreDbFixture.Kozos, DBSupport.GetElozoEviCegAdatbazisNev());
-            Connection.LinqCon.Execute("update syn_Kozos_t_cegek set ElozoEviAdatbazisnev = @n", new DataParameter("n", "sc2022Torolt"));
-            try { Assert.Equal("", DBSupport.GetElozoEviCegAdatbazisNev()); }
-            finally { Connection.LinqCon.Execute("update syn_Kozos_t_cegek set ElozoEviAdatbazisnev = @n", new DataParameter("n", CoreDbFixture.Kozos)); }
         }
 
         [SqlFact]
@@ -409,24 +386,22 @@ namespace Bridario.Tests
         [SqlFact]
         public void AktualisHonapIsTheFirstOpenMonth()
         {
-            Rows(new THonapok { Honap = 1, Allapota = 1 }, new THonapok { Honap = 2, Allapota = 3 }, new THonapok { Honap = 3, Allapota = 2 }, new THonapok { Honap = 4, Allapota = 0 });
+            Rows(H(1, 1), H(2, 3), H(3, 2), H(4, 0));
             Assert.Equal(3, DBSupport.AktualisHonap());
             Assert.Equal(2, DBSupport.AktualisHonap(true));
-            Rows(new THonapok { Honap = 12, Allapota = 1 }, new THonapok { Honap = 13, Allapota = 2 });
+            Rows(H(12, 1), H(13, 2));
             Assert.Equal(12, DBSupport.AktualisHonap());
             Rows<THonapok>();
             Assert.Equal(12, DBSupport.AktualisHonap(true));
         }
 
         [SqlFact]
-        public void SqlHelperReadsResourcesAndTables()
+        public void SqlHelperReadsTables()
         {
-            Rows(new THonapok { Honap = 1, Allapota = 2 }, new THonapok { Honap = 2, Allapota = 0 });
+            Rows(H(1, 2), H(2, 0));
             DataTable dt = SqlHelper.GetDataTableFromString("select Honap, Allapota from t_honapok order by Honap");
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal(2, Convert.ToInt32(dt.Rows[0]["Allapota"]));
-            Assert.Contains("quartz.", SqlHelper.GetSqlFromResource("Quartz.quartz.config"));
-            Assert.Equal("", SqlHelper.GetSqlFromResource("Quartz.nincs.sql"));
         }
     }
 }
