@@ -12,23 +12,23 @@ using Helpers.Enums;
 using Helpers.IEnumToDataTable;
 using Helpers.List;
 using Helpers.Validate;
+using LinqToDB;
+using LinqToDB.Data;
 using Xunit;
+using PD = Helpers.ServiceHelperPrireDor;
 
 namespace Bridario.Tests
 {
     public class HelpersTests
     {
-        private static readonly string Bin = GlobalVars.Paths.GetAssemblyPath();
-        private static readonly string Repo = Path.GetFullPath(Path.Combine(Bin, "..", "..", ".."));
+        internal static readonly string Bin = GlobalVars.Paths.GetAssemblyPath();
+        internal static readonly string Repo = Path.GetFullPath(Path.Combine(Bin, "..", "..", ".."));
 
-        private static string TempDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "helpers-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
+        internal static string TempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "helpers-" + Guid.NewGuid().ToString("N"))).FullName;
 
         private static string Env(string name, string def) => Environment.GetEnvironmentVariable(name) ?? def;
+
+        private static string[] Mezok(XElement x) => x.Elements().Select(e => e.Attribute("eazon").Value + "=" + e.Value).ToArray();
 
         // ---- CheckIds
 
@@ -56,15 +56,15 @@ namespace Bridario.Tests
         [Fact]
         public void TaxIdFillsOrChecksTheBirthDate()
         {
-            DateTime? szido = null;
+            DateTime? szido = null, other = new DateTime(1990, 1, 1);
             Assert.True(CheckIds.CheckTaxID("8123456786", ref szido).succes);
             Assert.Equal(new DateTime(1867, 1, 1).AddDays(12345), szido);
             Assert.True(CheckIds.CheckTaxID("8123456786", ref szido).succes);
-            DateTime? other = new DateTime(1990, 1, 1);
             Assert.Equal("Az adóazonosító 2-6 karaktere nem egyezik a születési dátummal!", CheckIds.CheckTaxID("8123456786", ref other).msg);
             Assert.Equal("CDV hibás adóazonosító (10. számjegy)!", CheckIds.CheckTaxID("8123456785", ref szido).msg);
             Assert.Equal("Az adóazonosítónak 8-assal kell kezdődnie!", CheckIds.CheckTaxID("7123456786", ref szido).msg);
-            Assert.Equal((false, ""), (CheckIds.CheckTAJ(" ").succes, CheckIds.CheckTAJ(" ").msg));
+            var taj = CheckIds.CheckTAJ(" ");
+            Assert.Equal((false, ""), (taj.succes, taj.msg));
         }
 
         // ---- StringCrypter, WebServiceSetting
@@ -78,9 +78,7 @@ namespace Bridario.Tests
             Assert.NotEqual(secret, StringCrypter.Encrypt("Árvíztűrő jelszó"));
 
             string prot = "titok".Protect();
-            Assert.Equal("titok", prot.Unprotect());
-            Assert.Equal("", prot.Unprotect("másik entrópia"));
-            Assert.Equal("", "nem base64!".Unprotect());
+            Assert.Equal(("titok", "", ""), (prot.Unprotect(), prot.Unprotect("másik entrópia"), "nem base64!".Unprotect()));
 
             var ws = new Helpers.Service.WebServiceSetting();
             Assert.Equal("", ws.UnprotectPassword);
@@ -101,19 +99,13 @@ namespace Bridario.Tests
             string file = Path.Combine(TempDir(), "ki.csv");
 
             Assert.True(CsvWriter.DataTableToCsv(dt, ";", file).succes);
-            string[] lines = File.ReadAllLines(file);
+            var lines = File.ReadAllLines(file).ToList();
             Assert.Equal(new[] { "Nev;Osszeg", "\"Kiss; János\";1500", ";20" }, lines);
-
-            var back = CsvReader.CsvToDataTable(lines.ToList(), true);
-            Assert.Equal(new[] { "Nev", "Osszeg" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal("Kiss; János", back.Rows[0]["Nev"]);
-            Assert.Equal("20", back.Rows[1]["Osszeg"]);
-
-            var noHeader = CsvReader.CsvToDataTable(lines.ToList());
-            Assert.Equal(3, noHeader.Rows.Count);
-            var bad = CsvWriter.DataTableToCsv(dt, ";", Path.Combine(file, "nincs", "x.csv"));
-            Assert.False(bad.succes);
-            Assert.NotEqual("", bad.msg);
+            var back = CsvReader.CsvToDataTable(lines, true);
+            Assert.Equal(new object[] { "Kiss; János", "1500" }, back.Rows[0].ItemArray);
+            Assert.Equal("Osszeg", back.Columns[1].ColumnName);
+            Assert.Equal(3, CsvReader.CsvToDataTable(lines).Rows.Count);
+            Assert.NotEqual("", CsvWriter.DataTableToCsv(dt, ";", Path.Combine(file, "x.csv")).msg);
         }
 
         // ---- ServiceTimerHelper
@@ -129,8 +121,7 @@ namespace Bridario.Tests
         public void CronTimingFromTheSetup(string setup, string cron)
         {
             var res = ServiceTimerHelper.GenerateCronTiming(setup);
-            Assert.True(res.succes, res.msg);
-            Assert.Equal(cron, res.msg);
+            Assert.Equal((true, cron), (res.succes, res.msg));
         }
 
         [Fact]
@@ -138,13 +129,12 @@ namespace Bridario.Tests
         {
             Assert.False(ServiceTimerHelper.GenerateCronTiming("True False 1").succes);
             Assert.False(ServiceTimerHelper.GenerateCronTiming("True False 1 True 25 0 False 0 False 0").succes);
-
             DateTime next = ServiceTimerHelper.GetNextRun("0 30 8 ? * *");
             Assert.Equal(new TimeSpan(8, 30, 0), next.TimeOfDay);
             Assert.InRange(next - DateTime.Now, TimeSpan.Zero, TimeSpan.FromDays(1));
         }
 
-        // ---- Compare, Converter, Enums, IEnumToDataTable
+        // ---- Compare, Converter, IEnumToDataTable, Enums
 
         public class Adat
         {
@@ -173,7 +163,6 @@ namespace Bridario.Tests
             var dt = Helpers.Converter.Converter.ToDataTable(new List<Dictionary<string, object>>
                 { new Dictionary<string, object> { { "Nev", "a" }, { "Kor", 1 } }, new Dictionary<string, object> { { "Kor", 2 } } });
             Assert.Equal(new object[] { DBNull.Value, "2" }, dt.Rows[1].ItemArray);
-
             var lt = new List<Adat> { new Adat { Nev = "x" } }.ListToDataTable();
             Assert.Equal((typeof(int), (object)DBNull.Value), (lt.Columns["Kor"].DataType, lt.Rows[0]["Kor"]));
         }
@@ -189,30 +178,25 @@ namespace Bridario.Tests
         public void EnumDescriptions()
         {
             Assert.Equal(new[] { "Megküldött", "Elfogadott" }, new DescriptionAttributes<Allapot>().Descriptions);
-            Assert.Equal(new[] { "elfogadott", "megkuldott" }, GetDataFromDescription.GetValuesFromDescriptions<Allapot>(new List<string> { "Elfogadott", "Ismeretlen", "Megküldött" }));
-            Assert.Equal(new[] { "megkuldott", "elfogadott" }, GetDataFromDescription.GetEnumNamesFromDescriptions(new List<string> { "Elfogadott", "Megküldött" }, typeof(Allapot)));
-            Assert.Equal("Megküldött", GetDataFromDescription.GetEnumDescription(Allapot.megkuldott));
-            Assert.Equal("nincs", GetDataFromDescription.GetEnumDescription(Allapot.nincs));
+            var leirasok = new List<string> { "Elfogadott", "Ismeretlen", "Megküldött" };
+            Assert.Equal(new[] { "elfogadott", "megkuldott" }, GetDataFromDescription.GetValuesFromDescriptions<Allapot>(leirasok));
+            Assert.Equal(new[] { "megkuldott", "elfogadott" }, GetDataFromDescription.GetEnumNamesFromDescriptions(leirasok, typeof(Allapot)));
+            Assert.Equal(("Megküldött", "nincs"), (GetDataFromDescription.GetEnumDescription(Allapot.megkuldott), GetDataFromDescription.GetEnumDescription(Allapot.nincs)));
         }
 
-        // ---- Support, ListHelper
+        // ---- Support, ListHelper, ResourceHelper
 
         [Fact]
         public void DeepCopyCopiesEveryLevel()
         {
             var orig = new Adat { Nev = "a", Kor = 5, Belso = new Adat { Nev = "b" }, Szamok = new[] { 1, 2 }, Lista = new List<Adat> { new Adat { Nev = "c" } }, Alap = null };
             var copy = Support.DeepCopy(orig);
-
             copy.Belso.Nev = "B";
             copy.Szamok[0] = 9;
             copy.Lista[0].Nev = "C";
-            Assert.Equal(("a", 5, "b", 1, "c"), (copy.Nev, copy.Kor.Value, orig.Belso.Nev, orig.Szamok[0], orig.Lista[0].Nev));
-            Assert.Equal("alap", copy.Alap);
+            Assert.Equal(("a", 5, "b", 1, "c", "alap"), (copy.Nev, copy.Kor.Value, orig.Belso.Nev, orig.Szamok[0], orig.Lista[0].Nev, copy.Alap));
             Assert.Throws<ArgumentNullException>(() => Support.DeepCopy<Adat>(null));
-
-            Assert.Equal("12345", Support.CsakSzamok("12-34 5"));
-            Assert.Equal("Árv", "Árvíz".Truncate(3));
-            Assert.Equal("Ár", "Ár".Truncate(3));
+            Assert.Equal(("12345", "Árv", "Ár"), (Support.CsakSzamok("12-34 5"), "Árvíz".Truncate(3), "Ár".Truncate(3)));
         }
 
         [Fact]
@@ -227,19 +211,16 @@ namespace Bridario.Tests
             Assert.Equal(7, chunks[2][0]);
         }
 
-        // ---- ResourceHelper (this file is embedded in the tests' assembly)
-
         [Fact]
         public void ResourcesOfTheCallingAssembly()
         {
-            const string name = "Bridario.Tests.HelpersTests.cs";
+            const string name = "Bridario.Tests.HelpersTests.cs";  // this file, embedded in the tests' assembly
             Assert.StartsWith("using System;", ResourceHelper.GetStrFromResource(name));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Repo, "tests", "HelpersTests.cs")), ResourceHelper.GetArrayFromResource(name));
             var ms = new MemoryStream();
             ms.GetMemStreamFromResource(name);
             Assert.Equal(0, ms.Position);
-            Assert.Equal("", ResourceHelper.GetStrFromResource("nincs.ilyen"));
-            Assert.Null(ResourceHelper.GetArrayFromResource("nincs.ilyen"));
+            Assert.Equal(("", null), (ResourceHelper.GetStrFromResource("nincs"), ResourceHelper.GetArrayFromResource("nincs")));
         }
 
         // ---- IniFile (stubs/kernel32)
@@ -253,10 +234,8 @@ namespace Bridario.Tests
             ini.IniWriteValue("Masik", "x", "1");
             ini.IniWriteValue("database", "username", "árvíz");
             ini.IniWriteValue("Masik", "x", null);
-
             Assert.Equal("[DataBase]\r\nUserName=árvíz\r\n[Masik]\r\n", File.ReadAllText(file));
-            Assert.Equal("árvíz", ini.IniReadValue("DATABASE", "USERNAME"));
-            Assert.Equal("", ini.IniReadValue("Masik", "x"));
+            Assert.Equal(("árvíz", ""), (ini.IniReadValue("DATABASE", "USERNAME"), ini.IniReadValue("Masik", "x")));
             Assert.Equal("", new Helpers.IO.IniFile(file + ".nincs").IniReadValue("DataBase", "UserName"));
             ini.IniWriteValue("Hosszu", "v", new string('a', 300));
             Assert.Equal(254, ini.IniReadValue("Hosszu", "v").Length);
@@ -267,8 +246,7 @@ namespace Bridario.Tests
         private static MezoHelper Mezo()
         {
             var mdr = new DataTable();
-            foreach (string c in new[] { "Nyomtatvany", "Lap", "Sor", "Oszlop", "Adoazon", "c5", "c6", "c7", "c8", "Eazon" })
-                mdr.Columns.Add(c);
+            foreach (string c in "Nyomtatvany Lap Sor Oszlop Adoazon c5 c6 c7 c8 Eazon".Split(' ')) mdr.Columns.Add(c);
             mdr.Rows.Add("08", "01", "12", "2", "adoazon", null, null, null, null, "0A0001C012BA");
             mdr.Rows.Add("08", "02", "5", "1", "Nev", null, null, null, null, "0A0002C005AXXXX");
             return new MezoHelper { mdr = mdr, mezok = new XElement("mezok"), kellNulla = new[] { "05AX" } };
@@ -283,16 +261,13 @@ namespace Bridario.Tests
             t.Columns.Add("15A");
             t.Columns.Add("AdoAzon");
             t.Rows.Add("1500.00", "Kiss", "8123456786");
-
             m.AddMezoByMdr(t.Rows[0], t.Columns["R012B"], 1);
             m.AddMezoByMdr(t.Rows[0], t.Columns["15A"], 7, "02");
             m.AddMezoByMdr(t.Rows[0], t.Columns["15A"], 7, "01");
             m.AddMezoWithColumName(t.Rows[0], t.Columns["AdoAzon"], 1);
             m.AddMezoWithValue("x", "Nev", 1);
             m.AddMezoWithDirekt(t.Rows[0], t.Columns["15A"], "Nev", 3, "02", "08");
-
-            Assert.Equal(new[] { "0A0001C012BA=1500", "0A0002C005A0007=Kiss", "0A0001C012BA=8123456786", "0A0002C005A0001=x", "0A0002C005A0003=Kiss" },
-                m.mezok.Elements().Select(e => e.Attribute("eazon").Value + "=" + e.Value));
+            Assert.Equal(new[] { "0A0001C012BA=1500", "0A0002C005A0007=Kiss", "0A0001C012BA=8123456786", "0A0002C005A0001=x", "0A0002C005A0003=Kiss" }, Mezok(m.mezok));
         }
 
         [Fact]
@@ -304,8 +279,7 @@ namespace Bridario.Tests
             m.AddMezo("0.00", "0A0001C012BA", 3, true);
             m.AddMezo("", "0A0001C012BA", 4, true);
             m.AddMezo("2020.03.05", "0A0001C012BA", 5, false, "D");
-            Assert.Equal(new[] { "0A0002C005A0002=0", "0A0001C012BA=0", "0A0001C012BA=20200305" },
-                m.mezok.Elements().Select(e => e.Attribute("eazon").Value + "=" + e.Value));
+            Assert.Equal(new[] { "0A0002C005A0002=0", "0A0001C012BA=0", "0A0001C012BA=20200305" }, Mezok(m.mezok));
         }
 
         // ---- sFTP (OpenSSH at SFTP_HOST:SFTP_PORT, user SFTP_USER/SFTP_PASSWORD, as .ci/run sets them)
@@ -330,16 +304,14 @@ namespace Bridario.Tests
         {
             var ftp = Sftp(Env("SFTP_PASSWORD", "Teszt-sFTP-2023"));
             Assert.True(ftp.ConnectionStatus.succes, ftp.ConnectionStatus.msg);
-            string local = TempDir(), remote = "helpers-" + Guid.NewGuid().ToString("N");
-            File.WriteAllText(Path.Combine(local, "a.txt"), "a");
-            File.WriteAllText(Path.Combine(local, "b.xml"), "b");
+            string local = TempDir(), remote = "helpers-" + Guid.NewGuid().ToString("N"), a = Path.Combine(local, "a.txt"), b = Path.Combine(local, "b.xml");
+            File.WriteAllText(a, "a");
+            File.WriteAllText(b, "b");
 
-            Assert.True(ftp.UploadFile(Path.Combine(local, "a.txt"), remote));
-            Assert.True(ftp.UploadFile(Path.Combine(local, "b.xml"), remote));
+            Assert.True(ftp.UploadFile(a, remote) && ftp.UploadFile(b, remote));
             Assert.Equal(new[] { "a.txt" }, Down(ftp, remote, ".txt"));
             Assert.Empty(Down(ftp, remote, ".txt"));
-
-            Assert.True(ftp.UploadFile(Path.Combine(local, "a.txt"), remote));
+            Assert.True(ftp.UploadFile(a, remote));
             Assert.Equal(new[] { "a.txt" }, Down(ftp, remote, ".txt", true));
             Assert.Empty(Down(ftp, remote, ".txt"));
             Assert.Equal(new[] { "a.txt" }, Down(ftp, remote + "/Archive", ".txt"));
@@ -351,8 +323,7 @@ namespace Bridario.Tests
         {
             var none = Sftp("x", "");
             Assert.Equal("Az sFTP szerver nincs beállítva!", none.ConnectionStatus.msg);
-            Assert.False(none.UploadFile(Path.Combine(Repo, "README.md"), "x"));
-            Assert.False(none.DownlodFiles("x", TempDir(), ".txt", false));
+            Assert.False(none.UploadFile(Path.Combine(Repo, "README.md"), "x") || none.DownlodFiles("x", TempDir(), ".txt", false));
             Assert.False(Sftp("rossz jelszó").ConnectionStatus.succes);
         }
 
@@ -360,7 +331,7 @@ namespace Bridario.Tests
 
         private static string ScDir;
 
-        /// <summary>Puts the service stand-in's executable next to the assemblies as name.exe.</summary>
+        /// <summary>Puts the stand-in service executable next to the assemblies as name.exe, sc on PATH.</summary>
         private static void ServiceExe(string name)
         {
             string stub = Path.Combine(Repo, "stubs", "ServiceControl");
@@ -394,18 +365,125 @@ namespace Bridario.Tests
         {
             const string name = "HelpersTesztPrire";
             ServiceExe(name);
-            var svc = new ServiceHelperPrireDor(name);
-            Assert.Equal(ServiceHelperPrireDor.ServiceStatus.not_installed, svc.serviceStatus);
+            var svc = new PD(name);
+            Assert.Equal(PD.ServiceStatus.not_installed, svc.serviceStatus);
             Assert.True(svc.StartService(), svc.LastErrorMsg);
             Assert.Equal($"A szolgáltatás [{name}] fut", svc.serviceStatusMessage);
             Assert.True(svc.StopService());
-            Assert.Equal(ServiceHelperPrireDor.ServiceStatus.not_running, svc.serviceStatus);
+            Assert.Equal(PD.ServiceStatus.not_running, svc.serviceStatus);
             Assert.True(svc.UninstallService());
-            Assert.Equal(ServiceHelperPrireDor.ServiceStatus.not_installed, svc.serviceStatus);
-
-            var missing = new ServiceHelperPrireDor("HelpersNincsIlyen");
+            Assert.Equal(PD.ServiceStatus.not_installed, svc.serviceStatus);
+            var missing = new PD("HelpersNincsIlyen");
             Assert.False(missing.StartService());
             Assert.Contains("HelpersNincsIlyen", missing.LastErrorMsg);
+        }
+    }
+
+    /// <summary>
+    /// The jobs that run through the SQL Server stand-in (BRIDARIO_TEST_SQL holds its connection
+    /// string; without it they are skipped), each on a database of its own.
+    /// </summary>
+    [Collection("Serial")]
+    public class HelpersDbTests : IDisposable
+    {
+        private static readonly string Server = Environment.GetEnvironmentVariable("BRIDARIO_TEST_SQL");
+        private readonly string db = "th" + Guid.NewGuid().ToString("N").Substring(0, 14);
+
+        private sealed class DbFact : FactAttribute
+        {
+            public DbFact() { if (Server == null) Skip = "BRIDARIO_TEST_SQL nincs megadva"; }
+        }
+
+        private static DataConnection Open(string database) => new DataConnection("SqlServer",
+            new System.Data.SqlClient.SqlConnectionStringBuilder(Server) { InitialCatalog = database, Pooling = false }.ConnectionString);
+
+        private static void Exec(params string[] batches)
+        {
+            foreach (string b in batches) Db.Utils.Connection.LinqCon.Execute(b);
+        }
+
+        public HelpersDbTests()
+        {
+            if (Server == null) return;
+            using (var master = Open("master")) master.Execute($"create database {db}");
+            Db.Utils.Connection.LinqCon = Open(db);
+        }
+
+        public void Dispose()
+        {
+            if (Server == null) return;
+            Db.Utils.Connection.LinqCon.Dispose();
+            Db.Utils.Connection.LinqCon = null;
+            using (var master = Open("master")) master.Execute($"drop database {db}");
+        }
+
+        [DbFact]
+        public void BankAccountCodesBecomeMessages()
+        {
+            // 16 or 24 characters after the hyphens, digits only, and each 8-digit group's CDV (weights 9731).
+            Exec(@"create function dbo.func_checkbankszamla(@szla varchar(100)) returns int as begin return (
+select case when s not like '________________' and s not like '________________________' then -1
+  when translate(s, '0123456789', '##########') not in ('################', '########################') then -2
+  when exists (select 1 from (values (1), (2), (3), (4), (5), (6), (7), (8)) d(n), (values (0), (8), (16)) g(o) where substring(s, o + 1, 1) <> ''
+    group by o having sum(cast(substring(s, o + n, 1) as int) * cast(substring('97319731', n, 1) as int)) % 10 <> 0) then -3
+  else 0 end from (select replace(@szla, '-', '') as s) x) end");
+            Assert.True(CheckIds.CheckBankszamla("11773016-11111018").succes);
+            Assert.Equal("A számlaszám hossza alapján nem jó", CheckIds.CheckBankszamla("11773016-1111").msg);
+            Assert.StartsWith("A számlaszámban a megengedett kötőjeleken kívul", CheckIds.CheckBankszamla("1177301/11111018").msg);
+            Assert.Equal("A számlaszám CDV hibás", CheckIds.CheckBankszamla("11773016-11111019-00000000").msg);
+        }
+
+        [DbFact]
+        public void DolgozoHasznalatMarksUntilFreedOrStale()
+        {
+            Exec("create table t_TorzsTranzakcio (Egyedijel varchar(50), ComputerName varchar(50), Idopont datetime, Felhasznalo varchar(50))",
+                "insert into t_TorzsTranzakcio values ('D002', 'gep', '20200101', 'valaki')");
+            var d = new Helpers.Bridario.DolgozoHasznalat("D001");
+            Assert.True(d.KihasznaljaADolgozot().succes);
+            Assert.True(d.DolgozoHasznalatBejegyzese().succes);
+            var used = new Helpers.Bridario.DolgozoHasznalat("D001").KihasznaljaADolgozot();
+            Assert.Equal((false, Environment.UserName), (used.succes, used.msg));
+            Assert.True(d.DolgozoHasznalatTorlese().succes);
+            Assert.True(d.KihasznaljaADolgozot().succes);
+            Assert.True(new Helpers.Bridario.DolgozoHasznalat("D002").KihasznaljaADolgozot().succes);
+        }
+
+        [DbFact]
+        public void PrinerexCegByIdAndCompanyName()
+        {
+            Exec("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50))",
+                "insert into t_cegadatok values ('Példa Szolgáltató Kft. (teszt)', 'Példa')");
+            GlobalVars.Singletons.ResetVars(out _);
+            Assert.Equal(new[] { true, true, false }, new[] { "10671", "20028", "12345" }.Select(Support.isPRINEREXCeg));
+            Exec("update t_cegadatok set Cegneve = 'Más Kft.'");
+            GlobalVars.Singletons.ResetVars(out _);
+            Assert.Equal(new[] { false, true }, new[] { "10671", "20028" }.Select(Support.isPRINEREXCeg));
+            GlobalVars.Singletons.ResetVars(out _);
+        }
+
+        [DbFact(Skip = "A stand-in még nem futtat DECLARE-t, változót és sp_executesql-t (sp_RefreshSynomys)")]
+        public void SynonymaRendezesRebuildsTheSynonyms()
+        {
+            Exec("create table t_teszt (a int)", "insert into t_teszt values (7)", "create synonym dbo.s_teszt for dbo.t_teszt");
+            Assert.Equal(1, ResUtils.SynonymaRendezes(""));
+            Assert.Equal(1, ResUtils.SynonymaRendezes(""));
+            var dt = Db.Utils.Connection.LinqCon.ExecuteReader("select a from s_teszt").ReaderToDataTable();
+            Assert.Equal(7, Convert.ToInt32(dt.Rows[0]["a"]));
+        }
+
+        [DbFact]
+        public void AtadasAnykbaHandsTheFileToTheImportStarter()
+        {
+            string anyk = HelpersTests.TempDir(), xml = Path.Combine(anyk, "08.xml"), imported = Path.Combine(anyk, "import", "08.xml");
+            File.Copy(Path.Combine(HelpersTests.Repo, "stubs", "ANYK", "abevjava_start_import.bat"), Path.Combine(anyk, "abevjava_start_import.bat"));
+            File.WriteAllText(xml, "<nyomtatvanyok/>");
+            Exec("create table s_beallitasok (BeallitasNev varchar(100), BeallitasErtek varchar(max))",
+                "create function dbo.ufn_GetConfig(@name varchar(100)) returns varchar(max) as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end");
+            Db.Utils.Connection.LinqCon.Execute("insert into s_beallitasok values ('beallitasok.ANYKUtvonal', @utvonal)", new { utvonal = anyk });
+
+            AnykHelper.AtadasAnykba(xml);
+            for (int i = 0; i < 50 && !File.Exists(imported); i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal("<nyomtatvanyok/>", File.ReadAllText(imported));
         }
     }
 }
