@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using ClosedXML.Excel;
 using DocumentFormat.OpenXml.Packaging;
 using ExcelHelper;
@@ -43,6 +44,47 @@ namespace Bridario.Tests
             string path = Tmp(name);
             using (var wb = new XLWorkbook()) { fill(wb.AddWorksheet("Munka1")); wb.SaveAs(path); }
             return path;
+        }
+
+        // Dialogs need an X display: without one, a private Xvfb is started, which ends when
+        // this process, its last client, goes.
+        static void EnsureDisplay()
+        {
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return;
+            int n = 90;
+            while (File.Exists("/tmp/.X" + n + "-lock")) n++;
+            System.Diagnostics.Process.Start("Xvfb", ":" + n + " -nolisten tcp -terminate");
+            for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + n); i++) Thread.Sleep(100);
+            Environment.SetEnvironmentVariable("DISPLAY", ":" + n);
+        }
+
+        // Answers this thread's file dialogs in turn from a timer: types each path and presses
+        // Open/Save, or Cancel for null. Any other window (a message box) is closed and counted.
+        sealed class DialogAnswers : IDisposable
+        {
+            readonly Queue<string> paths;
+            readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            Form last;
+            public int Others;
+
+            public DialogAnswers(params string[] paths)
+            {
+                this.paths = new Queue<string>(paths);
+                timer.Tick += (s, e) =>
+                {
+                    var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != last);
+                    if (form == null) return;
+                    var name = form.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                    if (name == null || this.paths.Count == 0) { Others++; form.Close(); return; }
+                    last = form;
+                    string path = this.paths.Dequeue();
+                    if (path != null) name.Text = path;
+                    form.Controls.OfType<Button>().First(b => path == null ? b.Text == "Cancel" : b.Text == "Open" || b.Text == "Save").PerformClick();
+                };
+                timer.Start();
+            }
+
+            public void Dispose() => timer.Dispose();
         }
 
         [Fact]
@@ -278,6 +320,36 @@ namespace Bridario.Tests
                 Assert.StartsWith("A 2.3.20. mező értéke nem lehet negatív.", ws.Cell("A42").GetString());
                 Assert.Equal("Név", wb.Worksheet(2).Cell("A1").GetString());
             }
+        }
+
+        [Fact]
+        public void SaveAndOpenDialogsActOnTheFileChosen()
+        {
+            EnsureDisplay();
+            string saved = Tmp("mentett.xlsx");
+            string input = Workbook("megnyit.xlsx", ws =>
+            {
+                ws.Cell("A1").SetValue("Kód"); ws.Cell("B1").SetValue("Érték"); ws.Cell("C1").SetValue("Összeg");
+                ws.Cell("A2").SetValue("x"); ws.Cell("B2").Value = 1; ws.Cell("C2").Value = 2;
+                ws.Cell("A3").SetValue("y"); ws.Cell("B3").Value = 3; ws.Cell("C3").Value = 4;
+            });
+            using (var answers = new DialogAnswers(saved, input, null, input))
+            {
+                Assert.True(EH.SaveExcelFile(Table("Mentés"), "lista.xlsx"));
+                Assert.True(EH.OpenExcelFile(out DataTable dt));
+                Assert.False(EH.OpenExcelFile(out string none));
+                // The list form: one sheet read three times; names seen before get their column letters.
+                var tables = EH.FillDataFromXls(new List<EH.XlsData> { new EH.XlsData("Egyenes"), new EH.XlsData("Újra"), new EH.XlsData("Forgatott", rotate: true) });
+
+                Assert.Equal(0, answers.Others);
+                Assert.Equal(new object[] { "y", "3", "4" }, dt.Rows[1].ItemArray);
+                Assert.Equal("", none);
+                Assert.Equal(new[] { "Kód", "Érték", "Összeg" }, tables[0].Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal(new[] { "Kód_A", "Érték_B", "Összeg_C" }, tables[1].Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal(new[] { "x", "y" }, tables[2].Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal(new object[] { "2", "4" }, tables[2].Rows[1].ItemArray);
+            }
+            using (var wb = new XLWorkbook(saved)) Assert.Equal("Tóth Cecília", wb.Worksheet("Mentés").Cell("A4").GetString());
         }
 
         [Fact]
