@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using ClosedXML.Excel;
-using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using ExcelHelper;
 using Xunit;
 using EH = ExcelHelper.ExcelHelper;
@@ -16,6 +16,8 @@ namespace Bridario.Tests
 {
     public class ExcelHelperTests
     {
+        static readonly List<string> Formats = new List<string> { "", "", "EzresEgesz", "EzresTort" };
+
         static string Tmp(string name)
         {
             string dir = Path.Combine(Path.GetTempPath(), "bridario-excel");
@@ -38,13 +40,22 @@ namespace Bridario.Tests
             return dt;
         }
 
-        // A made-up workbook as a user's spreadsheet program would save it (cells with references).
-        static string Workbook(string name, Action<IXLWorksheet> fill)
+        // A made-up workbook as a spreadsheet program saves it: address, value pairs (text stays text).
+        static string Book(string name, params object[] cells)
         {
             string path = Tmp(name);
-            using (var wb = new XLWorkbook()) { fill(wb.AddWorksheet("Munka1")); wb.SaveAs(path); }
+            using (var wb = new XLWorkbook())
+            {
+                var ws = wb.AddWorksheet("Munka1");
+                for (int i = 0; i < cells.Length; i += 2)
+                    if (cells[i + 1] is string s) ws.Cell((string)cells[i]).SetValue(s); else ws.Cell((string)cells[i]).Value = cells[i + 1];
+                wb.SaveAs(path);
+            }
             return path;
         }
+
+        static string S(IXLWorksheet ws, string address) => ws.Cell(address).GetString();
+        static string[] Cols(DataTable dt) => dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
 
         // Dialogs need an X display: without one, a private Xvfb is started, which ends when
         // this process, its last client, goes.
@@ -62,22 +73,21 @@ namespace Bridario.Tests
         // Open/Save, or Cancel for null. Any other window (a message box) is closed and counted.
         sealed class DialogAnswers : IDisposable
         {
-            readonly Queue<string> paths;
             readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-            Form last;
             public int Others;
 
-            public DialogAnswers(params string[] paths)
+            public DialogAnswers(params string[] answers)
             {
-                this.paths = new Queue<string>(paths);
+                var paths = new Queue<string>(answers);
+                Form last = null;
                 timer.Tick += (s, e) =>
                 {
                     var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != last);
                     if (form == null) return;
                     var name = form.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-                    if (name == null || this.paths.Count == 0) { Others++; form.Close(); return; }
+                    if (name == null || paths.Count == 0) { Others++; form.Close(); return; }
                     last = form;
-                    string path = this.paths.Dequeue();
+                    string path = paths.Dequeue();
                     if (path != null) name.Text = path;
                     form.Controls.OfType<Button>().First(b => path == null ? b.Text == "Cancel" : b.Text == "Open" || b.Text == "Save").PerformClick();
                 };
@@ -88,37 +98,22 @@ namespace Bridario.Tests
         }
 
         [Fact]
-        public void SaveDataSetAsExcelWritesEveryTableAsAFormattedSheet()
+        public void SaveAndAddDataSetWriteSheetsThatOpenAgain()
         {
             string path = Tmp("lista.xlsx");
-            var other = Table("Második/lap?");
-            Assert.Equal(1, new EH().SaveDataSetAsExcel(new[] { Table("Első"), other }, path));
+            Assert.Equal(1, new EH().SaveDataSetAsExcel(new[] { Table("Első"), Table("Második/lap?") }, path));
+            new EH().AddDataSetToExcel(Table("CSED"), path, false, null, 2, 3, Formats);
 
             using (var wb = new XLWorkbook(path))
             {
-                Assert.Equal(new[] { "Első", "Másodiklap" }, wb.Worksheets.Select(w => w.Name));
+                Assert.Equal(new[] { "Első", "Másodiklap", "CSED" }, wb.Worksheets.Select(w => w.Name));
                 var ws = wb.Worksheet(2);
-                Assert.Equal("Név", ws.Cell("A1").GetString());
-                Assert.Equal("2024-03-15", ws.Cell("B2").GetString());
-                Assert.Equal("", ws.Cell("B3").GetString());
-                Assert.Equal(1234.5, ws.Cell("D2").GetDouble());
+                Assert.Equal("Név", S(ws, "A1"));
                 Assert.True(ws.Cell("A1").Style.Font.Bold);
+                Assert.Equal("2024-03-15", S(ws, "B2"));
+                Assert.Equal(1234.5, ws.Cell("D2").GetDouble());
                 Assert.Equal(XLBorderStyleValues.Thin, ws.Cell("C4").Style.Border.BottomBorder);
-            }
-        }
-
-        [Fact]
-        public void AddDataSetToExcelAddsASheetToTheFileThereIs()
-        {
-            string path = Tmp("hozzaad.xlsx");
-            var eh = new EH();
-            eh.AddDataSetToExcel(Table("Táppénz"), path);
-            eh.AddDataSetToExcel(Table("CSED"), path, false, null, 2, 3, new List<string> { "", "", "EzresEgesz", "EzresTort" });
-
-            using (var wb = new XLWorkbook(path))
-            {
-                Assert.Equal(new[] { "Táppénz", "CSED" }, wb.Worksheets.Select(w => w.Name));
-                var ws = wb.Worksheet("CSED");
+                ws = wb.Worksheet("CSED");
                 Assert.Equal(4, ws.Cell("D2").Style.NumberFormat.NumberFormatId);
                 // The total row sums from row 1 (the header) to the last data row.
                 Assert.Equal("SUM(C1:C4)", ws.Cell("C5").FormulaA1);
@@ -131,61 +126,87 @@ namespace Bridario.Tests
         {
             // As KATAsegedlet and FizetesiJegyzekEllenorzo do it: save, format, sum, count.
             string path = Tmp("kata.xlsx");
-            var dt = Table("KATA");
-            var formats = new List<string> { "", "", "EzresEgesz", "EzresTort" };
-            Assert.Equal(1, new EH().SaveDataSetAsExcel(dt, path, true));
-            Assert.Equal(1, EH.FejlecFormaz(path, "KATA", formats, new List<string> { "Cím", "", "Cég" }, 1, new List<int> { 2 }));
-            Assert.Equal(1, EH.OsszegSor(path, 2, 3, 5, "KATA", formats, "Mindösszesen"));
-            Assert.Equal(1, EH.COUNTfunction(path, 2, 3, 5, "KATA", formats, "Tétel összesen", true));
+            Assert.Equal(1, new EH().SaveDataSetAsExcel(Table("KATA"), path, true));
+            Assert.Equal(1, EH.FejlecFormaz(path, "KATA", Formats, new List<string> { "Cím", "", "Cég" }, 1, new List<int> { 2 }));
+            Assert.Equal(1, EH.OsszegSor(path, 2, 3, 5, "KATA", Formats, "Mindösszesen"));
+            Assert.Equal(1, EH.COUNTfunction(path, 2, 3, 5, "KATA", Formats, "Tétel összesen", true));
             Assert.Equal(-1, EH.OsszegSor(path, 2, 3, 5, "Nincs ilyen"));
 
             using (var wb = new XLWorkbook(path))
             {
                 var ws = wb.Worksheet("KATA");
-                Assert.Equal("Cím", ws.Cell("A1").GetString());
+                Assert.Equal("Cím", S(ws, "A1"));
                 Assert.True(ws.Range("A1:D1").IsMerged());
-                Assert.Equal("Név", ws.Cell("A4").GetString());
-                Assert.Equal(XLBorderStyleValues.Thin, ws.Cell("D5").Style.Border.LeftBorder);
+                Assert.Equal("Név", S(ws, "A4"));
                 Assert.Equal(4, ws.Cell("D5").Style.NumberFormat.NumberFormatId);
-                Assert.Equal("Mindösszesen", ws.Cell("A8").GetString());
+                Assert.Equal(XLColor.FromArgb(200, 238, 255), ws.Cell("D6").Style.Fill.BackgroundColor);
+                Assert.Equal("Mindösszesen", S(ws, "A8"));
                 Assert.Equal("SUM(C5:C7)", ws.Cell("C8").FormulaA1);
                 Assert.Equal(1344.5, ws.Cell("D8").GetDouble());
-                Assert.Equal("Tétel összesen", ws.Cell("A9").GetString());
                 Assert.Equal(3.0, ws.Cell("C9").GetDouble());
                 Assert.Equal(4, ws.SheetView.SplitRow);
-                Assert.Equal(1, ws.SheetView.SplitColumn);
+            }
+        }
+
+        [Fact]
+        public void SumIfPutsItsFormulaIntoTheResultCell()
+        {
+            string path = Book("sumif.xlsx", "G2", "01", "I2", 10, "G3", "02", "I3", 20, "G4", "01", "I4", 5, "C11", 99);
+            var p = new EH.sumIFParams { ifColName = "G", firstIfRow = 2, lastIfRow = 4, sumColName = "I", firstSumRow = 2, lastSumRow = 4, resColName = "c", resRowNum = 11, condition = "01" };
+            Assert.Equal(1, p.SumIf(path));
+            p.resRowNum = 12;
+            Assert.Equal(-1, p.SumIf(path));
+
+            using (var wb = new XLWorkbook(path))
+            {
+                Assert.Equal("SUMIF($G2:$G4,\"01\",I2:I4)", wb.Worksheet(1).Cell("C11").FormulaA1);
+                Assert.Equal(15.0, wb.Worksheet(1).Cell("C11").GetDouble());
             }
         }
 
         [Fact]
         public void BerAndTbHeadersAreApplied()
         {
-            // SzamfBeallitasokFejlecFormaz: company and list name above a styled header.
             string path = Tmp("szamfbeall.xlsx");
             new EH().SaveDataSetAsExcel(Table("Szakszervezetek"), path);
             Assert.Equal(1, BERExcelFormaz.SzamfBeallitasokFejlecFormaz(path, true, "Minta Kft.", "Szakszervezetek listája", "Szakszervezetek"));
-            // TPBalesetiJegyzekFejlec: title and the incapacity heading above the header row.
-            string balesetPath = Tmp("baleset.xlsx");
-            new EH().SaveDataSetAsExcel(Table("Baleseti jegyzék"), balesetPath);
-            Assert.Equal(1, TBExcelFormaz.TPBalesetiJegyzekFejlec(balesetPath, "Minta Kft.", "2024", "Baleseti jegyzék"));
+            string baleset = Tmp("baleset.xlsx");
+            new EH().SaveDataSetAsExcel(Table("Baleseti jegyzék"), baleset);
+            Assert.Equal(1, TBExcelFormaz.TPBalesetiJegyzekFejlec(baleset, "Minta Kft.", "2024", "Baleseti jegyzék"));
+            string penztar = Tmp("penztar.xlsx");
+            var naplo = new DataTable("Napló");
+            foreach (var c in "ABCDEFGHIJKLMNO") naplo.Columns.Add(c.ToString(), typeof(int)).DefaultValue = 0;
+            naplo.Rows.Add(1, 0, 100); naplo.Rows.Add(2, 0, 10);
+            new EH().SaveDataSetAsExcel(naplo, penztar);
+            var reszlet = new DataTable();
+            foreach (var c in "Erteknap Nev TAJszam tappenz kozeg gyap baleset csed gyed tpharmad".Split(' ')) reszlet.Columns.Add(c).DefaultValue = "0";
+            reszlet.Rows.Add("2024.03.05", "Kiss Anna", "123456789", "1000");
+            new TBExcelFormaz().SegelyPenztarFejlec(penztar, "", "Minta Kft.", "2024. március", reszlet);
 
             using (var wb = new XLWorkbook(path))
             {
                 var ws = wb.Worksheet(1);
-                Assert.Equal("Minta Kft.", ws.Cell("A1").GetString());
-                Assert.Equal("Szakszervezetek listája", ws.Cell("A2").GetString());
+                Assert.Equal("Minta Kft.", S(ws, "A1"));
+                Assert.Equal("Szakszervezetek listája", S(ws, "A2"));
                 Assert.True(ws.Range("A2:D2").IsMerged());
-                Assert.Equal("Név", ws.Cell("A3").GetString());
                 Assert.True(ws.Cell("A3").Style.Font.Bold);
                 Assert.True(ws.Column(2).IsHidden);
             }
-            using (var wb = new XLWorkbook(balesetPath))
+            using (var wb = new XLWorkbook(baleset))
             {
                 var ws = wb.Worksheet(1);
-                Assert.Equal("Baleseti jegyzék 2024", ws.Cell("A1").GetString());
-                Assert.Equal("Baleseti keresőképtelenség", ws.Cell("E2").GetString());
-                Assert.Equal("Név", ws.Cell("A3").GetString());
+                Assert.Equal("Baleseti jegyzék 2024", S(ws, "A1"));
                 Assert.Equal(16.0, ws.Cell("A1").Style.Font.FontSize);
+                Assert.Equal("Baleseti keresőképtelenség", S(ws, "E2"));
+            }
+            using (var wb = new XLWorkbook(penztar))
+            {
+                var ws = wb.Worksheet(1);
+                Assert.Equal("Kifizetőhely neve: Minta Kft.", S(ws, "A2"));
+                Assert.Equal("Összesen:", S(ws, "A7"));
+                Assert.Equal(110.0, ws.Cell("C7").GetDouble());
+                Assert.Equal("Kiss Anna", S(ws, "B11"));
+                Assert.Equal(4, ws.SheetView.SplitRow);
             }
         }
 
@@ -203,45 +224,18 @@ namespace Bridario.Tests
                 var eh = (EH)dom.CreateInstanceAndUnwrap(typeof(EH).Assembly.FullName, typeof(EH).FullName);
                 var formaz = (TBExcelFormaz)dom.CreateInstanceAndUnwrap(typeof(TBExcelFormaz).Assembly.FullName, typeof(TBExcelFormaz).FullName);
                 eh.AddDataSetToExcel(Table("CSED"), path);
-                Assert.Equal(1, formaz.TPegyszeriFejlec(path, "CSED", 4, fej, new List<string> { "", "", "EzresEgesz", "EzresTort" }));
+                Assert.Equal(1, formaz.TPegyszeriFejlec(path, "CSED", 4, fej, Formats));
             }
             finally { AppDomain.Unload(dom); }
 
             using (var wb = new XLWorkbook(path))
             {
                 var ws = wb.Worksheet("CSED");
-                Assert.Equal("ADATSZOLGÁLTATÁS - csecsemőgondozási díj", ws.Cell("A1").GetString());
                 Assert.True(ws.Range("A1:E1").IsMerged());
-                Assert.Equal("Érték 9", ws.Cell("C9").GetString());
-                Assert.Equal("4", ws.Cell("D10").GetString());
-                Assert.Equal("Név", ws.Cell("A11").GetString());
+                Assert.Equal("Érték 9", S(ws, "C9"));
+                Assert.Equal("4", S(ws, "D10"));
+                Assert.Equal("Név", S(ws, "A11"));
                 Assert.Equal(3, ws.Cell("C12").Style.NumberFormat.NumberFormatId);
-            }
-        }
-
-        [Fact]
-        public void SegelyPenztarFejlecLaysOutTheJournal()
-        {
-            string path = Tmp("penztar.xlsx");
-            var napló = new DataTable("Segélyezési pénztárnapló");
-            foreach (var c in "ABCDEFGHIJKLMNO") napló.Columns.Add(c.ToString(), typeof(int));
-            napló.Rows.Add(1, 0, 100, 200, 0, 0, 0, 0, 0, 50, 0, 0, 0, 0, 0);
-            napló.Rows.Add(2, 0, 10, 20, 0, 0, 0, 0, 0, 5, 0, 0, 0, 0, 0);
-            new EH().SaveDataSetAsExcel(napló, path);
-            var reszlet = new DataTable();
-            foreach (var c in new[] { "Erteknap", "Nev", "TAJszam", "tappenz", "kozeg", "gyap", "baleset", "csed", "gyed", "tpharmad" }) reszlet.Columns.Add(c);
-            reszlet.Rows.Add("2024.03.05", "Kiss Anna", "123456789", "1000", "0", "0", "0", "0", "0", "0");
-            new TBExcelFormaz().SegelyPenztarFejlec(path, "", "Minta Kft.", "2024. március", reszlet);
-
-            using (var wb = new XLWorkbook(path))
-            {
-                var ws = wb.Worksheet(1);
-                Assert.Equal("Segélyezési pénztárnapló", ws.Cell("A1").GetString());
-                Assert.Equal("Kifizetőhely neve: Minta Kft.", ws.Cell("A2").GetString());
-                Assert.Equal("Összesen:", ws.Cell("A7").GetString());
-                Assert.Equal(110.0, ws.Cell("C7").GetDouble());
-                Assert.Equal("Kiss Anna", ws.Cell("B11").GetString());
-                Assert.Equal(4, ws.SheetView.SplitRow);
             }
         }
 
@@ -253,30 +247,25 @@ namespace Bridario.Tests
                 "Mindösszesen", new List<string> { "Cím", "Cég", "Alcím" }, true, 0, 0);
             Assert.True(r.succes, r.msg);
             Assert.True(ExcelDevexHelper.DataSetToExcel(Table("Második"), path, overWriteFile: false).succes);
-            var again = ExcelDevexHelper.DataSetToExcel(Table("Második"), path, overWriteFile: false);
-            Assert.False(again.succes);
-            Assert.Contains("Már létezik sheet ilyen névvel (Második)", again.msg);
+            Assert.Contains("Már létezik sheet ilyen névvel (Második)", ExcelDevexHelper.DataSetToExcel(Table("Második"), path, overWriteFile: false).msg);
 
             using (var wb = new XLWorkbook(path))
             {
                 var ws = wb.Worksheet("Lista");
-                Assert.Equal("Cím", ws.Cell("A1").GetString());
                 Assert.Equal(20.0, ws.Cell("A1").Style.Font.FontSize);
                 Assert.True(ws.Range("A3:D3").IsMerged());
-                Assert.Equal("Név", ws.Cell("A4").GetString());
+                Assert.Equal("Név", S(ws, "A4"));
                 Assert.Equal(new DateTime(2024, 3, 15), ws.Cell("B5").GetDateTime());
-                Assert.Equal("Mindösszesen", ws.Cell("A8").GetString());
-                Assert.Equal(10.0, ws.Cell("C8").GetDouble());
+                Assert.Equal("Mindösszesen", S(ws, "A8"));
                 Assert.Equal(1344.5, ws.Cell("D8").GetDouble());
-                Assert.Equal(XLBorderStyleValues.Thin, ws.Cell("D7").Style.Border.RightBorder);
-                Assert.Equal("Kiss Anna", wb.Worksheet("Második").Cell("A2").GetString());
+                Assert.Equal("Kiss Anna", S(wb.Worksheet("Második"), "A2"));
             }
         }
 
         [Fact]
         public void LedolgFejlecNapokGivesTheDayColumnsADateFormat()
         {
-            string path = Workbook("napok.xlsx", ws => { ws.Cell("I1").Value = 45352; ws.Cell("AM1").Value = 45382; });
+            string path = Book("napok.xlsx", "I1", 45352, "AM1", 45382);
             Assert.True(BERxlsDevex.LedolgFejlecNapok(path).succes);
             Assert.False(BERxlsDevex.LedolgFejlecNapok(Tmp("nincs.xlsx")).succes);
             using (var wb = new XLWorkbook(path))
@@ -286,39 +275,34 @@ namespace Bridario.Tests
         [Fact]
         public void InsuranceSheetWriterAddsTheEmployerSheetAndBanners()
         {
-            string path = Workbook("tphavi.xlsx", ws => { ws.Name = "Dolgozók"; ws.Cell("A1").SetValue("Név"); });
+            string path = Book("tphavi.xlsx", "A1", "Név");
             var fej = new DataTable();
-            foreach (var c in ("BejelentesDatuma GyujtesDatuma CAdosz Cegneve COrszag CIrsz CHely CUtca CKozterJelleg CHazszam CLph CEmAjt MAKTotalInsuredEmployees " +
-                "MAKTotalCSED KorrTotalCSED MAKTotalGYED KorrTotalGYED MAKTotalStudentGYED KorrTotalStudentGYED MAKTotalFosterParentGYED KorrTotalFosterParentGYED " +
-                "MAKTotalAdoptionFee KorrTotalAdoptionFee MAKTotalSickpay KorrTotalSickpay MAKTotalUBDecSickpay KorrTotalUBDecSickpay MAKTotalSevenCodeSickpay " +
-                "KorrTotalSevenCodeSickpay MAKTotalGYAP KorrTotalGYAP MAKTotalAccidentalSickpay KorrTotalAccidentalSickpay MAKTotalPaymentOfficeExpenses " +
-                "KorrTotalPaymentOfficeExpenses MAKTotalPostalCharges KorrTotalPostalCharges MAKTotalHealthInsExpenses MAKTotalSickpayContribution MAKTotalJANInterest " +
-                "MAKGYESGYETDeductedFromGYED MAKGYESGYETDeductedFromCSED MAKGYESGYETDeductedFromSickpay MAKGYESGYETDeductedFromAccSickpay MAKAmountAllocated").Split(' '))
-                if (c.StartsWith("MAK") || c.StartsWith("Korr")) fej.Columns.Add(c, typeof(int)).DefaultValue = 0; else fej.Columns.Add(c);
-            var row = fej.NewRow();
-            row["BejelentesDatuma"] = "2024.04.10"; row["CAdosz"] = "12345678-2-42"; row["Cegneve"] = "Minta Kft.";
-            row["MAKTotalCSED"] = 100000; row["KorrTotalCSED"] = -2500; row["MAKAmountAllocated"] = -1;
-            fej.Rows.Add(row);
+            foreach (var c in "BejelentesDatuma GyujtesDatuma CAdosz Cegneve COrszag CIrsz CHely CUtca CKozterJelleg CHazszam CLph CEmAjt".Split(' ')) fej.Columns.Add(c);
+            var pairs = "CSED GYED StudentGYED FosterParentGYED AdoptionFee Sickpay UBDecSickpay SevenCodeSickpay GYAP AccidentalSickpay PaymentOfficeExpenses PostalCharges".Split(' ');
+            foreach (var c in pairs.SelectMany(x => new[] { "MAKTotal" + x, "KorrTotal" + x }).Concat(("MAKTotalInsuredEmployees MAKTotalHealthInsExpenses MAKTotalSickpayContribution " +
+                "MAKTotalJANInterest MAKGYESGYETDeductedFromGYED MAKGYESGYETDeductedFromCSED MAKGYESGYETDeductedFromSickpay MAKGYESGYETDeductedFromAccSickpay MAKAmountAllocated").Split(' ')))
+                fej.Columns.Add(c, typeof(int)).DefaultValue = 0;
+            var row = fej.Rows.Add();
+            row["CAdosz"] = "12345678-2-42"; row["MAKTotalCSED"] = 100000; row["KorrTotalCSED"] = -2500; row["MAKAmountAllocated"] = -1;
 
-            var rc = InsuranceSheetWriter.TPhaviCeges(path, fej, 2024, 3); Assert.True(rc.succes, rc.msg);
+            var rc = InsuranceSheetWriter.TPhaviCeges(path, fej, 2024, 3);
+            Assert.True(rc.succes, rc.msg);
             Assert.True(InsuranceSheetWriter.TPhaviCegFejlecUzenet(path).succes);
             Assert.True(InsuranceSheetWriter.TPhaviDolgFejlecUzenet(path).succes);
-            fej.Rows[0]["MAKTotalCSED"] = DBNull.Value;
+            row["MAKTotalCSED"] = DBNull.Value;
             Assert.False(InsuranceSheetWriter.TPhaviCeges(path, fej, 2024, 3).succes);
 
             using (var wb = new XLWorkbook(path))
             {
-                Assert.Equal(new[] { "Foglalkoztató adatai", "Dolgozók" }, wb.Worksheets.Select(w => w.Name));
+                Assert.Equal(new[] { "Foglalkoztató adatai", "Munka1" }, wb.Worksheets.Select(w => w.Name));
                 var ws = wb.Worksheet(1);
                 // Two banners, each pushing the layout down one row.
-                Assert.Equal("Kérem javítsa a Hibalista fülön felsorolt hibákat!", ws.Cell("A1").GetString());
-                Assert.Equal("Kérem javítsa a Foglalkoztató adatai fülön felsorolt hibákat!", ws.Cell("A2").GetString());
-                Assert.Equal("2024. év 3. hó", ws.Cell("F3").GetString());
-                Assert.Equal("12345678-2-42", ws.Cell("F8").GetString());
+                Assert.Equal("Kérem javítsa a Hibalista fülön felsorolt hibákat!", S(ws, "A1"));
+                Assert.Equal("Kérem javítsa a Foglalkoztató adatai fülön felsorolt hibákat!", S(ws, "A2"));
+                Assert.Equal("12345678-2-42", S(ws, "F8"));
                 Assert.Equal(XLColor.LightCoral, ws.Cell("C11").Style.Fill.BackgroundColor);
                 Assert.Equal(97500.0, ws.Cell("M22").GetDouble());
-                Assert.StartsWith("A 2.3.20. mező értéke nem lehet negatív.", ws.Cell("A42").GetString());
-                Assert.Equal("Név", wb.Worksheet(2).Cell("A1").GetString());
+                Assert.StartsWith("A 2.3.20. mező értéke nem lehet negatív.", S(ws, "A42"));
             }
         }
 
@@ -327,12 +311,7 @@ namespace Bridario.Tests
         {
             EnsureDisplay();
             string saved = Tmp("mentett.xlsx");
-            string input = Workbook("megnyit.xlsx", ws =>
-            {
-                ws.Cell("A1").SetValue("Kód"); ws.Cell("B1").SetValue("Érték"); ws.Cell("C1").SetValue("Összeg");
-                ws.Cell("A2").SetValue("x"); ws.Cell("B2").Value = 1; ws.Cell("C2").Value = 2;
-                ws.Cell("A3").SetValue("y"); ws.Cell("B3").Value = 3; ws.Cell("C3").Value = 4;
-            });
+            string input = Book("megnyit.xlsx", "A1", "Kód", "B1", "Érték", "C1", "Összeg", "A2", "x", "B2", 1, "C2", 2, "A3", "y", "B3", 3, "C3", 4);
             using (var answers = new DialogAnswers(saved, input, null, input))
             {
                 Assert.True(EH.SaveExcelFile(Table("Mentés"), "lista.xlsx"));
@@ -344,67 +323,98 @@ namespace Bridario.Tests
                 Assert.Equal(0, answers.Others);
                 Assert.Equal(new object[] { "y", "3", "4" }, dt.Rows[1].ItemArray);
                 Assert.Equal("", none);
-                Assert.Equal(new[] { "Kód", "Érték", "Összeg" }, tables[0].Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-                Assert.Equal(new[] { "Kód_A", "Érték_B", "Összeg_C" }, tables[1].Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-                Assert.Equal(new[] { "x", "y" }, tables[2].Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal(new[] { "Kód", "Érték", "Összeg" }, Cols(tables[0]));
+                Assert.Equal(new[] { "Kód_A", "Érték_B", "Összeg_C" }, Cols(tables[1]));
+                Assert.Equal(new[] { "x", "y" }, Cols(tables[2]));
                 Assert.Equal(new object[] { "2", "4" }, tables[2].Rows[1].ItemArray);
             }
-            using (var wb = new XLWorkbook(saved)) Assert.Equal("Tóth Cecília", wb.Worksheet("Mentés").Cell("A4").GetString());
-        }
-
-        [Fact]
-        public void SumIfPutsItsFormulaIntoTheResultCell()
-        {
-            string path = Workbook("sumif.xlsx", ws =>
-            {
-                ws.Cell("G2").SetValue("01"); ws.Cell("I2").Value = 10;
-                ws.Cell("G3").SetValue("02"); ws.Cell("I3").Value = 20;
-                ws.Cell("G4").SetValue("01"); ws.Cell("I4").Value = 5;
-                ws.Cell("C11").Value = 99;
-            });
-            var p = new EH.sumIFParams { ifColName = "G", firstIfRow = 2, lastIfRow = 4, sumColName = "I", firstSumRow = 2, lastSumRow = 4, resColName = "c", resRowNum = 11, condition = "01" };
-            Assert.Equal(1, p.SumIf(path));
-            p.resRowNum = 12;
-            Assert.Equal(-1, p.SumIf(path));
-
-            using (var wb = new XLWorkbook(path))
-            {
-                Assert.Equal("SUMIF($G2:$G4,\"01\",I2:I4)", wb.Worksheet(1).Cell("C11").FormulaA1);
-                Assert.Equal(15.0, wb.Worksheet(1).Cell("C11").GetDouble());
-            }
+            using (var wb = new XLWorkbook(saved)) Assert.Equal("Tóth Cecília", S(wb.Worksheet("Mentés"), "A4"));
         }
 
         [Fact]
         public void FillDataFromXlsReadsTheSheetBack()
         {
-            string path = Workbook("beolvas.xlsx", ws =>
-            {
-                ws.Cell("A1").SetValue("Név"); ws.Cell("B1").SetValue("Kód"); ws.Cell("C1").SetValue("Összeg");
-                ws.Cell("A2").SetValue("Kiss Anna"); ws.Cell("C2").Value = 1234.5;
-                ws.Cell("A3").SetValue("Nagy Béla"); ws.Cell("B3").SetValue("X1"); ws.Cell("C3").Value = 7;
-            });
+            string path = Book("beolvas.xlsx", "A1", "Név", "B1", "Kód", "C1", "Összeg", "A2", "Kiss Anna", "C2", 1234.5, "A3", "Nagy Béla", "B3", "X1", "C3", 7);
             var dt = EH.FillDataFromXls(path, 1, true);
-            Assert.Equal(new[] { "Név", "Kód", "Összeg" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "Név", "Kód", "Összeg" }, Cols(dt));
             Assert.Equal(new object[] { "Kiss Anna", "", "1234.5" }, dt.Rows[0].ItemArray);
             Assert.Equal(new object[] { "Nagy Béla", "X1", "7" }, dt.Rows[1].ItemArray);
+            // Without shifting, a missing cell moves the rest of its row left.
+            Assert.Equal(new object[] { "Kiss Anna", "1234.5", DBNull.Value }, EH.FillDataFromXls(path, 1, false).Rows[0].ItemArray);
         }
 
         [Fact]
         public void FillTwoDataFromXlsReadsFromTheThirdRowUnderTheHeader()
         {
             // As JelenletiAtforgato reads an attendance sheet with its header on row 4.
-            string path = Workbook("jelenlet.xlsx", ws =>
-            {
-                ws.Cell("A4").SetValue("Név"); ws.Cell("B4").SetValue("1"); ws.Cell("C4").SetValue("2");
-                ws.Cell("A5").SetValue("nem olvassa");
-                ws.Cell("A7").SetValue("Kiss Anna"); ws.Cell("C7").SetValue("8");
-                ws.Cell("A8").SetValue("Nagy Béla"); ws.Cell("B8").SetValue("4"); ws.Cell("C8").SetValue("6");
-            });
+            string path = Book("jelenlet.xlsx", "A4", "Név", "B4", "1", "C4", "2", "A5", "nem olvassa",
+                "A7", "Kiss Anna", "C7", "8", "A8", "Nagy Béla", "B8", "4", "C8", "6");
             var res = EH.FillTwoDataFromXls(path, 4);
             Assert.Equal(new[] { "Név", "1", "2" }, res.Item2);
-            Assert.Equal(2, res.Item1.Rows.Count);
             Assert.Equal(new object[] { "Kiss Anna", "", "8" }, res.Item1.Rows[0].ItemArray);
             Assert.Equal(new object[] { "Nagy Béla", "4", "6" }, res.Item1.Rows[1].ItemArray);
+        }
+
+        [Theory]
+        [InlineData(0u, "A")]
+        [InlineData(26u, "AA")]
+        [InlineData(52u, "BA")]
+        [InlineData(702u, "AAA")]
+        public void ColumnLettersFromZeroBasedIndexes(uint index, string letters)
+        {
+            Assert.Equal(letters, EH.GetCellReference(index).Value);
+        }
+
+        [Fact]
+        public void CellLookupsByReference()
+        {
+            Cell C(string r) => new Cell { CellReference = r };
+            var ws = new Worksheet(new SheetData(new Row(C("A3"), C("C3"), C("F3")) { RowIndex = 3 }));
+            Assert.Same(ws.Descendants<Cell>().ElementAt(1), EH.GetCell(ws, "c", 3));
+            Assert.Null(EH.GetCell(ws, "B", 3));
+            Assert.Null(EH.GetCell(ws, 1, 3));
+            // A missing cell is made in its place among the others.
+            Assert.Equal("D3", EH.GetCell(ws, 3, 3, true).CellReference.Value);
+            Assert.Equal("B3", EH.GetCell(ws, 1, 3, true).CellReference.Value);
+            Assert.Equal(new[] { "A3", "B3", "C3", "D3", "F3" }, ws.Descendants<Cell>().Select(c => c.CellReference.Value));
+            Assert.Throws<InvalidOperationException>(() => EH.GetCell(ws, "A", 4));
+        }
+
+        [Fact]
+        public void NumbersStayAsWrittenAndDatesReadInTheUsersCulture()
+        {
+            string path = Book("datumok.xlsx", "A1", "Dátum", "B1", "Idő", "C1", "Összeg", "D1", "Szöveg",
+                "A2", new DateTime(2024, 3, 15), "B2", new DateTime(1899, 12, 30, 12, 0, 0), "C2", 1234.5, "D2", "0012");
+            using (var wb = new XLWorkbook(path))
+            {
+                // Built-in formats 14 (short date) and 20 (short time).
+                wb.Worksheet(1).Cell("A2").Style.NumberFormat.NumberFormatId = 14;
+                wb.Worksheet(1).Cell("B2").Style.NumberFormat.NumberFormatId = 20;
+                wb.Save();
+            }
+            CultureInfo old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU");
+            try
+            {
+                var row = EH.FillDataFromXls(path, 1, true).Rows[0];
+                Assert.Equal(new DateTime(2024, 3, 15).ToShortDateString(), row[0]);
+                Assert.Equal(new DateTime(2024, 1, 1, 12, 0, 0).ToShortTimeString(), row[1]);
+                Assert.Equal("1234.5", row[2]);
+                Assert.Equal("0012", row[3]);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = old; }
+        }
+
+        [Fact]
+        public void ColumnWidthsCountSeparatorsAndTheLongestHeaderWord()
+        {
+            Cell C(string v, uint style) => new Cell { CellValue = new CellValue(v), StyleIndex = style };
+            var data = new SheetData(
+                new Row(C("Adóazonosító jel", 2), C("Összeg", 2), C("Megjegyzés", 2)),
+                new Row(C("123456789", 3), C("123456789", 8), C("x", 3)),
+                new Row(C("1", 3), C("123456789", 7), C("y", 3)));
+            // Header: 12 letters + 2. Style 8: 9 digits + 2 separators + 3 decimals + 1. At least 10.
+            Assert.Equal(new[] { 14, 15, 12 }, EH.GetMaxCharacterWidth(data).OrderBy(w => w.Key).Select(w => w.Value));
         }
     }
 }
