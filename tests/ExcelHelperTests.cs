@@ -54,6 +54,15 @@ namespace Bridario.Tests
             return path;
         }
 
+        // Runs the call as a user with Hungarian settings would (decimal comma).
+        static T Hungarian<T>(Func<T> call)
+        {
+            CultureInfo old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU");
+            try { return call(); }
+            finally { Thread.CurrentThread.CurrentCulture = old; }
+        }
+
         static string S(IXLWorksheet ws, string address) => ws.Cell(address).GetString();
         static string[] Cols(DataTable dt) => dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
 
@@ -101,7 +110,7 @@ namespace Bridario.Tests
         public void SaveAndAddDataSetWriteSheetsThatOpenAgain()
         {
             string path = Tmp("lista.xlsx");
-            Assert.Equal(1, new EH().SaveDataSetAsExcel(new[] { Table("Első"), Table("Második/lap?") }, path));
+            Assert.Equal(1, Hungarian(() => new EH().SaveDataSetAsExcel(new[] { Table("Első"), Table("Második/lap?") }, path)));
             new EH().AddDataSetToExcel(Table("CSED"), path, false, null, 2, 3, Formats);
 
             using (var wb = new XLWorkbook(path))
@@ -392,17 +401,11 @@ namespace Bridario.Tests
                 wb.Worksheet(1).Cell("B2").Style.NumberFormat.NumberFormatId = 20;
                 wb.Save();
             }
-            CultureInfo old = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU");
-            try
-            {
-                var row = EH.FillDataFromXls(path, 1, true).Rows[0];
-                Assert.Equal(new DateTime(2024, 3, 15).ToShortDateString(), row[0]);
-                Assert.Equal(new DateTime(2024, 1, 1, 12, 0, 0).ToShortTimeString(), row[1]);
-                Assert.Equal("1234.5", row[2]);
-                Assert.Equal("0012", row[3]);
-            }
-            finally { Thread.CurrentThread.CurrentCulture = old; }
+            var row = Hungarian(() => EH.FillDataFromXls(path, 1, true)).Rows[0];
+            Assert.Equal(Hungarian(() => new DateTime(2024, 3, 15).ToShortDateString()), row[0]);
+            Assert.Equal(Hungarian(() => new DateTime(2024, 1, 1, 12, 0, 0).ToShortTimeString()), row[1]);
+            Assert.Equal("1234.5", row[2]);
+            Assert.Equal("0012", row[3]);
         }
 
         [Fact]
