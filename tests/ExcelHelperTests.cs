@@ -14,18 +14,20 @@ using EH = ExcelHelper.ExcelHelper;
 
 namespace Bridario.Tests
 {
-    public class ExcelHelperTests
+    public class ExcelHelperTests : IDisposable
     {
+        static readonly string Dir = Path.Combine(Path.GetTempPath(), "bridario-excel-" + System.Diagnostics.Process.GetCurrentProcess().Id);
         static readonly List<string> Formats = new List<string> { "", "", "EzresEgesz", "EzresTort" };
 
         static string Tmp(string name)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "bridario-excel");
-            Directory.CreateDirectory(dir);
-            string path = Path.Combine(dir, name);
+            Directory.CreateDirectory(Dir);
+            string path = Path.Combine(Dir, name);
             File.Delete(path);
             return path;
         }
+
+        public void Dispose() { if (Directory.Exists(Dir)) Directory.Delete(Dir, true); }
 
         static DataTable Table(string name)
         {
