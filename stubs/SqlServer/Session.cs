@@ -102,7 +102,7 @@ sealed class Session
 			if (S.Log) Console.WriteLine($"[{spid}] login failed for {login}");
 			return false;
 		}
-		pg = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(S.Postgres) { CommandTimeout = 0, ApplicationName = "tds:" + spid }.ConnectionString);
+		pg = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(S.Postgres) { CommandTimeout = 0, ApplicationName = "tds:" + spid, Pooling = false }.ConnectionString);
 		pg.Open();
 		try { Query($"set TimeZone = {TSql.Lit(TimeZoneInfo.Local.Id)}", out _); } catch (PostgresException) { } // getdate() is this machine's time
 		Query("select " + string.Join(", ", new[] { ("tds.host", host), ("tds.login", login),
