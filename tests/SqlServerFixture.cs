@@ -49,6 +49,8 @@ namespace Bridario.Tests
         {
             Connection.LinqCon?.Dispose();
             Connection.LinqCon = null;
+            // The code under test may have opened pooled connections (ScriptRunner does).
+            SqlConnection.ClearAllPools();
             if (Server != null) ExecuteIn("master", $"drop database {Database}");
         }
     }

@@ -75,6 +75,9 @@ sealed class Session
 		}
 	}
 
+	/// <summary>False once the client has closed its side, even before this session has read the end.</summary>
+	bool Open => !(client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0);
+
 	bool Fill(byte[] b)
 	{
 		for (int o = 0, k; o < b.Length; o += k) if ((k = net.Read(b, o, b.Length - o)) == 0) return false;
@@ -336,7 +339,7 @@ sealed class Session
 				string n = part[0].T, db = DbSchema(n);
 				if (db == null && ifExists) continue;
 				if (db == null) throw new SqlError(3701, $"Cannot drop the database '{n}', because it does not exist or you do not have permission.");
-				if (All.Values.Any(s => s.Db == db)) throw new SqlError(3702, $"Cannot drop database \"{n}\" because it is currently in use.");
+				if (All.Values.Any(s => s.Db == db && s.Open)) throw new SqlError(3702, $"Cannot drop database \"{n}\" because it is currently in use.");
 				Query($"drop schema {Translator.Quote(db)} cascade; delete from _tds.procs where db = {TSql.Lit(db)}", out _);
 			}
 			return true;
