@@ -461,7 +461,7 @@ select case when s not like '________________' and s not like '_________________
             GlobalVars.Singletons.ResetVars(out _);
         }
 
-        [DbFact(Skip = "A stand-in még nem futtat DECLARE-t, változót és sp_executesql-t (sp_RefreshSynomys)")]
+        [DbFact]
         public void SynonymaRendezesRebuildsTheSynonyms()
         {
             Exec("create table t_teszt (a int)", "insert into t_teszt values (7)", "create synonym dbo.s_teszt for dbo.t_teszt");

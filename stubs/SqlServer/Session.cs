@@ -19,6 +19,7 @@ namespace SqlServerStandIn;
 sealed class Ctx
 {
 	public Dictionary<string, object> Vars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+	public Dictionary<string, string> Types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase); // DECLAREd variables
 	public bool Proc;
 }
 
@@ -205,7 +206,8 @@ sealed class Session
 	/// <summary>One statement; false after RETURN.</summary>
 	bool Exec(Stmt s, Ctx c)
 	{
-		var tr = new Translator(this, v => c.Vars.TryGetValue(v, out var val) ? TSql.Lit(val) : throw NoVar(v));
+		var tr = new Translator(this, v => !c.Vars.TryGetValue(v, out var val) ? throw NoVar(v)
+			: c.Types.TryGetValue(v, out var ty) ? $"cast({TSql.Lit(val)} as {ty})" : TSql.Lit(val));
 		if (s.Kind == "block") return s.Block.All(x => Exec(x, c));
 		if (s.Kind == "if")
 		{
@@ -215,7 +217,15 @@ sealed class Session
 		var t = s.T;
 		switch (t[0].K == K.Word ? t[0].L : "")
 		{
+			case "set" when t.Count > 1 && t[1].K == K.Var: case "select" when t.Count > 2 && t[1].K == K.Var && t[2].IsOp("="): Assign(t, c, tr); return true;
 			case "set": return true; // SET NOCOUNT ON and the like change nothing here
+			case "declare":
+				foreach (var (n, ty, def) in Params(t, 1, t.Count, tr))
+				{
+					if (n[0] != '@' || ty.StartsWith("table")) throw new SqlError(40000, "The stand-in takes DECLARE @variable type [= value] only.");
+					c.Types[n] = ty; c.Vars[n] = def == null ? null : Scalar($"select cast(({def}) as {ty})");
+				}
+				return true;
 			case "return": return false;
 			case "use": SetDb(DbSchema(t[1].T) ?? throw NoDb(t[1].T)); return true;
 			case "exec": case "execute": ExecCall(t, tr); return true;
@@ -225,6 +235,32 @@ sealed class Session
 		Run(t, c, tr);
 		return true;
 	}
+
+	/// <summary>SET @v = expr, or SELECT @v = expr, … [FROM …]: each row assigns in turn, so the value of the
+	/// last row stays, and @v = @v + expr adds up (strings join) over the rows.</summary>
+	void Assign(List<Tok> t, Ctx c, Translator tr)
+	{
+		int end = 1;
+		for (; end < t.Count && !t[end].Is("from"); end++) if (t[end].IsOp("(")) end = TSql.Close(t, end);
+		var items = TSql.Split(t, 1, end);
+		var q = new List<Tok> { new Tok { K = K.Word, T = "select" } };
+		foreach (var it in items)
+		{
+			if (it.Count < 3 || it[0].K != K.Var || !it[1].IsOp("=")) throw new SqlError(102, "The stand-in takes SET/SELECT @variable = expression only.");
+			if (!c.Vars.ContainsKey(it[0].T)) throw NoVar(it[0].T);
+			if (q.Count > 1) q.Add(new Tok { K = K.Op, T = "," });
+			q.AddRange(it.Skip(Acc(it) ? 4 : 2));
+		}
+		q.AddRange(t.Skip(end));
+		foreach (var row in Query(tr.Sql(q), out _)?.Rows ?? new List<object[]>())
+			for (int k = 0; k < items.Count; k++)
+			{
+				string n = items[k][0].T; object v = row[k], old = c.Vars[n];
+				c.Vars[n] = !Acc(items[k]) ? v : old == null || v == null ? null : old is string s ? s + v : Convert.ToDecimal(old) + Convert.ToDecimal(v);
+			}
+	}
+
+	static bool Acc(List<Tok> it) => it.Count > 4 && it[2].K == K.Var && string.Equals(it[2].T, it[0].T, StringComparison.OrdinalIgnoreCase) && it[3].IsOp("+");
 
 	static SqlError NoVar(string v) => new SqlError(137, $"Must declare the scalar variable \"{v}\".", 15);
 
@@ -337,7 +373,7 @@ sealed class Session
 				if (db == null && ifExists) continue;
 				if (db == null) throw new SqlError(3701, $"Cannot drop the database '{n}', because it does not exist or you do not have permission.");
 				if (All.Values.Any(s => s.Db == db)) throw new SqlError(3702, $"Cannot drop database \"{n}\" because it is currently in use.");
-				Query($"drop schema {Translator.Quote(db)} cascade; delete from _tds.procs where db = {TSql.Lit(db)}", out _);
+				Query($"drop schema {Translator.Quote(db)} cascade; delete from _tds.procs where db = {TSql.Lit(db)}; delete from _tds.syn where db = {TSql.Lit(db)}", out _);
 			}
 			return true;
 		}
@@ -352,7 +388,7 @@ sealed class Session
 		if (what is not ("proc" or "procedure" or "function" or "view" or "synonym")) return false;
 		var (sch, obj) = ObjName(t, ref i);
 		string full = Translator.Quote(sch) + "." + tr.Ident(obj), key = $"db = {TSql.Lit(sch)} and name = {TSql.Lit(obj.L)}";
-		if (drop && what == "synonym") Query($"drop view {(ifExists ? "if exists " : "")}{full}", out _);
+		if (drop && what == "synonym") Query($"drop view {(ifExists ? "if exists " : "")}{full}; delete from _tds.syn where db = {TSql.Lit(sch)} and lower(name) = {TSql.Lit(obj.L)}", out _);
 		else if (drop && what is "proc" or "procedure")
 		{
 			Query($"delete from _tds.procs where {key}", out int n);
@@ -362,7 +398,8 @@ sealed class Session
 		else if (what == "synonym")
 		{
 			if (!t[i].Is("for")) throw new SqlError(156, "Incorrect syntax: CREATE SYNONYM name FOR object.");
-			Query($"create view {full} as select * from {tr.Sql(t, i + 1, t.Count)}", out _);
+			Query($"create view {full} as select * from {tr.Sql(t, i + 1, t.Count)}; insert into _tds.syn values ({TSql.Lit(sch)}, {TSql.Lit(obj.T)}, " +
+				$"{TSql.Lit(string.Concat(t.Skip(i + 1).Select(x => x.IsName ? "[" + x.T.Replace("]", "]]") + "]" : x.T)))})", out _);
 		}
 		else if (what == "view") { Query($"create {(alter ? "or replace " : "")}view {full} {tr.Sql(t, i, t.Count)}", out _); Remember(tr); }
 		else
@@ -446,11 +483,12 @@ sealed class Session
 		Call(t.GetRange(1, i), args);
 	}
 
-	/// <summary>Runs sp_helpdb or a procedure made by CREATE PROCEDURE, in its database; the arguments
+	/// <summary>Runs sp_executesql's text, sp_helpdb or a procedure made by CREATE PROCEDURE, in its database; the arguments
 	/// are cast to the declared parameter types.</summary>
 	void Call(List<Tok> name, List<(string name, string sql)> args)
 	{
 		int i = 0; var (db, obj) = ObjName(name, ref i);
+		if (obj.L == "sp_executesql") { RunText(args.Count > 0 ? Convert.ToString(Scalar("select " + args[0].sql)) : "", new Ctx { Proc = true }); return; }
 		if (obj.L == "sp_helpdb") { HelpDb(args.Count > 0 ? Convert.ToString(Scalar("select " + args[0].sql)) : null); return; }
 		var row = Row($"select params, body from _tds.procs where db = {TSql.Lit(db)} and name = {TSql.Lit(obj.L)}")
 			?? throw new SqlError(2812, $"Could not find stored procedure '{obj.T}'.");

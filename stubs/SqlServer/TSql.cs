@@ -176,7 +176,7 @@ static class TSql
 			if (w == "case") { cases++; continue; }
 			if (cases > 0) { if (w == "end") cases--; continue; }
 			if (!Starts.Contains(w)) continue;
-			if (w == "select" && (prev is "union" or "all" or "except" or "intersect" or "as" or "for" || (k0 is "insert" or "declare" or "with" && !sel)))
+			if (w == "select" && (prev is "union" or "all" or "except" or "intersect" or "as" or "for" || (k0 is "insert" or "with" && !sel)))
 			{ sel = true; continue; }
 			if (w == "set" && k0 is "update" or "alter" && !set) { set = true; continue; }
 			if (w is "update" or "delete" && prev is "on" or "for") continue;

@@ -6,6 +6,7 @@ create schema if not exists _tds;
 create schema if not exists master;
 create schema if not exists tempdb;
 create table if not exists _tds.procs (id serial, db text, name text, params text, body text, primary key (db, name));
+create table if not exists _tds.syn (db text, name text, base text, primary key (db, name));
 create table if not exists _tds.names (lname text primary key, name text not null);
 create table if not exists _tds.sessions (spid int primary key, dbname text, hostname text, program_name text, loginame text,
   login_time timestamp default localtimestamp);
@@ -22,6 +23,9 @@ create or replace view _tds.sysprocesses as
     0 as open_tran, 0 as blocked, s.login_time
   from _tds.sessions s left join pg_namespace n on n.nspname = s.dbname;
 
+-- The current database's synonyms (each a view), their base objects as CREATE SYNONYM wrote them; all in dbo.
+create or replace view _tds.synonyms as select name, 1 as schema_id, base as base_object_name from _tds.syn where db = current_schema();
+
 create or replace function _tds.getdate() returns timestamp language sql volatile as $$ select clock_timestamp()::timestamp(3) $$;
 create or replace function _tds.newid() returns uuid language sql volatile as $$ select gen_random_uuid() $$;
 create or replace function _tds.db_name() returns text language sql stable as $$ select current_schema()::text $$;
@@ -31,6 +35,11 @@ create or replace function _tds.host_name() returns text language sql stable as 
 create or replace function _tds.system_user() returns text language sql stable as $$ select current_setting('tds.login', true) $$;
 create or replace function _tds.serverproperty(p text) returns text language sql stable as $$
   select case when lower(p) in ('productversion', 'collation', 'edition') then current_setting('tds.' || lower(p), true) end $$;
+create or replace function _tds.schema_name(id int default 1) returns text language sql immutable as $$
+  select case id when 1 then 'dbo' when 2 then 'guest' when 3 then 'INFORMATION_SCHEMA' when 4 then 'sys' end $$;
+create or replace function _tds.quotename(s text, q text default '[') returns text language sql immutable as $$
+  select case when length(s) <= 128 and q in ('[', ']', '"', '''', '`') then l || replace(s, r, r || r) || r end
+  from (select case q when ']' then '[' else q end l, case q when '[' then ']' else q end r) x $$;
 -- DATEDIFF counts the unit boundaries crossed between a and b, as SQL Server does.
 create or replace function _tds.datediff(u text, a timestamp, b timestamp) returns int language sql immutable as $$
   select (case u when 'year' then date_part('year', b) - date_part('year', a)
