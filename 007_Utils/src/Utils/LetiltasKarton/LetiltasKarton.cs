@@ -8,6 +8,7 @@ using DataTable = System.Data.DataTable;
 using Classes;
 using Db.Model.Ceg;
 using Db.Utils;
+using ExcelHelper;
 using FastReport;
 using FastReport.Export.OoXML;
 using FastReport.Utils;
