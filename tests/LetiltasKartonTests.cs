@@ -24,7 +24,7 @@ namespace Bridario.Tests
     // J9: the garnishment card of the person and year in the queue row, from the payroll
     // program's XML file.
     [Collection(SqlServerFixture.Serial)]
-    public class LetiltasKartonTests : IClassFixture<LetiltasKartonDb>
+    public class LetiltasKartonTests : IClassFixture<LetiltasKartonDb>, IDisposable
     {
         private readonly string _xml = Path.Combine(Path.GetTempPath(), "letiltas-" + Guid.NewGuid().ToString("N") + ".xml");
 
@@ -38,6 +38,8 @@ namespace Bridario.Tests
                 + "<Letiltas><Evszam>2022</Evszam><Azonosito>01001</Azonosito><Nev>Kiss Péter</Nev><Jogosult>Dr. Szabó végrehajtó</Jogosult><Honap>12</Honap><Levonas>25000</Levonas><Hatralek>200000</Hatralek></Letiltas>"
                 + "</LetiltasKarton>");
         }
+
+        public void Dispose() => File.Delete(_xml);
 
         private string Queue()
         {
