@@ -1,10 +1,10 @@
 // Stand-in for FastReport (a report designer and renderer that no registry serves): a plain
 // report with only the members LetiltasKarton calls, not a report engine. It reads from the
-// report's .frx the XmlDataConnection (ConnectionString or ConnectionStringExpression, naming
-// XsdFile and XmlFile), its TableDataSources and the ReportPage's bands in order. Each band's
+// report's .frx the XmlDataConnection (its ConnectionStringExpression names XsdFile and XmlFile),
+// its TableDataSources and the ReportPage's bands in order. Each band's
 // TextObjects make lines (one per Top, cells by Left); "[Table.Column]" is read from the data
 // band's row, "[name]" from the parameters. A DataBand repeats for each row of its DataSource
-// that passes its Filter ("[a] == [b] && ..."), between its DataHeaderBand and DataFooterBand.
+// that passes its Filter ("[a] == [b] && ..."), after its DataHeaderBand.
 // Show() lists the lines in a window; Export() hands them to the export.
 using System;
 using System.Collections.Generic;
@@ -39,15 +39,15 @@ namespace FastReport
         public void Prepare()
         {
             var conn = frx.Descendants("XmlDataConnection").First();
-            var cs = new DbConnectionStringBuilder { ConnectionString = (string)conn.Attribute("ConnectionString") ?? Convert.ToString(Eval((string)conn.Attribute("ConnectionStringExpression"), null)) };
+            var cs = new DbConnectionStringBuilder { ConnectionString = Convert.ToString(Eval((string)conn.Attribute("ConnectionStringExpression"), null)) };
             var ds = new DataSet();
             ds.ReadXmlSchema((string)cs["XsdFile"]);
             ds.ReadXml((string)cs["XmlFile"], XmlReadMode.IgnoreSchema);
-            tables = conn.Elements("TableDataSource").ToDictionary(t => (string)t.Attribute("Name"), t => ds.Tables[(string)t.Attribute("TableName") ?? (string)t.Attribute("Name")]);
+            tables = conn.Elements("TableDataSource").ToDictionary(t => (string)t.Attribute("Name"), t => ds.Tables[(string)t.Attribute("TableName")]);
 
             Lines = new List<KeyValuePair<string, object[]>>();
             var page = frx.Root.Element("ReportPage");
-            PageName = (string)page.Attribute("Name") ?? "Page1";
+            PageName = (string)page.Attribute("Name");
             foreach (var band in page.Elements().Where(e => e.Name.LocalName.EndsWith("Band")))
                 Band(band);
         }
@@ -69,8 +69,6 @@ namespace FastReport
                     return Convert.ToString(Operand(sides[0], r)) == Convert.ToString(Operand(sides[1], r));
                 }))
                     Texts(band, r);
-            var footer = band.Element("DataFooterBand");
-            if (footer != null) Texts(footer, null);
         }
 
         void Texts(XElement band, DataRow row)
