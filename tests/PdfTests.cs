@@ -30,6 +30,11 @@ namespace Bridario.Tests
         private static string Job(string type, string method, params object[] args)
         {
             Type t = typeof(Utils.Utils).Assembly.GetType("PdfNyomtatvany.Print." + type, true);
+            return Answer(() => t.GetMethod(method).Invoke(Activator.CreateInstance(t), args));
+        }
+
+        internal static string Answer(Action call)
+        {
             string shown = null;
             using (var timer = new Timer { Interval = 100 })
             {
@@ -42,7 +47,7 @@ namespace Bridario.Tests
                     }
                 };
                 timer.Start();
-                t.GetMethod(method).Invoke(Activator.CreateInstance(t), args);
+                call();
             }
             return shown;
         }
@@ -55,7 +60,7 @@ namespace Bridario.Tests
             return text.Replace('\u00a0', ' ');
         }
 
-        private static string Text(string pdf) => Run("pdftotext", pdf + " -");
+        internal static string Text(string pdf) => Run("pdftotext", pdf + " -");
 
         private static void InOrder(string text, params string[] parts)
         {
@@ -70,7 +75,7 @@ namespace Bridario.Tests
 
         private static string Row(string fields) => "<nyomtatvany><row>" + fields + "</row></nyomtatvany>";
 
-        private static string Form08(params string[] records) => "<nyomtatvanyok>" + string.Concat(records.Select(r =>
+        internal static string Form08(params string[] records) => "<nyomtatvanyok>" + string.Concat(records.Select(r =>
             "<nyomtatvany><mezok>" + string.Concat(r.Split(';').Select(m => "<mezo eazon=\"" + m.Split('=')[0] + "\">" + m.Split('=')[1] + "</mezo>")) + "</mezok></nyomtatvany>")) + "</nyomtatvanyok>";
 
         [Fact]
@@ -156,6 +161,48 @@ namespace Bridario.Tests
 
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "8398765432_Nagy_Éva.pdf")));
             InOrder(Text(_dir + "osszes.pdf"), "elolapjobb", "Kiss Ödön", "2023_M30_Ekho", "elolapjobb", "Nagy Éva", "2023_M30", "8398765432", "Cég felülírja", "2 000 000");
+        }
+    }
+
+    /// <summary>The PDF form jobs as the payroll program calls them: through a Queue_Paramters row.</summary>
+    [Collection(SqlServerFixture.Serial)]
+    public class PdfQueueTests : IClassFixture<SqlServerFixture>
+    {
+        private readonly SqlServerFixture db;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "PdfQueue", Guid.NewGuid().ToString("N")) + "/";
+
+        public PdfQueueTests(SqlServerFixture db)
+        {
+            this.db = db;
+            if (SqlServerFixture.Server == null) return;
+            db.Execute("if object_id('Queue_Paramters') is null create table Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))");
+            Directory.CreateDirectory(_dir + "osszefuzve");
+        }
+
+        private int Call(Func<string, int> job, params object[] xml)
+        {
+            var id = Guid.NewGuid();
+            LinqToDB.DataExtensions.Insert(db.Open(), new Db.Model.Ceg.QueueParamter { Id = id, Paramter = new System.Xml.Linq.XElement("XML", xml).ToString() });
+            int result = 0;
+            Assert.Null(PdfTests.Answer(() => result = job(id.ToString())));
+            return result;
+        }
+
+        private static System.Xml.Linq.XElement E(string name, params object[] content) => new System.Xml.Linq.XElement(name, content);
+
+        [SqlFact]
+        public void PrintPdfAndKilepoPDFosszefuzMergeTheFormsInListOrder()
+        {
+            foreach (string person in new[] { "Kiss Ödön", "Nagy Éva" })
+                Assert.Equal(1, Call(Utils.PdfNyomtato.PdfNyomtatvany.PrintPdf, E("Tipus", "08"), E("AktEv", "2023"),
+                    E("XmlAdat", PdfTests.Form08("adozo_nev=" + person)), E("PdfDest", _dir + "8312345678_" + person.Split(' ')[0] + "_Kilepo_1.pdf")));
+
+            Assert.Equal(1, Call(Utils.PdfNyomtato.PdfNyomtatvany.KilepoPDFosszefuz, E("PdfHonnan", _dir),
+                E("fnevek", E("fnev", "8312345678_Nagy_Kilepo_1.pdf"), E("fnev", "8312345678_Hianyzo_Kilepo_1.pdf"), E("fnev", "8312345678_Kiss_Kilepo_1.pdf"))));
+
+            string text = PdfTests.Text(_dir + "osszefuzve/Kilepo_8312345678_Nagy.pdf");
+            Assert.True(text.IndexOf("Nagy Éva") >= 0 && text.IndexOf("Nagy Éva") < text.IndexOf("Kiss Ödön"), text);
+            Assert.False(File.Exists(_dir + "8312345678_Kiss_Kilepo_1.pdf"));
         }
     }
 }
