@@ -248,7 +248,7 @@ namespace Utils._T1041XML
                         else
                             mh.AddMezoWithDirekt(row, column, "[folap]A1", _rowNum, lapAzonosito, "", "");
                         break;
-                    case " adoazonosito":
+                    case "adoazonosito":
                         //hiába töltjük ki minden kód "A" oldalt eltároljuk
                         if (nyomtAzonosito == "T1041")
                             mh.AddMezoWithColumName(row, column, column.ColumnName.ToLower(), _rowNum, lapAzonosito, "", dtype);

@@ -1,0 +1,1 @@
+select Osszeg as S103C from t_080103E where t_08_01_03_kod = {0} and Sorszam = 2

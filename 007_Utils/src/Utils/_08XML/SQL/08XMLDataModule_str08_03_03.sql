@@ -1,0 +1,1 @@
+select * from t_080303 where JavSorsz = {0} and Honap = {1}

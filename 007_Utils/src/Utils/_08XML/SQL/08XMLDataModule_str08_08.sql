@@ -1,0 +1,1 @@
+select l.* from t_0808 l join t_08M m on m.M08_Azon = l.M08Azon where m.Honap = {0} and m.JavSorsz = {1}
