@@ -272,8 +272,8 @@ namespace Bridario.Tests
             Execute("master", $"if db_id('{Kozos}') is not null drop database {Kozos}", $"create database {Kozos}");
             Execute(Kozos, ConfigObjects);
             Execute(ConfigObjects);
-            Execute("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), Clph varchar(10), CEmAjt varchar(10))",
-                "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', 'A', '2/3')",
+            Execute("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), Clph varchar(10), CEmAjt varchar(10), LevIrsz varchar(10), LevHely varchar(50), LevUtca varchar(50), LevKozterJelleg varchar(20), LevHazszam varchar(10), KapcsolattartoNeve varchar(50), KapcsolattartoTel varchar(20))",
+                "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', 'A', '2/3', null, null, null, null, null, null, null)",
                 "create table t_honapok (Honap int, Allapota int)",
                 "create table syn_Kozos_t_cegek (Cegnev varchar(100), Adatbazisnev varchar(100), ElozoEviAdatbazisnev varchar(100))",
                 $"insert into syn_Kozos_t_cegek values ('Teszt Kft.', '{Database}', '{Kozos}')",
