@@ -49,8 +49,10 @@ namespace Db.Model.Ceg
         [Column] public string Paramter { get; set; }
     }
 
-    // The 08 return's M pages, one row a line of a page, keyed by the M page's M08Azon. The
-    // properties are the page's columns (S<row><column letter>) that the XML is made of, in order.
+    // The 08 return's M pages (04 … 12), one row a line of a page, keyed by the M page's M08Azon; the
+    // properties are the page's columns (S<row><column letter> and named fields) in the XML's order.
+    // The ext forms are what the page queries read into, with the page number (oldalszam_…) where
+    // the page has one.
     [Table("t_0804")]
     public class T0804
     {
