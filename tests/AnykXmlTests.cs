@@ -42,9 +42,12 @@ namespace Bridario.Tests
                 t_0804 (M08Azon int, S1A s, S301C d, S302C d, S305C d, S306C d, S312C d)
                 t_0805 (M08Azon int, S321A s, S321B d, S322A s, S322B d, S323B d, S324B d)
                 t_0807 (M08Azon int, S385C d, S386A s, S386C d, S386D d)
-                t_0808 (M08Azon int)";
+                t_0808 (M08Azon int)
+                t_080103 (t_08_01_03_kod int, JavSorsz int, Honap int, lapszam_0103 int, S101C d)
+                t_080103E (t_08_01_03_kod int, Sorszam int, Osszeg d)
+                t_0803 (JavSorsz int, Honap int, ismetelt_onellenorzes s, S401C d)
+                t_080303 (JavSorsz int, Honap int)";
             Execute(tables.Split('\n').Concat("t_0806 t_0809 t_080901 t_080902 t_0810 t_0811 t_0812".Split(' ').Select(t => t + " (M08Azon int)"))
-                .Concat("t_080103 t_0803 t_080303".Split(' ').Select(t => t + " (JavSorsz int, Honap int)"))
                 .Select(t => "create table " + Regex.Replace(t.Trim(), @" ([sd])\b", m => m.Value == " s" ? " varchar(50)" : " decimal(15,2)"))
                 .Concat(new[] { "create function dbo.ufn_GetConfig(@name varchar(100)) returns varchar(max) as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end",
                     "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', '1112', 'Budapest', 'Posta', 'út', '2.', 'Ügyintéző Éva', '+3611234567', '12345676-2-42', '')" }).ToArray());
@@ -70,7 +73,7 @@ namespace Bridario.Tests
             this.fx = fx;
             if (SqlServerFixture.Server == null) return;
             fx.Open();
-            foreach (string t in new[] { "s_beallitasok", "t_egyedi", "t_torzs", "t_munkaltatok", "t_Szamfejt", "t_08M", "t_08A", "t_0804", "t_0805", "t_0807", "t_0808" })
+            foreach (string t in new[] { "s_beallitasok", "t_egyedi", "t_torzs", "t_munkaltatok", "t_Szamfejt", "t_08M", "t_08A", "t_0804", "t_0805", "t_0807", "t_0808", "t_080103" })
                 fx.Execute("delete from " + t);
             foreach (string f in Directory.GetFiles(fx.Dir, "*.x*")) File.Delete(f);
             fx.Execute($"insert into s_beallitasok values ('beallitasok.ANYKUtvonal', '{fx.Dir}')");
@@ -132,7 +135,7 @@ namespace Bridario.Tests
                 "insert into t_08A values (2, 0, '12345676-2-42', '', 'Teszt Kft.', '', '', 'T')",
                 "insert into t_08M values (11, 2, 0, 1, 'Nagy Béla', '8123456789', '', '', 'Nagy', 'Béla', 0), (12, 2, 0, 2, 'Kiss Anna', '8234567890', '', 'dr.', 'Kiss', 'Anna', 1)",
                 "insert into t_0804 values (12, 'X', 150000.00, 0, null, null, null), (12, 'X', 20000.50, null, null, null, 0), (11, 'X', 300000, null, null, null, null)",
-                "insert into t_0807 values (11, 100000.40, '02', 0, 0)");
+                "insert into t_0807 values (11, 100000.40, '02', 0, 0)", "insert into t_080103 values (5, 0, 2, 1, 12000)");
         }
 
         private void RowsTorzs() => fx.Execute("insert into t_egyedi values (1), (2)",
@@ -156,7 +159,8 @@ namespace Bridario.Tests
             Assert.Equal(new[] { "3.0", "Kiss Anna", "Nagy Béla" }, new[] { info[0].Element(Ns + "nyomtatvanyverzio").Value }
                 .Concat(info.Skip(1).Select(i => i.Element(Ns + "munkavallalo").Element(Ns + "nev").Value)));
             var forms = Forms(path);
-            Assert.Equal(new[] { "0A0001C002A=12345676-2-42", "0A0001C014A=Teszt Kft.", "0A0001C039A=20230201", "0A0001C040A=20230228", "0A0001C044A=2", "0A0001C045A=1", "0D0001A0001A=12345676-2-42", "0H0001A0001A=12345676-2-42" }, forms[0]);
+            Assert.Equal(new[] { "0A0001C002A=12345676-2-42", "0A0001C014A=Teszt Kft.", "0A0001C039A=20230201", "0A0001C040A=20230228", "0A0001C044A=2", "0A0001C045A=1",
+                "0D0001A0001A=12345676-2-42", "0D0001A0003A=1", "0D0001C0101CA=12000", "0H0001A0001A=12345676-2-42" }, forms[0]);
             Assert.Equal(new[] { "0A0001C001A=12345676-2-42", "0A0001C003A=Teszt Kft.", "0A0001C007A=8234567890", "0A0001C017A=dr.", "0A0001C018A=Kiss", "0A0001C019A=Anna", "0A0001E001A=20230201", "0A0001E002A=20230228",
                 "0B0001A0001A=12345676-2-42", "0B0001A0002A=8234567890" }, forms[1].Take(10));
             Assert.Equal(File.ReadAllText(path), File.ReadAllText(Imported(path)));
