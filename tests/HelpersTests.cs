@@ -451,8 +451,9 @@ select case when s not like '________________' and s not like '_________________
         [DbFact]
         public void PrinerexCegByIdAndCompanyName()
         {
-            Exec("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50))",
-                "insert into t_cegadatok values ('Példa Szolgáltató Kft. (teszt)', 'Példa')");
+            Exec("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), " +
+                    "LevIrsz varchar(10), LevHely varchar(50), LevUtca varchar(50), LevKozterJelleg varchar(20), LevHazszam varchar(10), KapcsolattartoNeve varchar(50), KapcsolattartoTel varchar(20))",
+                "insert into t_cegadatok (Cegneve, RoviditettCegnev) values ('Példa Szolgáltató Kft. (teszt)', 'Példa')");
             GlobalVars.Singletons.ResetVars(out _);
             Assert.Equal(new[] { true, true, false }, new[] { "10671", "20028", "12345" }.Select(Support.isPRINEREXCeg));
             Exec("update t_cegadatok set Cegneve = 'Más Kft.'");

@@ -345,7 +345,7 @@ sealed class Session
 	{
 		foreach (var (l, s) in tr.Names)
 		{
-			if (l == s || s == s.ToUpperInvariant() || NameMap.GetValueOrDefault(l) == s) continue; // keywords are written in capitals
+			if (l == s || s == s.ToUpperInvariant() && !s.Any(char.IsDigit) || NameMap.GetValueOrDefault(l) == s) continue; // keywords are written in capitals
 			NameMap[l] = s;
 			AdminExec($"insert into _tds.names values ({TSql.Lit(l)}, {TSql.Lit(s)}) on conflict (lname) do update set name = excluded.name");
 		}

@@ -40,6 +40,7 @@ create or replace function _tds.schema_name(id int default 1) returns text langu
 create or replace function _tds.quotename(s text, q text default '[') returns text language sql immutable as $$
   select case when length(s) <= 128 and q in ('[', ']', '"', '''', '`') then l || replace(s, r, r || r) || r end
   from (select case q when ']' then '[' else q end l, case q when '[' then ']' else q end r) x $$;
+create or replace function _tds.month(d timestamp) returns int language sql immutable as $$ select date_part('month', d)::int $$;
 -- DATEDIFF counts the unit boundaries crossed between a and b, as SQL Server does.
 create or replace function _tds.datediff(u text, a timestamp, b timestamp) returns int language sql immutable as $$
   select (case u when 'year' then date_part('year', b) - date_part('year', a)
