@@ -423,3 +423,39 @@ namespace Bridario.Tests
         }
     }
 }
+
+namespace Bridario.Tests
+{
+    /// <summary>BERExcelFormaz.CsoportosUtalFej reads the open month from the payroll database.</summary>
+    [Collection(SqlServerFixture.Serial)]
+    public class ExcelHelperDbTests : IClassFixture<SqlServerFixture>
+    {
+        private readonly SqlServerFixture db;
+
+        public ExcelHelperDbTests(SqlServerFixture db) { this.db = db; }
+
+        [SqlFact]
+        public void CsoportosUtalFejPutsMonthRunAndTitlesAboveTheList()
+        {
+            db.Execute("create function dbo.ufn_GetActMonth() returns int as begin return 3 end");
+            db.Open();
+            string path = Path.Combine(Path.GetTempPath(), "utal" + Guid.NewGuid().ToString("N") + ".xlsx");
+            var list = new System.Data.DataTable("Utalás");
+            list.Columns.Add("Név");
+            list.Rows.Add("Kiss Anna");
+            new ExcelHelper.ExcelHelper().SaveDataSetAsExcel(list, path);
+
+            Assert.Equal(1, BERExcelFormaz.CsoportosUtalFej(path, 2, new List<string> { "Alapbér", "Prémium" }));
+
+            using (var wb = new XLWorkbook(path))
+            {
+                var ws = wb.Worksheet(1);
+                Assert.Equal("Számfejtési hónap: 3", ws.Cell("A1").GetString());
+                Assert.Equal("Számfejtés sorszáma: 2", ws.Cell("B1").GetString());
+                Assert.Equal("Prémium", ws.Cell("C3").GetString());
+                Assert.Equal("Név", ws.Cell("A4").GetString());
+            }
+            File.Delete(path);
+        }
+    }
+}
