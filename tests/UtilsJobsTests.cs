@@ -20,7 +20,7 @@ namespace Bridario.Tests
         public UtilsJobsFixture()
         {
             if (Server == null) return;
-            Execute(Database, "create table Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))",
+            Execute("create table Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))",
                 "create table t_berstat (Nev nvarchar(50), Torzsszam varchar(10), Brutto decimal(12,2), Netto int)",
                 "insert into t_berstat values (N'Kiss Anna', 'T001', 412500.50, 274000), (N'Nagy Béla', 'T002', 380000, 252700)");
         }
