@@ -67,7 +67,7 @@ namespace Utils.FizetesiJegyzekEllenorzo
                     ExcelHelper.ExcelHelper ex = new ExcelHelper.ExcelHelper();
 
                     if (ex.SaveDataSetAsExcel(dtjegyzek, fileName, true) == 1)
-                        if (ExcelHelper.ExcelHelper.FejlecFormaz(fileName, dtjegyzek.TableName, formats: formats, additionalRows: BEREgyenlegSorok, oszlopSzelesseg: 2) == 1)
+                        if (ExcelHelper.ExcelHelper.FejlecFormaz(fileName, dtjegyzek.TableName, colFormaz: formats, fejlecSorok: BEREgyenlegSorok, freezeColInd: 2) == 1)
                         if (ExcelHelper.ExcelHelper.OsszegSor(fileName, 3, 4, 8, dtjegyzek.TableName, formats, "Mindösszesen") == 1)
                         if (ExcelHelper.ExcelHelper.COUNTfunction(fileName, 3, 4, 8, dtjegyzek.TableName, formats, "Tétel összesen", fobuForm) == 1)
                             MessageBox.Show("A fizetési jegyzék ellenőrző lista elkészült");

@@ -6,14 +6,11 @@ namespace Utils.TPlistak
 
     using ExcelHelper;
 
-    using Utils;
 	using Db.Utils;
-    using Db.Utils.BER;
     using Db.Model.Ceg;
     using GlobalVars;
     using LinqToDB;
     using LinqToDB.Data;
-    using Utils.Export;
 
     public static class TPegyszeriAdatszolg
     {
@@ -92,7 +89,7 @@ namespace Utils.TPlistak
 
             var excelFormaz = (TBExcelFormaz)domExcelHelper.CreateInstanceAndUnwrap(typeof(TBExcelFormaz).Assembly.FullName, typeof(TBExcelFormaz).FullName);
 
-            excelHelper.AddDataSetToExcel(dt, fnev);
+            excelHelper.AddDataSetToExcel(dt, fnev, false);
             excelFormaz.TPegyszeriFejlec(fnev, dt.TableName, 11, dtFej);
         }
         private static void EgyszeriCSED()
@@ -116,7 +113,7 @@ namespace Utils.TPlistak
             var excelFormaz = (TBExcelFormaz)domExcelHelper.CreateInstanceAndUnwrap(typeof(TBExcelFormaz).Assembly.FullName, typeof(TBExcelFormaz).FullName);
 
 
-            excelHelper.AddDataSetToExcel(dt, fnev);
+            excelHelper.AddDataSetToExcel(dt, fnev, false);
             if (excelFormaz.TPegyszeriFejlec(fnev, dt.TableName, 11, dtFej) == 1)
                 MessageBox.Show("A lista elkészült");
         }
