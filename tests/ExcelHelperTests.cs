@@ -72,6 +72,9 @@ namespace Bridario.Tests
         // this process, its last client, goes.
         static void EnsureDisplay()
         {
+            // Mono's file dialog opens in the folder it last used, or on the Desktop when that is
+            // gone; a missing Desktop stops it with a message box of its own.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return;
             int n = 90;
             while (File.Exists("/tmp/.X" + n + "-lock")) n++;

@@ -101,6 +101,8 @@ namespace Bridario.Tests
 
             public User(params string[] answers)
             {
+                // Mono's file dialog falls back to the Desktop when its last folder is gone, and stops on a missing one.
+                Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
                 var paths = new Queue<string>(answers);
                 Form last = null;
                 timer.Tick += (s, e) =>
