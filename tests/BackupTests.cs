@@ -92,6 +92,9 @@ namespace Bridario.Tests
             try
             {
                 var cfg = new ConfigAutoBackup();
+                // A year with no schedule is logged and passed over; it must not stop the start.
+                cfg.AutoBackupYears.Add(new ConfigAutoBackup.Years(new BridarioConnection { BridarioYear = "2022" },
+                    new ServiceHelperPrireDor.ServiceTimer(), false, true, false, Dir + "/auto2022", Dir + "/lp", Dir + "/lp"));
                 cfg.AutoBackupYears.Add(new ConfigAutoBackup.Years(
                     new BridarioConnection { SQLServerName = Login.DataSource, Username = Login.UserID, Password = Login.Password, BridarioYear = "2023", SelectedDatabases = { "sc2023CegA" } },
                     new ServiceHelperPrireDor.ServiceTimer { Timing = "0 0 2 * * ?" }, false, true, false, Dir + "/auto", Dir + "/lp", Dir + "/lp"));
@@ -106,12 +109,13 @@ namespace Bridario.Tests
                 Assert.Contains("AutoBackupSP Start: True", output);
                 Assert.True(File.Exists(Dir + "/auto/CegA.sc"));
                 Assert.True(File.Exists(Dir + "/auto/Kozos.sc"));
-                ConfigAutoBackup.Years year = ConfigAutoBackup.LoadConfig().AutoBackupYears.Single();
+                ConfigAutoBackup.Years year = ConfigAutoBackup.LoadConfig().AutoBackupYears.Single(y => y.Year == 2023);
                 Assert.Equal(Login.Password, year.bridarioConnection.Password);
                 Assert.True(year.serviceTimer.NextRun > DateTime.Now && year.serviceTimer.LastStop >= year.serviceTimer.LastStart && year.serviceTimer.LastStart > DateTime.Now.AddMinutes(-5));
                 string log = File.ReadAllText(Directory.GetFiles(Path.Combine(host, "Logs_AutoBackup"), "*.log").Single());
                 Assert.Contains("Automatikus mentési folyamat: 2023 évre elindult", log);
                 Assert.Contains("Automatikus mentési folyamat: 2023 évre befejeződött", log);
+                Assert.Contains("2022 évre nincs ütemezve automatikus mentési folyamat!", log);
             }
             finally
             {

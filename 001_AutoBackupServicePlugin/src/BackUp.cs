@@ -50,7 +50,7 @@ namespace AutoBackupServicePlugin
         {
             foreach (ConfigAutoBackup.Years backupConfig in _configAutoBackup.AutoBackupYears)
             {
-                if (backupConfig.serviceTimer.Timing != null || manual)
+                if (!string.IsNullOrEmpty(backupConfig.serviceTimer.Timing) || manual)
                 {
                     CronExpression ce = new CronExpression(backupConfig.serviceTimer.Timing);
                     ce.TimeZone = TimeZoneInfo.Local;
