@@ -165,9 +165,14 @@ namespace Bridario.Tests
                 ws.Cell("E2").Value = 0;
                 wb.SaveAs(xlsx);
             }
-            Assert.Equal(1, Call(Utils.Fokonyv.SapCydedex.SapCydedexExcel, $"<XML><FileName>{xlsx}</FileName><ifColName>A</ifColName><firstIfRow>2</firstIfRow><lastIfRow>4</lastIfRow>" +
-                "<sumColName>B</sumColName><firstSumRow>2</firstSumRow><lastSumRow>4</lastSumRow><resColName>E</resColName><resRowNum>2</resRowNum><condition>5410</condition></XML>"));
+            // A user re-running the list: the cell still holds one formula.
+            for (int run = 0; run < 2; run++)
+                Assert.Equal(1, Call(Utils.Fokonyv.SapCydedex.SapCydedexExcel, $"<XML><FileName>{xlsx}</FileName><ifColName>A</ifColName><firstIfRow>2</firstIfRow><lastIfRow>4</lastIfRow>" +
+                    "<sumColName>B</sumColName><firstSumRow>2</firstSumRow><lastSumRow>4</lastSumRow><resColName>E</resColName><resRowNum>2</resRowNum><condition>5410</condition></XML>"));
 
+            using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(xlsx, false))
+                Assert.Single(doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>()
+                    .Single(c => c.CellReference == "E2").Elements<DocumentFormat.OpenXml.Spreadsheet.CellFormula>());
             using (var wb = new XLWorkbook(xlsx))
             {
                 Assert.Equal("SUMIF($A2:$A4,\"5410\",B2:B4)", wb.Worksheet(1).Cell("E2").FormulaA1);

@@ -1134,7 +1134,7 @@ namespace ExcelHelper
                         // Only the condition range is written with $, and only on the column, so
                         // the rows still change if the formula is copied.
                         mCellFormula.Text = $"SUMIF(${ifColName}{firstIfRow}:${ifColName}{lastIfRow},\"{condition}\",{sumColName}{firstSumRow}:{sumColName}{lastSumRow})";
-                        cell.Append(mCellFormula);
+                        cell.CellFormula = mCellFormula;
                         worksheet.Save();
 
                     }
