@@ -199,16 +199,22 @@ namespace Bridario.Tests
         public void CreateT1041Xml_Eseti_WritesPotlap13And26AndHandsItToAnyk()
         {
             RowsTorzs();
+            // A second person on the 26 pótlap, with two employers: each page carries only its own person's.
+            fx.Execute("insert into t_egyedi values (3)", "insert into t_torzs values (3, '8345678901', '345678907', 'Cseh', 'Dóra', '20230110', null)",
+                "insert into t_munkaltatok values (3, 1, '34567890-1-13', 'Harmadik Kft.', 'L', 'teljes'), (3, 2, '56789012-1-15', 'Negyedik Bt.', 'U', 'alkalmi')");
             Setting("beallitasok.AtadasANYKba.T1041", "True");
             string path = Out("T1041.xml");
 
             Assert.Equal(1, Job(Utils._T1041XML._T1041Xml.CreateT1041Xml, Params1041 + $"<Alkalmimv>0</Alkalmimv><Path>{path}</Path>"));
 
             Assert.Equal(new[] { "23T1041" }, Ids(path));
-            Assert.Equal(new[] { "0A0001C001A=12345676-2-42", "0A0001C003A=Teszt Kft.", "0A0001C010A=1", "0A0001C011A=1", "0A0001C012A=X", "0A0001C013A=IK-7", "0A0001C020A=" + Ma, "0A0001C021A=Ügyintéző Éva",
+            Assert.Equal(new[] { "0A0001C001A=12345676-2-42", "0A0001C003A=Teszt Kft.", "0A0001C010A=1", "0A0001C011A=2", "0A0001C012A=X", "0A0001C013A=IK-7", "0A0001C020A=" + Ma, "0A0001C021A=Ügyintéző Éva",
                 "0B0001C001A=Teszt Kft.", "0B0001C002A=12345676-2-42", "0B0001C010A=8123456789", "0B0001C011A=123456788", "0B0001C012A=Nagy", "0B0001C013A=Béla", "0B0001C020A=20230201", "0B0001C021A=X",
-                "0C0001C001A=Teszt Kft.", "0C0001C002A=12345676-2-42", "0C0001C010A=8234567890", "0C0001C011A=987654320", "0C0001C012A=20230215",
-                "0C0001C021A=23456789-1-13", "0C0001C022A=Másik Bt.", "0C0001C023A=U", "0C0001C024A=részmunkaidő" }, Forms(path)[0]);
+                "0C0001C001A=Teszt Kft.", "0C0001C002A=12345676-2-42", "0C0001C010A=8345678901", "0C0001C011A=345678907", "0C0001C012A=20230110",
+                "0C0001C021A=34567890-1-13", "0C0001C022A=Harmadik Kft.", "0C0001C023A=L", "0C0001C024A=teljes",
+                "0C0001C031A=56789012-1-15", "0C0001C032A=Negyedik Bt.", "0C0001C033A=U", "0C0001C034A=alkalmi",
+                "0C0002C001A=Teszt Kft.", "0C0002C002A=12345676-2-42", "0C0002C010A=8234567890", "0C0002C011A=987654320", "0C0002C012A=20230215",
+                "0C0002C021A=23456789-1-13", "0C0002C022A=Másik Bt.", "0C0002C023A=U", "0C0002C024A=részmunkaidő" }, Forms(path)[0]);
             Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Imported(path)));
         }
 

@@ -210,7 +210,7 @@ namespace Utils._T1041XML
 
                         if (dt_T1041PM.Rows.Count > 0)
                         {
-                            foreach (DataRow rowpm in dt_T1041PM.Rows)
+                            foreach (DataRow rowpm in dt_T1041PM.Rows.Cast<DataRow>().Skip(rowNumber - 1).Take(1))
                             {
                                 int rowpmNumber = dt_T1041PM.Rows.IndexOf(rowpm) + 1;
                                 foreach (DataColumn column in dt_T1041PM.Columns)
