@@ -136,7 +136,7 @@ namespace Utils.LetiltasKarton
 
                     // The file name has no directory, so it is saved relative to the current
                     // working directory, then opened.
-                    report.Export(excelExport, "letiltasKarton" + DateTime.Now.ToString("yyyyMMddHHmmss")  + ".xlsx");
+                    report.Export(excelExport, "letiltasKarton" + DateTime.Now.ToString("yyyyMMddhhmmss")  + ".xlsx");
                 }
                 return 1;
             }
