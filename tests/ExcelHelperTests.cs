@@ -57,7 +57,7 @@ namespace Bridario.Tests
         }
 
         // Runs the call as a user with Hungarian settings would (decimal comma).
-        static T Hungarian<T>(Func<T> call)
+        internal static T Hungarian<T>(Func<T> call)
         {
             CultureInfo old = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU");

@@ -290,10 +290,20 @@ namespace Bridario.Tests
                 {
                     ws.Cell(7 + d, 1).SetValue(d + 1 + ".");
                     string[] v = days[d].Split(';');
-                    for (int k = 0; k < 8; k++) ws.Cell(7 + d, (k < 4 ? 7 : 11) + k).SetValue(v[k]);
+                    for (int k = 0; k < 8; k++)
+                        if (v[k].StartsWith("#")) // a time as Excel stores it: a number in h:mm
+                        {
+                            ws.Cell(7 + d, (k < 4 ? 7 : 11) + k).Value = TimeSpan.Parse(v[k].Substring(1)).TotalDays;
+                            ws.Cell(7 + d, (k < 4 ? 7 : 11) + k).Style.NumberFormat.NumberFormatId = 20;
+                        }
+                        else ws.Cell(7 + d, (k < 4 ? 7 : 11) + k).SetValue(v[k]);
                 }
                 wb.SaveAs(F("jelenlet.xlsx"));
             }
+            // Excel writes a number cell without a type attribute; ClosedXML writes t="n".
+            using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(F("jelenlet.xlsx"), true))
+                foreach (var c in doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>())
+                    if (c.DataType?.Value == DocumentFormat.OpenXml.Spreadsheet.CellValues.Number) c.DataType = null;
             return F("jelenlet.xlsx");
         }
 
@@ -330,9 +340,9 @@ namespace Bridario.Tests
         public void JelenletiAtforgatoWritesADayLineForEachCollector()
         {
             string csv = F("import.csv");
-            using (var user = new User(Jelenlet("2023 március", "8:00;;;1:30;7:30;;;", ";8:00;;;;;7:30;", ";;8:00;;7:30;;;2:00"), csv))
+            using (var user = new User(Jelenlet("2023 március", "8:00;;;#1:30;7:30;;;", ";8:00;;;;;7:30;", ";;8:00;;7:30;;;2:00"), csv))
             {
-                Assert.Equal(1, JelenletiAtforgato.JelenletiAtforgatoform(""));
+                Assert.Equal(1, ExcelHelperTests.Hungarian(() => JelenletiAtforgato.JelenletiAtforgatoform("")));
                 Assert.Empty(user.Messages);
             }
             // The collector's first, third, second and fourth columns; an empty cell is 0:00.
