@@ -42,7 +42,7 @@ static class Program
 		using (var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(cs.ConnectionString) { Database = "postgres", Pooling = false }.ConnectionString))
 		{
 			c.Open();
-			using var q = new NpgsqlCommand($"select 1 from pg_database where datname = '{cs.Database.Replace("'", "''")}'", c);
+			using var q = new NpgsqlCommand("select 1 from pg_database where datname = $1", c) { Parameters = { new NpgsqlParameter { Value = cs.Database } } };
 			if (q.ExecuteScalar() == null) new NpgsqlCommand($"create database \"{cs.Database.Replace("\"", "\"\"")}\"", c).ExecuteNonQuery();
 		}
 		Session.Admin = NpgsqlDataSource.Create(cs.ConnectionString);

@@ -108,12 +108,11 @@ sealed class Session
 		}
 		pg = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(S.Postgres) { CommandTimeout = 0, ApplicationName = "tds:" + spid, Pooling = false }.ConnectionString);
 		pg.Open();
-		try { Query($"set TimeZone = {TSql.Lit(TimeZoneInfo.Local.Id)}", out _); } catch (PostgresException) { } // getdate() is this machine's time
-		Query("select " + string.Join(", ", new[] { ("tds.host", host), ("tds.login", login),
-			("tds.productversion", S.ProductVersion), ("tds.collation", S.Collation), ("tds.edition", S.Edition) }
-			.Select(p => $"set_config({TSql.Lit(p.Item1)}, {TSql.Lit(p.Item2)}, false)")), out _);
+		try { Query("select set_config('TimeZone', $1, false)", out _, TimeZoneInfo.Local.Id); } catch (PostgresException) { } // getdate() is this machine's time
+		string[] cfg = { "tds.host", host, "tds.login", login, "tds.productversion", S.ProductVersion, "tds.collation", S.Collation, "tds.edition", S.Edition };
+		Query("select " + string.Join(", ", Enumerable.Range(0, cfg.Length / 2).Select(k => $"set_config(${2 * k + 1}, ${2 * k + 2}, false)")), out _, cfg);
 		All[spid] = this; loginDb = db;
-		AdminExec($"insert into _tds.sessions (spid, dbname, hostname, program_name, loginame) values ({spid}, {string.Join(", ", new[] { db, host, app, login }.Select(TSql.Lit))})");
+		AdminExec("insert into _tds.sessions (spid, dbname, hostname, program_name, loginame) values ($1, $2, $3, $4, $5)", spid, db, host, app, login);
 		if (S.Collation.StartsWith("Hungarian", StringComparison.OrdinalIgnoreCase)) w.Collation = new byte[] { 0x0E, 0x04, 0xD0, 0x00, 0x00 };
 		SetDb(db);
 		w.EnvCollation();
@@ -133,19 +132,20 @@ sealed class Session
 		w.EnvChange(1, db, Db ?? "master");
 		w.Message(5701, $"Changed database context to '{db}'.", 0, true);
 		Db = db;
-		AdminExec($"update _tds.sessions set dbname = {TSql.Lit(db)} where spid = {spid}");
+		AdminExec("update _tds.sessions set dbname = $1 where spid = $2", db, spid);
 	}
 
-	void SearchPath(string db) => Query($"select set_config('search_path', {TSql.Lit(Translator.Quote(db) + ", _tds")}, false)", out _);
+	void SearchPath(string db) => Query("select set_config('search_path', $1, false)", out _, Translator.Quote(db) + ", _tds");
 
 	/// <summary>The schema of a database, found case-insensitively; null when there is none.</summary>
 	public string DbSchema(string name)
 	{
-		using var cmd = Admin.CreateCommand($"select name from _tds.databases where lower(name) = lower({TSql.Lit(name)})");
+		using var cmd = Admin.CreateCommand("select name from _tds.databases where lower(name) = lower($1)");
+		cmd.Parameters.Add(new NpgsqlParameter { Value = name });
 		return cmd.ExecuteScalar() as string;
 	}
 
-	static void AdminExec(string sql) { using var cmd = Admin.CreateCommand(sql); cmd.ExecuteNonQuery(); }
+	static void AdminExec(string sql, params object[] args) { using var cmd = Admin.CreateCommand(sql); foreach (var a in args) cmd.Parameters.Add(new NpgsqlParameter { Value = a ?? DBNull.Value }); cmd.ExecuteNonQuery(); }
 
 	static SqlError NoDb(string name) => new SqlError(911, $"Database '{name}' does not exist. Make sure that the name is entered correctly.");
 
@@ -269,10 +269,11 @@ sealed class Session
 
 	// ---- PostgreSQL ----
 
-	Result Query(string sql, out int count)
+	Result Query(string sql, out int count, params object[] args)
 	{
 		if (S.Log) Console.WriteLine($"[{spid}] {sql}");
 		using var cmd = new NpgsqlCommand(sql, pg);
+		foreach (var a in args) cmd.Parameters.Add(new NpgsqlParameter { Value = a ?? DBNull.Value }); // $1, $2, …: one statement only
 		using var r = cmd.ExecuteReader();
 		Result res = null;
 		do
@@ -291,8 +292,8 @@ sealed class Session
 		return res;
 	}
 
-	object[] Row(string sql) => Query(sql, out _)?.Rows.FirstOrDefault();
-	object Scalar(string sql) => Row(sql)?.FirstOrDefault();
+	object[] Row(string sql, params object[] args) => Query(sql, out _, args)?.Rows.FirstOrDefault();
+	object Scalar(string sql, params object[] args) => Row(sql, args)?.FirstOrDefault();
 
 	/// <summary>The TDS column type for a PostgreSQL type name such as "character varying(50)".</summary>
 	static Col ColFor(string name, string pgType, List<object[]> rows, int i)
@@ -347,7 +348,7 @@ sealed class Session
 		{
 			if (l == s || s == s.ToUpperInvariant() && !s.Any(char.IsDigit) || NameMap.GetValueOrDefault(l) == s) continue; // keywords are written in capitals
 			NameMap[l] = s;
-			AdminExec($"insert into _tds.names values ({TSql.Lit(l)}, {TSql.Lit(s)}) on conflict (lname) do update set name = excluded.name");
+			AdminExec("insert into _tds.names values ($1, $2) on conflict (lname) do update set name = excluded.name", l, s);
 		}
 	}
 
@@ -376,7 +377,8 @@ sealed class Session
 				if (db == null && ifExists) continue;
 				if (db == null) throw new SqlError(3701, $"Cannot drop the database '{n}', because it does not exist or you do not have permission.");
 				if (All.Values.Any(s => s.Db == db && s.Open)) throw new SqlError(3702, $"Cannot drop database \"{n}\" because it is currently in use.");
-				Query($"drop schema {Translator.Quote(db)} cascade; delete from _tds.procs where db = {TSql.Lit(db)}; delete from _tds.syn where db = {TSql.Lit(db)}", out _);
+				Query($"drop schema {Translator.Quote(db)} cascade", out _);
+				Query("delete from _tds.procs where db = $1", out _, db); Query("delete from _tds.syn where db = $1", out _, db);
 			}
 			return true;
 		}
@@ -390,19 +392,19 @@ sealed class Session
 		}
 		if (what is not ("proc" or "procedure" or "function" or "view" or "synonym")) return false;
 		var (sch, obj) = ObjName(t, ref i);
-		string full = Translator.Quote(sch) + "." + tr.Ident(obj), key = $"db = {TSql.Lit(sch)} and name = {TSql.Lit(obj.L)}";
-		if (drop && what == "synonym") Query($"drop view {(ifExists ? "if exists " : "")}{full}; delete from _tds.syn where db = {TSql.Lit(sch)} and lower(name) = {TSql.Lit(obj.L)}", out _);
+		string full = Translator.Quote(sch) + "." + tr.Ident(obj), key = "db = $1 and name = $2";
+		if (drop && what == "synonym") { Query($"drop view {(ifExists ? "if exists " : "")}{full}", out _); Query("delete from _tds.syn where db = $1 and lower(name) = $2", out _, sch, obj.L); }
 		else if (drop && what is "proc" or "procedure")
 		{
-			Query($"delete from _tds.procs where {key}", out int n);
+			Query($"delete from _tds.procs where {key}", out int n, sch, obj.L);
 			if (n == 0 && !ifExists) throw new SqlError(3701, $"Cannot drop the procedure '{obj.T}', because it does not exist or you do not have permission.");
 		}
 		else if (drop) return false;
 		else if (what == "synonym")
 		{
 			if (!t[i].Is("for")) throw new SqlError(156, "Incorrect syntax: CREATE SYNONYM name FOR object.");
-			Query($"create view {full} as select * from {tr.Sql(t, i + 1, t.Count)}; insert into _tds.syn values ({TSql.Lit(sch)}, {TSql.Lit(obj.T)}, " +
-				$"{TSql.Lit(string.Concat(t.Skip(i + 1).Select(x => x.IsName ? "[" + x.T.Replace("]", "]]") + "]" : x.T)))})", out _);
+			Query($"create view {full} as select * from {tr.Sql(t, i + 1, t.Count)}", out _);
+			Query("insert into _tds.syn values ($1, $2, $3)", out _, sch, obj.T, string.Concat(t.Skip(i + 1).Select(x => x.IsName ? "[" + x.T.Replace("]", "]]") + "]" : x.T)));
 		}
 		else if (what == "view") { Query($"create {(alter ? "or replace " : "")}view {full} {tr.Sql(t, i, t.Count)}", out _); Remember(tr); }
 		else
@@ -415,9 +417,9 @@ sealed class Session
 			int end = t.FindIndex(i, x => x.Is("with")); if (end < 0 || end > asAt) end = asAt;
 			string src = t[0].Src, pars = src[t[i].Pos..t[end].Pos], body = src[t[asAt + 1].Pos..];
 			TSql.Parse(TSql.Lex(body));
-			if (!alter && Scalar($"select 1 from _tds.procs where {key}") != null) throw new SqlError(2714, $"There is already an object named '{obj.T}' in the database.");
-			Query($"insert into _tds.procs (db, name, params, body) values ({TSql.Lit(sch)}, {TSql.Lit(obj.L)}, {TSql.Lit(pars)}, {TSql.Lit(body)}) " +
-				"on conflict (db, name) do update set params = excluded.params, body = excluded.body", out _);
+			if (!alter && Scalar($"select 1 from _tds.procs where {key}", sch, obj.L) != null) throw new SqlError(2714, $"There is already an object named '{obj.T}' in the database.");
+			Query("insert into _tds.procs (db, name, params, body) values ($1, $2, $3, $4) " +
+				"on conflict (db, name) do update set params = excluded.params, body = excluded.body", out _, sch, obj.L, pars, body);
 		}
 		return true;
 	}
@@ -493,7 +495,7 @@ sealed class Session
 		int i = 0; var (db, obj) = ObjName(name, ref i);
 		if (obj.L == "sp_executesql") { RunText(args.Count > 0 ? Convert.ToString(Scalar("select " + args[0].sql)) : "", new Ctx { Proc = true }); return; }
 		if (obj.L == "sp_helpdb") { HelpDb(args.Count > 0 ? Convert.ToString(Scalar("select " + args[0].sql)) : null); return; }
-		var row = Row($"select params, body from _tds.procs where db = {TSql.Lit(db)} and name = {TSql.Lit(obj.L)}")
+		var row = Row("select params, body from _tds.procs where db = $1 and name = $2", db, obj.L)
 			?? throw new SqlError(2812, $"Could not find stored procedure '{obj.T}'.");
 		var pt = TSql.Lex((string)row[0]);
 		var ps = Params(pt, 0, pt.Count, new Translator(this, v => throw NoVar(v)));
@@ -524,8 +526,8 @@ sealed class Session
 		var r = Query("select d.name, coalesce(sum(pg_total_relation_size(c.oid)), 0)::bigint, pg_get_userbyid(n.nspowner)::text, d.database_id, " +
 			"obj_description(n.oid, 'pg_namespace'), d.compatibility_level from _tds.databases d join pg_namespace n on n.oid = d.database_id " +
 			"left join pg_class c on c.relnamespace = n.oid and c.relkind in ('r', 'm', 'p') " +
-			(name != null ? $"where lower(d.name) = lower({TSql.Lit(name)}) " : "") +
-			"group by d.name, n.nspowner, d.database_id, n.oid, d.compatibility_level order by 1", out _);
+			(name != null ? "where lower(d.name) = lower($1) " : "") +
+			"group by d.name, n.nspowner, d.database_id, n.oid, d.compatibility_level order by 1", out _, name != null ? new object[] { name } : new object[0]);
 		if (name != null && r.Rows.Count == 0)
 			throw new SqlError(15010, $"The database '{name}' does not exist. Supply a valid database name. To see available databases, use sys.databases.");
 		var res = new Result();
@@ -554,7 +556,7 @@ sealed class Session
 		var sb = new StringBuilder($"-- Backup of database [{db}] made by the SQL Server stand-in, {DateTime.Now:s}\n");
 		string Sp(object l) => "[" + (NameMap.GetValueOrDefault((string)l) ?? (string)l) + "]";
 		static string L(object v) => v switch { string s => "N" + TSql.Lit(s), DateTime d => $"'{d:yyyy-MM-ddTHH:mm:ss.fff}'", byte[] b => "0x" + Convert.ToHexString(b), _ => TSql.Lit(v) };
-		foreach (var tab in Query($"select c.oid::int, c.relname::text from pg_class c join pg_namespace n on n.oid = c.relnamespace where n.nspname = {TSql.Lit(db)} and c.relkind in ('r', 'p') order by 2", out _).Rows)
+		foreach (var tab in Query("select c.oid::int, c.relname::text from pg_class c join pg_namespace n on n.oid = c.relnamespace where n.nspname = $1 and c.relkind in ('r', 'p') order by 2", out _, db).Rows)
 		{
 			var cols = Query($"select attname::text, format_type(atttypid, atttypmod) from pg_attribute where attrelid = {tab[0]} and attnum > 0 and not attisdropped order by attnum", out _).Rows;
 			sb.Append($"CREATE TABLE {Sp(tab[1])} ({string.Join(", ", cols.Select(x => Sp(x[0]) + " " + x[1]))});\n");
