@@ -317,7 +317,7 @@ sealed class Translator
 		if (p[^1] == null) throw new SqlError(102, "Incorrect syntax near '.'.");
 		string first = p[0].L, last = p[^1].IsOp("*") ? "*" : Ident(p[^1]);
 		if (p.Count >= 3 && first == "dbo") E(Ident(p[1]) + "." + last);
-		else if (p.Count >= 3 && first == "master" && p[^1].L is "sysprocesses" or "sysdatabases") E("_tds." + p[^1].L);
+		else if (p.Count >= 3 && first == "master" && p[^1].L is "sysprocesses") E("_tds." + p[^1].L);
 		else if (p.Count >= 3) E(Quote(se.DbSchema(p[0].T) ?? p[0].T) + "." + last);
 		else if (first == "dbo") E(last);
 		else if (first == "sys") E("_tds." + last);
