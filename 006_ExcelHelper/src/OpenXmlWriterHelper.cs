@@ -6,18 +6,18 @@ using DocumentFormat.OpenXml.Spreadsheet;
 namespace ExcelHelper
 {
     /// <summary>
-    /// A munkafüzet stíluslapja, a közös szövegek része és a cellák soros (OpenXmlWriter) írása.
+    /// The workbook's stylesheet, its shared strings part and streamed (OpenXmlWriter) cell writing.
     /// </summary>
     public class OpenXmlWriterHelper
     {
         /// <summary>
-        /// Újraírja a munkafüzet stíluslapját. A cellaformátumok sorszáma (StyleIndex) a
-        /// CellaStilusEnum szerinti: 1 formázatlan, 2 kék félkövér középre (fejléc, sortöréssel),
-        /// 3 keretes, 4 keretes félkövér középre, 5 nagybetűs középre, 6 és 7 ezres tagolású tizedes
-        /// és egész, 8 és 9 ugyanez kék háttérrel, 10 keretes középre, 11 kék félkövér,
-        /// 12 közepesen nagybetűs balra, 13 félkövér, 14 és 15 ezres tagolású tizedes és egész
-        /// kerettel (a 15 sortöréssel). Betűk: 0 alap, 1 félkövér, 2 nagy, 3 közepesen nagy;
-        /// kitöltések: 0 nincs, 1 minta, 2 kék; keretek: 0 nincs, 1 vékony.
+        /// Rewrites the workbook's stylesheet. The cell formats are numbered (StyleIndex) as in
+        /// CellaStilusEnum: 1 unformatted, 2 blue bold centred (header, wrapped), 3 bordered,
+        /// 4 bordered bold centred, 5 large letters centred, 6 and 7 decimal and integer with
+        /// thousands separators, 8 and 9 the same on a blue background, 10 bordered centred,
+        /// 11 blue bold, 12 medium-large letters left, 13 bold, 14 and 15 decimal and integer with
+        /// thousands separators, bordered (15 wrapped). Fonts: 0 normal, 1 bold, 2 large,
+        /// 3 medium-large; fills: 0 none, 1 pattern, 2 blue; borders: 0 none, 1 thin.
         /// </summary>
         public void SaveCustomStylesheet(WorkbookPart workbookPart)
         {
@@ -42,7 +42,7 @@ namespace ExcelHelper
                     new BottomBorder(new Color() { Auto = true }) { Style = BorderStyleValues.Thin },
                     new DiagonalBorder()));
 
-            // numFmt 3 = #,##0, 4 = #,##0.00 (beépített formátumok)
+            // numFmt 3 = #,##0, 4 = #,##0.00 (built-in formats)
             CellFormat cf(uint numFmt, uint fontId, uint fillId, uint borderId, HorizontalAlignmentValues? horizontal = null, bool wrap = false)
             {
                 var f = new CellFormat() { NumberFormatId = numFmt, FontId = fontId, FillId = fillId, BorderId = borderId, FormatId = 0 };
@@ -60,9 +60,9 @@ namespace ExcelHelper
             }
             var center = HorizontalAlignmentValues.Center;
             var cellFormats = new CellFormats(
-                cf(0, 0, 0, 0),                                     // 0 alapértelmezett
+                cf(0, 0, 0, 0),                                     // 0 default
                 cf(0, 0, 0, 0),                                     // 1 Nemformazott
-                cf(0, 1, 2, 1, center, true),                       // 2 KekBoldKozepre (fejléc)
+                cf(0, 1, 2, 1, center, true),                       // 2 KekBoldKozepre (header)
                 cf(0, 0, 0, 1),                                     // 3 Keretes
                 cf(0, 1, 0, 1, center),                             // 4 KeretesBoldKozepre
                 cf(0, 2, 0, 0, center),                             // 5 NagybetuKozepre
@@ -75,7 +75,7 @@ namespace ExcelHelper
                 cf(0, 3, 0, 0, HorizontalAlignmentValues.Left),     // 12 KozepesennagybetuBalra
                 cf(0, 1, 0, 0),                                     // 13 Bold
                 cf(4, 0, 0, 1),                                     // 14 EzresTordelTizedesKeretes
-                cf(3, 0, 0, 1, null, true));                        // 15 EzresTordelEgeszKeretes, sortöréssel
+                cf(3, 0, 0, 1, null, true));                        // 15 EzresTordelEgeszKeretes, wrapped
             cellFormats.Count = (uint)cellFormats.ChildElements.Count;
 
             stylesPart.Stylesheet = new Stylesheet(
@@ -87,7 +87,7 @@ namespace ExcelHelper
         }
 
         /// <summary>
-        /// Üres közös szöveg táblát ad a munkafüzethez.
+        /// Adds an empty shared string table to the workbook.
         /// </summary>
         public void CreateShareStringPart(WorkbookPart workbookPart)
         {
@@ -97,9 +97,9 @@ namespace ExcelHelper
         }
 
         /// <summary>
-        /// Egy cellát ír a nyitott sorba: a típust (t), a megadott további attribútumokat (pl. s
-        /// stílus) és az értéket; szövegnél (InlineString) beágyazott szövegként, egyébként
-        /// értékként. A számok tizedesvesszője ponttá alakul, ahogy az xlsx várja.
+        /// Writes one cell into the open row: its type (t), the further attributes given (e.g. s,
+        /// the style) and its value; for text (InlineString) as an inline string, otherwise as a
+        /// value. The decimal comma of numbers becomes a point, as xlsx expects.
         /// </summary>
         public void WriteCellValueSax(OpenXmlWriter writer, string cellValue, CellValues dataType, List<OpenXmlAttribute> attributes = null)
         {
