@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Windows.Forms;
 using System.Xml.Linq;
 using ClosedXML.Excel;
-using Db.Model.Ceg;
-using Db.Utils;
-using LinqToDB;
 using Xunit;
+using static Bridario.Tests.TestSupport;
 
 namespace Bridario.Tests
 {
@@ -29,10 +25,8 @@ namespace Bridario.Tests
             Directory.CreateDirectory(Dir);
             string bin = GlobalVars.Paths.GetAssemblyPath();
             File.Copy(Path.Combine(bin, "..", "..", "..", "stubs", "ANYK", "abevjava_start_import.bat"), Path.Combine(Dir, "abevjava_start_import.bat"));
-            // The tables the tests fill, then the ones the jobs only read (empty, with the columns their queries name).
-            string tables = @"Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))
-                s_beallitasok (BeallitasNev s, BeallitasErtek varchar(max))
-                t_cegadatok (Cegneve s, RoviditettCegnev s, CIrsz s, CHely s, CUtca s, CKozterJelleg s, CHazszam s, LevIrsz s, LevHely s, LevUtca s, LevKozterJelleg s, LevHazszam s, KapcsolattartoNeve s, KapcsolattartoTel s, Adoszam s, Adoazonosito s)
+            // Beside the queue and the settings: the tables the tests fill, then the ones the jobs only read (empty, with the columns their queries name).
+            string tables = @"t_cegadatok (Cegneve s, RoviditettCegnev s, CIrsz s, CHely s, CUtca s, CKozterJelleg s, CHazszam s, LevIrsz s, LevHely s, LevUtca s, LevKozterJelleg s, LevHazszam s, KapcsolattartoNeve s, KapcsolattartoTel s, Adoszam s, Adoazonosito s)
                 t_egyedi (Egyedijel int)
                 t_torzs (Egyedijel int, AdoazonositoJel s, Tajszam s, CsaladiNev s, Utonev s, Belepes datetime, Kilepes datetime)
                 t_munkaltatok (Egyedijel int, Sorszam int, Adoszam s, Nev s, Cimtipus s, Jelleg s)
@@ -47,10 +41,9 @@ namespace Bridario.Tests
                 t_080103E (t_08_01_03_kod int, Sorszam int, Osszeg d)
                 t_0803 (JavSorsz int, Honap int, ismetelt_onellenorzes s, S401C d)
                 t_080303 (JavSorsz int, Honap int)";
-            Execute(tables.Split('\n').Concat("t_0806 t_0809 t_080901 t_080902 t_0810 t_0811 t_0812".Split(' ').Select(t => t + " (M08Azon int)"))
-                .Select(t => "create table " + Regex.Replace(t.Trim(), @" ([sd])\b", m => m.Value == " s" ? " varchar(50)" : " decimal(15,2)"))
-                .Concat(new[] { "create function dbo.ufn_GetConfig(@name varchar(100)) returns varchar(max) as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end",
-                    "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', '1112', 'Budapest', 'Posta', 'út', '2.', 'Ügyintéző Éva', '+3611234567', '12345676-2-42', '')" }).ToArray());
+            Execute(new[] { QueueTable }.Concat(ConfigObjects).Concat(tables.Split('\n').Concat("t_0806 t_0809 t_080901 t_080902 t_0810 t_0811 t_0812".Split(' ').Select(t => t + " (M08Azon int)"))
+                .Select(t => "create table " + Regex.Replace(t.Trim(), @" ([sd])\b", m => m.Value == " s" ? " varchar(50)" : " decimal(15,2)")))
+                .Concat(new[] { "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', '1112', 'Budapest', 'Posta', 'út', '2.', 'Ügyintéző Éva', '+3611234567', '12345676-2-42', '')" }).ToArray());
         }
 
         public override void Dispose()
@@ -76,36 +69,24 @@ namespace Bridario.Tests
             foreach (string t in new[] { "s_beallitasok", "t_egyedi", "t_torzs", "t_munkaltatok", "t_Szamfejt", "t_08M", "t_08A", "t_0804", "t_0805", "t_0807", "t_0808", "t_080103" })
                 fx.Execute("delete from " + t);
             foreach (string f in Directory.GetFiles(fx.Dir, "*.x*")) File.Delete(f);
-            fx.Execute($"insert into s_beallitasok values ('beallitasok.ANYKUtvonal', '{fx.Dir}')");
+            fx.Setting("beallitasok.ANYKUtvonal", fx.Dir);
         }
 
-        // Runs the job on the parameters XML; answers any MessageBox it shows and gives back its text.
-        private static int Job(Func<string, int> job, string parameters, out string shown)
+        // Runs the job on the parameters XML as the user would; gives back the MessageBoxes' texts.
+        private static int Job(Func<string, int> job, string parameters, out string[] shown)
         {
-            var id = Guid.NewGuid();
-            Connection.LinqCon.Insert(new QueueParamter { Id = id, Paramter = "<XML>" + parameters + "</XML>" });
-            string text = null;
-            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            using (var user = new User())
             {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray())
-                    {
-                        text = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f);
-                        f.Close();
-                    }
-                };
-                timer.Start();
-                int result = job(id.ToString());
-                shown = text;
+                int result = Call(job, "<XML>" + parameters + "</XML>");
+                shown = user.Messages.ToArray();
                 return result;
             }
         }
 
         private static int Job(Func<string, int> job, string parameters)
         {
-            int result = Job(job, parameters, out string shown);
-            Assert.Null(shown);
+            int result = Job(job, parameters, out string[] shown);
+            Assert.Empty(shown);
             return result;
         }
 
@@ -122,8 +103,6 @@ namespace Bridario.Tests
             for (int i = 0; i < 50 && !File.Exists(path); i++) Thread.Sleep(100);
             return path;
         }
-
-        private void Setting(string name, string value) => fx.Execute($"insert into s_beallitasok values ('{name}', '{value}')");
 
         private string Out(string name) => Path.Combine(fx.Dir, name);
 
@@ -148,8 +127,8 @@ namespace Bridario.Tests
         public void CreateXml_WritesTheAPageAndAnMPagePerPersonAndHandsItToAnyk()
         {
             Rows08();
-            Setting("beallitasok.AtadasANYKba.08", "True");
-            Setting("NAV.XML.08Verzio", "3.0");
+            fx.Setting("beallitasok.AtadasANYKba.08", "True");
+            fx.Setting("NAV.XML.08Verzio", "3.0");
             string path = Out("08.xml");
 
             Assert.Equal(1, Job(Utils._08XML._08Xml.CreateXml, Params08 + $"<Path>{path}</Path><Valtozat>XML</Valtozat>"));
@@ -202,7 +181,7 @@ namespace Bridario.Tests
             // A second person on the 26 pótlap, with two employers: each page carries only its own person's.
             fx.Execute("insert into t_egyedi values (3)", "insert into t_torzs values (3, '8345678901', '345678907', 'Cseh', 'Dóra', '20230110', null)",
                 "insert into t_munkaltatok values (3, 1, '34567890-1-13', 'Harmadik Kft.', 'L', 'teljes'), (3, 2, '56789012-1-15', 'Negyedik Bt.', 'U', 'alkalmi')");
-            Setting("beallitasok.AtadasANYKba.T1041", "True");
+            fx.Setting("beallitasok.AtadasANYKba.T1041", "True");
             string path = Out("T1041.xml");
 
             Assert.Equal(1, Job(Utils._T1041XML._T1041Xml.CreateT1041Xml, Params1041 + $"<Alkalmimv>0</Alkalmimv><Path>{path}</Path>"));
@@ -236,7 +215,7 @@ namespace Bridario.Tests
         private static readonly string[] Fejlec = { "NEV", "ADOAZON", "HONAP", "SZULNEV", "ANYJANEV", "SZULDAT", "NEME", "ALLAMPOLG", "SZULHELY", "OSZTALÉK BR", "OSZTALÉKADÓ" };
 
         // Writes the dividend sheet, runs the job and gives back the error workbook's rows.
-        private string[] Osztalek(out string shown, params string[] rows)
+        private string[] Osztalek(out string[] shown, params string[] rows)
         {
             string xls = Out("osztalek.xlsx");
             using (var wb = new XLWorkbook())
@@ -259,14 +238,14 @@ namespace Bridario.Tests
         {
             RowsTorzs();
             fx.Execute("insert into t_torzs values (3, '8345678901', '', 'Tóth', 'Péter', '20220110', '20230228')", "insert into t_Szamfejt values (3, 3, 5)");
-            var hibak = Osztalek(out string shown, "Kovács Jenő;8456789012;3;Kovács Jenő;Szabó Ilona Mária;1970.05.06.;1;HUN;Szeged;1000000;150000",
+            var hibak = Osztalek(out string[] shown, "Kovács Jenő;8456789012;3;Kovács Jenő;Szabó Ilona Mária;1970.05.06.;1;HUN;Szeged;1000000;150000",
                 "Tóth Péter;8345678901;3;Tóth Péter;Fekete Éva;1960.12.31;1;HU;Pécs;200000;30000",
                 "Nagy Béla;8123456789;3;Nagy Béla;Fekete Éva;1980.01.02;1;HU;Pécs;500000;75000",
                 "Hibás Dátum;8567890123;3;Hibás Dátum;Anyja Neve;1985.3.14;2;HU;Győr;1;0");
 
             Assert.Equal(new[] { "Nagy Béla;8123456789;3;Ezzel az adóazonosítóval szerepel dolgozó az állományban. Kimarad a feldolgozásból.",
                 "Hibás Dátum;8567890123;3;Hibás születési dátum formátum: 1985.3.14. Kimarad a feldolgozásból." }, hibak);
-            Assert.StartsWith("Az XML készítés befejeződött, de vannak hibás sorok", shown);
+            Assert.StartsWith("Az XML készítés befejeződött, de vannak hibás sorok", Assert.Single(shown));
             Assert.Equal(new[] { "2108A", "2108M", "2108M" }, Ids(Out("osztalek.xml")));
             var forms = Forms(Out("osztalek.xml"));
             Assert.Subset(new HashSet<string>(forms[0]), new HashSet<string> { "0A0001C017A=1111", "0A0001C037A=Ügyintéző Éva", "0A0001C040A=20230331", "0A0001C044A=4" });
@@ -280,7 +259,7 @@ namespace Bridario.Tests
         [SqlFact]
         public void Get08XmlFromXls_RowsOfDifferentMonthsGiveOnlyTheErrorWorkbook()
         {
-            var hibak = Osztalek(out string shown, "Kovács Jenő;8456789012;3;Kovács Jenő;Szabó Ilona;1970.05.06;1;HU;Szeged;1000;150",
+            var hibak = Osztalek(out string[] shown, "Kovács Jenő;8456789012;3;Kovács Jenő;Szabó Ilona;1970.05.06;1;HU;Szeged;1000;150",
                 "Kiss Éva;8678901234;03;Kiss Éva;Nagy Éva;1975.07.08;2;HU;Eger;1000;150");
             Assert.Equal(new[] { ";;;A HONAP oszlopban eltérő értékek szerepelnek, a bevallás nem készíthető el." }, hibak);
             Assert.False(File.Exists(Out("osztalek.xml")));

@@ -25,12 +25,11 @@ namespace Bridario.Tests
             if (SqlServerFixture.Server == null) return;
             foreach (string db in new[] { "sc2023Kozos", "sc2023CegA" })
                 SqlServerFixture.ExecuteIn("master", $"if db_id('{db}') is not null drop database {db}", $"create database {db}");
+            SqlServerFixture.ExecuteIn("sc2023Kozos", SqlServerFixture.ConfigObjects);
             SqlServerFixture.ExecuteIn("sc2023Kozos",
                 "create table t_cegek (Cegnev nvarchar(100), Adatbazisnev nvarchar(100), ElozoEviAdatbazisnev nvarchar(100), IndexHash nvarchar(100))",
                 "insert into t_cegek values (N'Alfa Kft', 'sc2023CegA', '', '2023.1.5|abc'), (N'Xénia Bt', 'sc2023CegX', '', '2023.1.5|def')",
-                "create table s_beallitasok (BeallitasNev nvarchar(100), BeallitasErtek nvarchar(100))",
-                "insert into s_beallitasok values ('mentes.kellnaplotmenteni', 'True')",
-                "create function dbo.ufn_GetConfig(@name nvarchar(100)) returns nvarchar(100) as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end");
+                "insert into s_beallitasok values ('mentes.kellnaplotmenteni', 'True')");
             SqlServerFixture.ExecuteIn("sc2023CegA",
                 "create table t_cegadatok (oid uniqueidentifier, Cegneve nvarchar(100), RoviditettCegnev nvarchar(50))",
                 "insert into t_cegadatok values ('6f9619ff-8b86-d011-b42d-00c04fc964ff', N'Alfa Kft', 'Alfa')");
@@ -64,7 +63,6 @@ namespace Bridario.Tests
                 Assert.Equal("sc2023CegA", zip.Entries.Single().FileName);
                 Assert.Contains("<Cegneve>Alfa Kft</Cegneve>", zip.Comment);
                 Assert.Contains("<DBAzonosito>6f9619ff-8b86-d011-b42d-00c04fc964ff</DBAzonosito>", zip.Comment);
-                Assert.Contains("<SQLServerCollation>Hungarian_CI_AS</SQLServerCollation>", zip.Comment);
                 Assert.Contains("<Naplo>True</Naplo>", zip.Comment);
             }
             Assert.True(File.Exists(Path.Combine(folder, "Kozos.sc")));

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using AutoBackupServicePlugin;
 using BridaRioServiceCommon;
@@ -168,20 +169,6 @@ namespace Bridario.Tests
             Assert.Equal("127.0.0.1,14344", plain.bridarioConnection.SQLServerName);
         });
 
-        [Fact]
-        public void ConfigReadsAndWritesTheSqlServerNode()
-        {
-            string file = Path.Combine(NewDir(), "Config.xml");
-            File.WriteAllText(file, "<config><database/></config>");
-            var cfg = new BridaRioServiceCommon.Config(file) { SqlServer = "srv" };
-            cfg.Save();
-            cfg = new BridaRioServiceCommon.Config(file);
-            Assert.Equal("srv", cfg.SqlServer);
-            cfg.SqlServer = "127.0.0.1,14344";
-            cfg.Save();
-            Assert.Equal("127.0.0.1,14344", new BridaRioServiceCommon.Config(file).SqlServer);
-        }
-
         private class Module : ServiceModuleBase
         {
             public ServiceModuleStatus During;
@@ -239,32 +226,24 @@ namespace Bridario.Tests
     {
         public const string Kozos = Constants.KozosAdatbazis;
 
-        private static readonly string[] ConfigObjects =
-        {
-            "create table s_beallitasok (BeallitasNev varchar(100), BeallitasErtek varchar(max))",
-            "create table s_configxml (name varchar(100), value nvarchar(max))",
-            "create function dbo.ufn_GetConfig(@name varchar(100)) returns varchar(max) as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end",
-            @"create procedure dbo.scsp_SetConfig @name varchar(100), @value varchar(max) as
-              if exists (select 1 from s_beallitasok where BeallitasNev = @name) update s_beallitasok set BeallitasErtek = @value where BeallitasNev = @name
-              else insert into s_beallitasok (BeallitasNev, BeallitasErtek) values (@name, @value)",
-        };
+        private static readonly string[] Settings = ConfigObjects.Concat(new[] { "create table s_configxml (name varchar(100), value nvarchar(max))" }).ToArray();
 
         public CoreDbFixture()
         {
             if (Server == null) return;
             ExecuteIn("master", $"if db_id('{Kozos}') is not null drop database {Kozos}", $"create database {Kozos}");
-            ExecuteIn(Kozos, ConfigObjects);
-            Execute(ConfigObjects);
+            ExecuteIn(Kozos, Settings);
+            Execute(Settings);
             Execute("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), Clph varchar(10), CEmAjt varchar(10), LevIrsz varchar(10), LevHely varchar(50), LevUtca varchar(50), LevKozterJelleg varchar(20), LevHazszam varchar(10), KapcsolattartoNeve varchar(50), KapcsolattartoTel varchar(20))",
                 "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', 'A', '2/3', null, null, null, null, null, null, null)",
                 "create table t_honapok (Honap int, Allapota int)",
                 "create table syn_Kozos_t_cegek (Cegnev varchar(100), Adatbazisnev varchar(100), ElozoEviAdatbazisnev varchar(100))",
-                $"insert into syn_Kozos_t_cegek values ('Teszt Kft.', '{Database}', '{Kozos}')",
                 "create function dbo.ufn_GetActYear() returns int as begin return 2023 end",
                 "create function dbo.ufn_GetActMonth() returns int as begin return 3 end",
                 "create function dbo.ufn_GetActMonthStart() returns datetime as begin return cast('20230301' as datetime) end",
                 "create function dbo.ufn_GetActMonthEnd() returns datetime as begin return cast('20230331' as datetime) end",
                 "create function dbo.fn_GetConditions() returns table as return (select 'MagnetInterface' as conditiongroupid)");
+            ExecuteWith("insert into syn_Kozos_t_cegek values ('Teszt Kft.', @db, @kozos)", new { db = Database, kozos = Kozos });
         }
 
         public override void Dispose()

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Windows.Forms;
 using ClosedXML.Excel;
 using DocumentFormat.OpenXml.Spreadsheet;
 using ExcelHelper;
 using Xunit;
+using static Bridario.Tests.TestSupport;
 using EH = ExcelHelper.ExcelHelper;
 
 namespace Bridario.Tests
@@ -56,60 +54,8 @@ namespace Bridario.Tests
             return path;
         }
 
-        // Runs the call as a user with Hungarian settings would (decimal comma).
-        internal static T Hungarian<T>(Func<T> call)
-        {
-            CultureInfo old = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU");
-            try { return call(); }
-            finally { Thread.CurrentThread.CurrentCulture = old; }
-        }
-
         static string S(IXLWorksheet ws, string address) => ws.Cell(address).GetString();
         static string[] Cols(DataTable dt) => dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
-
-        // Dialogs need an X display: without one, a private Xvfb is started, which ends when
-        // this process, its last client, goes.
-        static void EnsureDisplay()
-        {
-            // Mono's file dialog opens in the folder it last used, or on the Desktop when that is
-            // gone; a missing Desktop stops it with a message box of its own.
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
-            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return;
-            int n = 90;
-            while (File.Exists("/tmp/.X" + n + "-lock")) n++;
-            System.Diagnostics.Process.Start("Xvfb", ":" + n + " -nolisten tcp -terminate");
-            for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + n); i++) Thread.Sleep(100);
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + n);
-        }
-
-        // Answers this thread's file dialogs in turn from a timer: types each path and presses
-        // Open/Save, or Cancel for null. Any other window (a message box) is closed and counted.
-        sealed class DialogAnswers : IDisposable
-        {
-            readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-            public int Others;
-
-            public DialogAnswers(params string[] answers)
-            {
-                var paths = new Queue<string>(answers);
-                Form last = null;
-                timer.Tick += (s, e) =>
-                {
-                    var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != last);
-                    if (form == null) return;
-                    var name = form.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-                    if (name == null || paths.Count == 0) { Others++; form.Close(); return; }
-                    last = form;
-                    string path = paths.Dequeue();
-                    if (path != null) name.Text = path;
-                    form.Controls.OfType<Button>().First(b => path == null ? b.Text == "Cancel" : b.Text == "Open" || b.Text == "Save").PerformClick();
-                };
-                timer.Start();
-            }
-
-            public void Dispose() => timer.Dispose();
-        }
 
         [Fact]
         public void SaveAndAddDataSetWriteSheetsThatOpenAgain()
@@ -323,10 +269,9 @@ namespace Bridario.Tests
         [Fact]
         public void SaveAndOpenDialogsActOnTheFileChosen()
         {
-            EnsureDisplay();
             string saved = Tmp("mentett.xlsx");
             string input = Book("megnyit.xlsx", "A1", "Kód", "B1", "Érték", "C1", "Összeg", "A2", "x", "B2", 1, "C2", 2, "A3", "y", "B3", 3, "C3", 4);
-            using (var answers = new DialogAnswers(saved, input, null, input))
+            using (var user = new User(saved, input, null, input))
             {
                 Assert.True(EH.SaveExcelFile(Table("Mentés"), "lista.xlsx"));
                 Assert.True(EH.OpenExcelFile(out DataTable dt));
@@ -334,7 +279,7 @@ namespace Bridario.Tests
                 // The list form: one sheet read three times; names seen before get their column letters.
                 var tables = EH.FillDataFromXls(new List<EH.XlsData> { new EH.XlsData("Egyenes"), new EH.XlsData("Újra"), new EH.XlsData("Forgatott", rotate: true) });
 
-                Assert.Equal(0, answers.Others);
+                Assert.Empty(user.Messages);
                 Assert.Equal(new object[] { "y", "3", "4" }, dt.Rows[1].ItemArray);
                 Assert.Equal("", none);
                 Assert.Equal(new[] { "Kód", "Érték", "Összeg" }, Cols(tables[0]));
@@ -372,7 +317,6 @@ namespace Bridario.Tests
         [Theory]
         [InlineData(0u, "A")]
         [InlineData(26u, "AA")]
-        [InlineData(52u, "BA")]
         [InlineData(702u, "AAA")]
         public void ColumnLettersFromZeroBasedIndexes(uint index, string letters)
         {

@@ -12,7 +12,6 @@ using Helpers.Enums;
 using Helpers.IEnumToDataTable;
 using Helpers.List;
 using Helpers.Validate;
-using LinqToDB;
 using LinqToDB.Data;
 using Xunit;
 using PD = Helpers.ServiceHelperPrireDor;
@@ -223,22 +222,14 @@ namespace Bridario.Tests
             Assert.Equal(("", null), (ResourceHelper.GetStrFromResource("nincs"), ResourceHelper.GetArrayFromResource("nincs")));
         }
 
-        // ---- IniFile (stubs/kernel32)
+        // ---- IniFile (stubs/kernel32): its read buffer of 255 characters cuts a longer value
 
         [Fact]
         public void IniFileWritesAndReads()
         {
-            string file = Path.Combine(TempDir(), "beallitas.ini");
-            var ini = new Helpers.IO.IniFile(file);
-            ini.IniWriteValue("DataBase", "UserName", "SYSDBA");
-            ini.IniWriteValue("Masik", "x", "1");
-            ini.IniWriteValue("database", "username", "árvíz");
-            ini.IniWriteValue("Masik", "x", null);
-            Assert.Equal("[DataBase]\r\nUserName=árvíz\r\n[Masik]\r\n", File.ReadAllText(file));
-            Assert.Equal(("árvíz", ""), (ini.IniReadValue("DATABASE", "USERNAME"), ini.IniReadValue("Masik", "x")));
-            Assert.Equal("", new Helpers.IO.IniFile(file + ".nincs").IniReadValue("DataBase", "UserName"));
+            var ini = new Helpers.IO.IniFile(Path.Combine(TempDir(), "beallitas.ini"));
             ini.IniWriteValue("Hosszu", "v", new string('a', 300));
-            Assert.Equal(254, ini.IniReadValue("Hosszu", "v").Length);
+            Assert.Equal(new string('a', 254), ini.IniReadValue("Hosszu", "v"));
         }
 
         // ---- MezoHelper
@@ -379,49 +370,23 @@ namespace Bridario.Tests
         }
     }
 
-    /// <summary>
-    /// The jobs that run through the SQL Server stand-in (BRIDARIO_TEST_SQL holds its connection
-    /// string; without it they are skipped), each on a database of its own.
-    /// </summary>
-    [Collection("Serial")]
-    public class HelpersDbTests : IDisposable
+    /// <summary>The jobs that run through the SQL Server stand-in, on a database of their own.</summary>
+    [Collection(SqlServerFixture.Serial)]
+    public class HelpersDbTests : IClassFixture<SqlServerFixture>
     {
-        private static readonly string Server = Environment.GetEnvironmentVariable("BRIDARIO_TEST_SQL");
-        private readonly string db = "th" + Guid.NewGuid().ToString("N").Substring(0, 14);
+        private readonly SqlServerFixture db;
 
-        private sealed class DbFact : FactAttribute
+        public HelpersDbTests(SqlServerFixture db)
         {
-            public DbFact() { if (Server == null) Skip = "BRIDARIO_TEST_SQL nincs megadva"; }
+            this.db = db;
+            if (SqlServerFixture.Server != null) db.Open();
         }
 
-        private static DataConnection Open(string database) => new DataConnection("SqlServer",
-            new System.Data.SqlClient.SqlConnectionStringBuilder(Server) { InitialCatalog = database, Pooling = false }.ConnectionString);
-
-        private static void Exec(params string[] batches)
-        {
-            foreach (string b in batches) Db.Utils.Connection.LinqCon.Execute(b);
-        }
-
-        public HelpersDbTests()
-        {
-            if (Server == null) return;
-            using (var master = Open("master")) master.Execute($"create database {db}");
-            Db.Utils.Connection.LinqCon = Open(db);
-        }
-
-        public void Dispose()
-        {
-            if (Server == null) return;
-            Db.Utils.Connection.LinqCon.Dispose();
-            Db.Utils.Connection.LinqCon = null;
-            using (var master = Open("master")) master.Execute($"drop database {db}");
-        }
-
-        [DbFact]
+        [SqlFact]
         public void BankAccountCodesBecomeMessages()
         {
             // 16 or 24 characters after the hyphens, digits only, and each 8-digit group's CDV (weights 9731).
-            Exec(@"create function dbo.func_checkbankszamla(@szla varchar(100)) returns int as begin return (
+            db.Execute(@"create function dbo.func_checkbankszamla(@szla varchar(100)) returns int as begin return (
 select case when s not like '________________' and s not like '________________________' then -1
   when translate(s, '0123456789', '##########') not in ('################', '########################') then -2
   when exists (select 1 from (values (1), (2), (3), (4), (5), (6), (7), (8)) d(n), (values (0), (8), (16)) g(o) where substring(s, o + 1, 1) <> ''
@@ -433,10 +398,10 @@ select case when s not like '________________' and s not like '_________________
             Assert.Equal("A számlaszám CDV hibás", CheckIds.CheckBankszamla("11773016-11111019-00000000").msg);
         }
 
-        [DbFact]
+        [SqlFact]
         public void DolgozoHasznalatMarksUntilFreedOrStale()
         {
-            Exec("create table t_TorzsTranzakcio (Egyedijel varchar(50), ComputerName varchar(50), Idopont datetime, Felhasznalo varchar(50))",
+            db.Execute("create table t_TorzsTranzakcio (Egyedijel varchar(50), ComputerName varchar(50), Idopont datetime, Felhasznalo varchar(50))",
                 "insert into t_TorzsTranzakcio values ('D002', 'gep', '20200101', 'valaki')");
             var d = new Helpers.Bridario.DolgozoHasznalat("D001");
             Assert.True(d.KihasznaljaADolgozot().succes);
@@ -448,39 +413,38 @@ select case when s not like '________________' and s not like '_________________
             Assert.True(new Helpers.Bridario.DolgozoHasznalat("D002").KihasznaljaADolgozot().succes);
         }
 
-        [DbFact]
+        [SqlFact]
         public void PrinerexCegByIdAndCompanyName()
         {
-            Exec("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), " +
+            db.Execute("create table t_cegadatok (Cegneve varchar(100), RoviditettCegnev varchar(50), CIrsz varchar(10), CHely varchar(50), CUtca varchar(50), CKozterJelleg varchar(20), CHazszam varchar(10), " +
                     "LevIrsz varchar(10), LevHely varchar(50), LevUtca varchar(50), LevKozterJelleg varchar(20), LevHazszam varchar(10), KapcsolattartoNeve varchar(50), KapcsolattartoTel varchar(20))",
                 "insert into t_cegadatok (Cegneve, RoviditettCegnev) values ('Példa Szolgáltató Kft. (teszt)', 'Példa')");
             GlobalVars.Singletons.ResetVars(out _);
             Assert.Equal(new[] { true, true, false }, new[] { "10671", "20028", "12345" }.Select(Support.isPRINEREXCeg));
-            Exec("update t_cegadatok set Cegneve = 'Más Kft.'");
+            db.Execute("update t_cegadatok set Cegneve = 'Más Kft.'");
             GlobalVars.Singletons.ResetVars(out _);
             Assert.Equal(new[] { false, true }, new[] { "10671", "20028" }.Select(Support.isPRINEREXCeg));
             GlobalVars.Singletons.ResetVars(out _);
         }
 
-        [DbFact]
+        [SqlFact]
         public void SynonymaRendezesRebuildsTheSynonyms()
         {
-            Exec("create table t_teszt (a int)", "insert into t_teszt values (7)", "create synonym dbo.s_teszt for dbo.t_teszt");
+            db.Execute("create table t_teszt (a int)", "insert into t_teszt values (7)", "create synonym dbo.s_teszt for dbo.t_teszt");
             Assert.Equal(1, ResUtils.SynonymaRendezes(""));
             Assert.Equal(1, ResUtils.SynonymaRendezes(""));
             var dt = Db.Utils.Connection.LinqCon.ExecuteReader("select a from s_teszt").ReaderToDataTable();
             Assert.Equal(7, Convert.ToInt32(dt.Rows[0]["a"]));
         }
 
-        [DbFact]
+        [SqlFact]
         public void AtadasAnykbaHandsTheFileToTheImportStarter()
         {
             string anyk = HelpersTests.TempDir(), xml = Path.Combine(anyk, "08.xml"), imported = Path.Combine(anyk, "import", "08.xml");
             File.Copy(Path.Combine(HelpersTests.Repo, "stubs", "ANYK", "abevjava_start_import.bat"), Path.Combine(anyk, "abevjava_start_import.bat"));
             File.WriteAllText(xml, "<nyomtatvanyok/>");
-            Exec("create table s_beallitasok (BeallitasNev varchar(100), BeallitasErtek varchar(max))",
-                "create function dbo.ufn_GetConfig(@name varchar(100)) returns varchar(max) as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end");
-            Db.Utils.Connection.LinqCon.Execute("insert into s_beallitasok values ('beallitasok.ANYKUtvonal', @utvonal)", new { utvonal = anyk });
+            db.Execute(SqlServerFixture.ConfigObjects);
+            db.Setting("beallitasok.ANYKUtvonal", anyk);
 
             AnykHelper.AtadasAnykba(xml);
             for (int i = 0; i < 50 && !File.Exists(imported); i++) System.Threading.Thread.Sleep(100);

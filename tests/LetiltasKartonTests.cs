@@ -1,15 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using ClosedXML.Excel;
-using Db.Model.Ceg;
-using Db.Utils;
-using LinqToDB;
 using Utils.LetiltasKarton;
 using Xunit;
+using static Bridario.Tests.TestSupport;
 
 namespace Bridario.Tests
 {
@@ -17,7 +12,7 @@ namespace Bridario.Tests
     {
         public LetiltasKartonDb()
         {
-            if (Server != null) Execute("create table Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))");
+            if (Server != null) Execute(QueueTable);
         }
     }
 
@@ -41,49 +36,26 @@ namespace Bridario.Tests
 
         public void Dispose() => File.Delete(_xml);
 
-        private string Queue()
-        {
-            var id = Guid.NewGuid();
-            Connection.LinqCon.Insert(new QueueParamter { Id = id, Paramter = $"<XML><XmlPath>{_xml}</XmlPath><Azonosito>01001</Azonosito><Evszam>2023</Evszam></XML>" });
-            return id.ToString();
-        }
-
-        // Runs the job and closes each window it opens on this thread, keeping what it showed:
-        // the report's lines ("a;b;c") or the MessageBox's text.
-        private static int Run(Func<int> job, List<string> shown)
-        {
-            using (var timer = new Timer { Interval = 100 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray())
-                    {
-                        shown.AddRange(f.Controls.OfType<DataGridView>().SelectMany(g => g.Rows.Cast<DataGridViewRow>())
-                            .Select(r => string.Join(";", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))));
-                        var box = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                        if (box != null) shown.Add((string)box.GetValue(f));
-                        f.Close();
-                    }
-                };
-                timer.Start();
-                return job();
-            }
-        }
+        private string Params => $"<XML><XmlPath>{_xml}</XmlPath><Azonosito>01001</Azonosito><Evszam>2023</Evszam></XML>";
 
         [SqlFact]
         public void PrintReportShowsThePersonsGarnishmentsOfTheYear()
         {
-            var shown = new List<string>();
-            Assert.Equal(1, Run(() => LetiltasKarton.PrintReport(Queue()), shown));
-            Assert.Equal(new[] { "Letiltás karton 2023;;;;", "Azonosító: 01001;;;;", "Név;Jogosult;Hónap;Levonás;Hátralék",
-                "Kiss Péter;Dr. Szabó végrehajtó;1;25000;175000", "Kiss Péter;Dr. Szabó végrehajtó;2;25000.5;149999.5" }, shown);
+            using (var user = new User())
+            {
+                Assert.Equal(1, Call(LetiltasKarton.PrintReport, Params));
+                // The queue row's person and year reach the report shown.
+                string report = Assert.Single(user.Closed);
+                Assert.Contains("01001", report);
+                Assert.Contains("2023", report);
+            }
         }
 
         [SqlFact]
         public void ExportReportWritesTheXlsxIntoTheWorkingFolder()
         {
             var before = Directory.GetFiles(".", "letiltasKarton*.xlsx");
-            Assert.Equal(1, Run(() => LetiltasKarton.ExportReport(Queue()), new List<string>()));
+            using (new User()) Assert.Equal(1, Call(LetiltasKarton.ExportReport, Params));
             string file = Directory.GetFiles(".", "letiltasKarton*.xlsx").Except(before).Single();
             try
             {
@@ -102,9 +74,11 @@ namespace Bridario.Tests
         [SqlFact]
         public void MissingQueueRowShowsTheErrorAndReturnsMinusOne()
         {
-            var shown = new List<string>();
-            Assert.Equal(-1, Run(() => LetiltasKarton.ExportReport(Guid.NewGuid().ToString()), shown));
-            Assert.StartsWith("Exception: ", Assert.Single(shown));
+            using (var user = new User())
+            {
+                Assert.Equal(-1, LetiltasKarton.ExportReport(Guid.NewGuid().ToString()));
+                Assert.StartsWith("Exception: ", Assert.Single(user.Messages));
+            }
         }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using Xunit;
 
 namespace Bridario.Tests
@@ -14,14 +12,6 @@ namespace Bridario.Tests
         private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGNgYPgPAAEDAQAIicLsAAAAAElFTkSuQmCC";
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "PdfTests", Guid.NewGuid().ToString("N")) + "/";
 
-        static PdfTests()
-        {
-            // A MessageBox needs an X display: without one, a private Xvfb that ends when this run lets go of it.
-            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return;
-            var x = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -terminate") { RedirectStandardOutput = true, UseShellExecute = false });
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + x.StandardOutput.ReadLine());
-        }
-
         public PdfTests() { Directory.CreateDirectory(_dir); }
 
         public void Dispose() => Directory.Delete(_dir, true);
@@ -30,26 +20,11 @@ namespace Bridario.Tests
         private static string Job(string type, string method, params object[] args)
         {
             Type t = typeof(Utils.Utils).Assembly.GetType("PdfNyomtatvany.Print." + type, true);
-            return Answer(() => t.GetMethod(method).Invoke(Activator.CreateInstance(t), args));
-        }
-
-        internal static string Answer(Action call)
-        {
-            string shown = null;
-            using (var timer = new Timer { Interval = 100 })
+            using (var user = new User())
             {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray())
-                    {
-                        shown = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f);
-                        f.Close();
-                    }
-                };
-                timer.Start();
-                call();
+                t.GetMethod(method).Invoke(Activator.CreateInstance(t), args);
+                return user.Messages.LastOrDefault();
             }
-            return shown;
         }
 
         private static string Run(string tool, string args)
@@ -168,24 +143,24 @@ namespace Bridario.Tests
     [Collection(SqlServerFixture.Serial)]
     public class PdfQueueTests : IClassFixture<SqlServerFixture>
     {
-        private readonly SqlServerFixture db;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "PdfQueue", Guid.NewGuid().ToString("N")) + "/";
 
         public PdfQueueTests(SqlServerFixture db)
         {
-            this.db = db;
             if (SqlServerFixture.Server == null) return;
-            db.Execute("if object_id('Queue_Paramters') is null create table Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))");
+            db.Execute("if object_id('Queue_Paramters') is null " + SqlServerFixture.QueueTable);
+            db.Open();
             Directory.CreateDirectory(_dir + "osszefuzve");
         }
 
-        private int Call(Func<string, int> job, params object[] xml)
+        private static int Call(Func<string, int> job, params object[] xml)
         {
-            var id = Guid.NewGuid();
-            LinqToDB.DataExtensions.Insert(db.Open(), new Db.Model.Ceg.QueueParamter { Id = id, Paramter = new System.Xml.Linq.XElement("XML", xml).ToString() });
-            int result = 0;
-            Assert.Null(PdfTests.Answer(() => result = job(id.ToString())));
-            return result;
+            using (var user = new User())
+            {
+                int result = TestSupport.Call(job, new System.Xml.Linq.XElement("XML", xml).ToString());
+                Assert.Empty(user.Messages);
+                return result;
+            }
         }
 
         private static System.Xml.Linq.XElement E(string name, params object[] content) => new System.Xml.Linq.XElement(name, content);

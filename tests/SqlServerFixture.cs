@@ -21,6 +21,19 @@ namespace Bridario.Tests
 
         public readonly string Database = "t" + Guid.NewGuid().ToString("N").Substring(0, 16);
 
+        /// <summary>The queue the payroll program hands a job's parameters XML through (TestSupport.Call).</summary>
+        public const string QueueTable = "create table Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))";
+
+        /// <summary>The settings table s_beallitasok with ufn_GetConfig and scsp_SetConfig, as the payroll database has them.</summary>
+        public static readonly string[] ConfigObjects =
+        {
+            "create table s_beallitasok (BeallitasNev nvarchar(100), BeallitasErtek nvarchar(max))",
+            "create function dbo.ufn_GetConfig(@name nvarchar(100)) returns nvarchar(max) as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end",
+            @"create procedure dbo.scsp_SetConfig @name nvarchar(100), @value nvarchar(max) as
+              if exists (select 1 from s_beallitasok where BeallitasNev = @name) update s_beallitasok set BeallitasErtek = @value where BeallitasNev = @name
+              else insert into s_beallitasok (BeallitasNev, BeallitasErtek) values (@name, @value)",
+        };
+
         public SqlServerFixture()
         {
             if (Server != null) ExecuteIn("master", $"create database {Database}");
@@ -37,6 +50,15 @@ namespace Bridario.Tests
         }
 
         public void Execute(params string[] batches) => ExecuteIn(Database, batches);
+
+        /// <summary>Runs one statement in this database, the values as parameters (@name for values.name).</summary>
+        public void ExecuteWith(string sql, object values)
+        {
+            using (var db = new DataConnection("SqlServer", ConnectionString(Database))) db.Execute(sql, values);
+        }
+
+        /// <summary>Puts a setting into this database's s_beallitasok (ConfigObjects).</summary>
+        public void Setting(string name, string value) => ExecuteWith("insert into s_beallitasok values (@name, @value)", new { name, value });
 
         /// <summary>Opens this database as Connection.LinqCon, the connection the code under test uses.</summary>
         public DataConnection Open()

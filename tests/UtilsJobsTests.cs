@@ -11,6 +11,7 @@ using LinqToDB.Data;
 using SQLExec;
 using Utils.Compression;
 using Xunit;
+using static Bridario.Tests.TestSupport;
 
 namespace Bridario.Tests
 {
@@ -20,7 +21,7 @@ namespace Bridario.Tests
         public UtilsJobsFixture()
         {
             if (Server == null) return;
-            Execute("create table Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))",
+            Execute(QueueTable,
                 "create table t_berstat (Nev nvarchar(50), Torzsszam varchar(10), Brutto decimal(12,2), Netto int)",
                 "insert into t_berstat values (N'Kiss Anna', 'T001', 412500.50, 274000), (N'Nagy Béla', 'T002', 380000, 252700)");
         }
@@ -30,21 +31,17 @@ namespace Bridario.Tests
     public class UtilsJobsTests : IClassFixture<UtilsJobsFixture>
     {
         private readonly UtilsJobsFixture db;
-        public UtilsJobsTests(UtilsJobsFixture db) { this.db = db; }
+        public UtilsJobsTests(UtilsJobsFixture db)
+        {
+            this.db = db;
+            if (SqlServerFixture.Server != null) db.Open();
+        }
 
         private static string NewDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "utils-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
-        }
-
-        /// <summary>Does the payroll program's part: the parameters XML under a new Id, the Id to the job.</summary>
-        private T Call<T>(Func<string, T> job, string xml)
-        {
-            var id = Guid.NewGuid();
-            db.Open().Insert(new QueueParamter { Id = id, Paramter = xml });
-            return job(id.ToString());
         }
 
         /// <summary>An archive (SharpZipLib) whose entries carry the given names as they are.</summary>
@@ -189,7 +186,6 @@ namespace Bridario.Tests
         [SqlFact]
         public void SSMSExecSQLRunsTheScriptFromAnOleDbConnectionString()
         {
-            db.Open();
             Assert.Equal(0, ScriptRunner.SSMSExecSQL(Ole, "create table t_script1 (Id int, Nev nvarchar(20))\nGO\ninsert into t_script1 values (1, N'Kiss Anna')\nGO\n"));
             Assert.Equal("1:Kiss Anna", Rows("t_script1"));
         }
@@ -197,7 +193,6 @@ namespace Bridario.Tests
         [SqlFact]
         public void OnlyLinesOfGoAloneSplitTheScript()
         {
-            db.Open();
             Assert.Equal(0, ScriptRunner.SSMSExecSQL(Ole, "GO\r\ncreate table t_script2 (Id int, Nev nvarchar(20))\r\n  go  \r\n" +
                 "insert into t_script2 values (1, N'GO')\r\ninsert into t_script2 values (2, N'go on')\r\nGo\r\n\r\n"));
             Assert.Equal("1:GO,2:go on", Rows("t_script2"));
@@ -206,7 +201,6 @@ namespace Bridario.Tests
         [SqlFact]
         public void AFailingBatchReturns1AndWritesScriptHiba()
         {
-            db.Open();
             File.Delete(ScriptHiba);
             Assert.Equal(1, ScriptRunner.SSMSExecSQL(Ole, "create table t_script3 (Id int, Nev nvarchar(20))\nGO\n" +
                 "insert into t_script3 values (1, N'első')\nGO\ninsert into nincs_ilyen values (1)\nGO\ninsert into t_script3 values (2, N'második')"));

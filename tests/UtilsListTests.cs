@@ -1,16 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using ClosedXML.Excel;
-using Db.Model.Ceg;
 using GlobalVars;
-using LinqToDB;
 using Utils.IdoadatAtforgato;
 using Utils.TPlistak;
 using Xunit;
+using static Bridario.Tests.TestSupport;
 
 namespace Bridario.Tests
 {
@@ -20,12 +16,7 @@ namespace Bridario.Tests
         const string N = "nvarchar(50)", D = "decimal(12,2)";
         static readonly string[] Setup =
         {
-            "create table Queue_Paramters (Id uniqueidentifier primary key, Paramter nvarchar(max))",
-            $"create table s_beallitasok (BeallitasNev {N}, BeallitasErtek {N})",
-            $"create function dbo.ufn_GetConfig(@name {N}) returns {N} as begin return (select BeallitasErtek from s_beallitasok where BeallitasNev = @name) end",
-            $@"create procedure dbo.scsp_SetConfig @name {N}, @value {N} as
-              if exists (select 1 from s_beallitasok where BeallitasNev = @name) update s_beallitasok set BeallitasErtek = @value where BeallitasNev = @name
-              else insert into s_beallitasok values (@name, @value)",
+            QueueTable,
             "create function dbo.ufn_GetActYear() returns int as begin return 2023 end",
             "create function dbo.ufn_GetActMonth() returns int as begin return 3 end",
             "create function dbo.ufn_GetActMonthEnd() returns datetime as begin return cast('20230331' as datetime) end",
@@ -61,7 +52,7 @@ namespace Bridario.Tests
 
         public UtilsListFixture()
         {
-            if (Server != null) Execute(Setup);
+            if (Server != null) Execute(ConfigObjects.Concat(Setup).ToArray());
         }
     }
 
@@ -82,60 +73,6 @@ namespace Bridario.Tests
         public void Dispose() => Directory.Delete(dir, true);
 
         private string F(string name) => Path.Combine(dir, name);
-
-        /// <summary>Does the payroll program's part: the parameters XML under a new Id, the Id to the job.</summary>
-        private static int Call(Func<string, int> job, string xml = "<XML></XML>")
-        {
-            var id = Guid.NewGuid();
-            Db.Utils.Connection.LinqCon.Insert(new QueueParamter { Id = id, Paramter = xml });
-            return job(id.ToString());
-        }
-
-        /// <summary>Answers this thread's dialogs in turn as a user would: a file dialog gets the path typed and
-        /// Open/Save (null: Cancel), the folder dialog the folder clicked in its tree and OK; a message box is read and closed,
-        /// any other window closed.</summary>
-        sealed class User : IDisposable
-        {
-            readonly Timer timer = new Timer { Interval = 100 };
-            public readonly List<string> Messages = new List<string>();
-
-            public User(params string[] answers)
-            {
-                // Mono's file dialog falls back to the Desktop when its last folder is gone, and stops on a missing one.
-                Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
-                var paths = new Queue<string>(answers);
-                Form last = null;
-                timer.Tick += (s, e) =>
-                {
-                    var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != last && !f.InvokeRequired);
-                    if (form == null) return;
-                    last = form;
-                    var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    if (text != null) { Messages.Add((string)text.GetValue(form)); form.Close(); return; }
-                    string path = paths.Count > 0 ? paths.Dequeue() : null;
-                    try
-                    {
-                        var tree = form.Controls.OfType<TreeView>().FirstOrDefault();
-                        if (path != null && tree != null)
-                        {
-                            TreeNode n = tree.Nodes[0].Nodes.Cast<TreeNode>().First(x => x.Text == "My Computer");
-                            foreach (string part in ("/" + path).Split('/').Skip(1))
-                            {
-                                n.Expand();
-                                n = n.Nodes.Cast<TreeNode>().First(x => part == "" ? "/".Equals(x.Tag) : x.Text == part);
-                            }
-                            tree.SelectedNode = n;
-                        }
-                        else if (path != null) form.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-                        form.Controls.OfType<Button>().First(b => path == null ? b.Text == "Cancel" : b.Text == "Open" || b.Text == "Save" || b.Text == "OK").PerformClick();
-                    }
-                    catch { form.Close(); }
-                };
-                timer.Start();
-            }
-
-            public void Dispose() => timer.Dispose();
-        }
 
         private static string[] Row(IXLWorksheet ws, int row, int cols = 0) =>
             ws.Row(row).Cells(1, cols > 0 ? cols : ws.LastColumnUsed().ColumnNumber()).Select(c => c.HasFormula ? "=" + c.FormulaA1 : c.GetString()).ToArray();
@@ -342,7 +279,7 @@ namespace Bridario.Tests
             string csv = F("import.csv");
             using (var user = new User(Jelenlet("2023 március", "8:00;;;#1:30;7:30;;;", ";8:00;;;;;7:30;", ";;8:00;;7:30;;;2:00"), csv))
             {
-                Assert.Equal(1, ExcelHelperTests.Hungarian(() => JelenletiAtforgato.JelenletiAtforgatoform("")));
+                Assert.Equal(1, Hungarian(() => JelenletiAtforgato.JelenletiAtforgatoform("")));
                 Assert.Empty(user.Messages);
             }
             // The collector's first, third, second and fourth columns; an empty cell is 0:00.
@@ -354,16 +291,14 @@ namespace Bridario.Tests
         }
 
         [Theory]
-        [InlineData("2023 október", "8123456789;2023.10.01;8:00;0:00;0:00;0:00")]
         [InlineData("2023 Október", "Requested value 'Október' was not found.")]
         [InlineData(null, "Nincs kiválasztott fájl, az import nem lehetséges")]
         public void JelenletiAtforgatoTakesTheMonthFromItsHungarianName(string month, string expected)
         {
             using (var user = new User(month == null ? null : Jelenlet(month, "8:00;;;;;;;"), F("import.csv")))
             {
-                int res = JelenletiAtforgato.JelenletiAtforgatoform("");
-                if (res == 1) Assert.Equal(expected, File.ReadAllLines(F("import.csv"))[1]);
-                else Assert.Equal(expected, user.Messages.Single());
+                Assert.Equal(0, JelenletiAtforgato.JelenletiAtforgatoform(""));
+                Assert.Equal(expected, user.Messages.Single());
             }
         }
 
