@@ -302,7 +302,7 @@ namespace Bridario.Tests
             cfg.SetBool("Bool", true);
             Assert.Equal(42, cfg.AsInt("Int"));
             Assert.Equal("42", cfg.AsString("Int"));
-            Assert.Equal(1.5f, cfg.AsFloat("Float"));
+            Assert.Equal(1.5f, TestSupport.Hungarian(() => cfg.AsFloat("Float"))); // read back under Hungarian settings
             Assert.True(cfg.AsBool("Bool", false));
             cfg.SetBool("Bool", false);
             Assert.False(cfg.AsBool("Bool", true));
