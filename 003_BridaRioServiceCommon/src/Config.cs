@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -56,8 +57,7 @@ namespace BridaRioServiceCommon
         }
 
         /// <summary>
-        /// When the parent element at xmlPath does not exist, the new element is created but never
-        /// attached, so the value is silently dropped.
+        /// When the elements of xmlPath do not exist yet, they are created, so the value is kept.
         /// </summary>
         private void SetNodeValueStr(string xmlPath, string node, string value)
         {
@@ -66,7 +66,10 @@ namespace BridaRioServiceCommon
             {
                 var e = xmlDoc.CreateElement(node);
                 e.InnerText = value;
-                xmlDoc.SelectSingleNode(xmlPath)?.AppendChild(e);
+                XmlNode parent = xmlDoc;
+                foreach (string name in xmlPath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+                    parent = parent.SelectSingleNode(name) ?? parent.AppendChild(xmlDoc.CreateElement(name));
+                parent.AppendChild(e);
             }
             else
             {

@@ -18,11 +18,11 @@ namespace BridaRioServiceCommon.Classes
 
             if (_status == ServiceModuleStatus.Stopped)
             {
-                // Status reads Started only while OnStart runs and returns to Stopped afterwards
-                // whatever OnStart returns, so a second Start is blocked only during that call.
+                // Status reads Started from the call of OnStart on and returns to Stopped only when
+                // OnStart fails, so a second Start is blocked until Stop succeeds.
                 _status = ServiceModuleStatus.Started;
                 started = OnStart();
-                _status = ServiceModuleStatus.Stopped;
+                if (!started) _status = ServiceModuleStatus.Stopped;
             }
 
             return started;
