@@ -48,17 +48,15 @@ namespace Db.Utils
         public void DeserializeToObject<T>(ref T anyobject) where T : class
         {
             var serializer = new XmlSerializer(typeof(T));
-            // Bytes are UTF-8, so the XML declaration, if present, should agree or the reader may
-            // misread non-ASCII text.
-            var bytes = Encoding.UTF8.GetBytes(this._xml);
-            using (MemoryStream stream = new MemoryStream(bytes)) { anyobject = (T)serializer.Deserialize(stream); }
+            // Read as text, so the encoding named in the XML declaration (windows-1250 from
+            // SerializeToString, utf-8 from SerializeToXml) does not change the characters.
+            using (StringReader reader = new StringReader(this._xml)) { anyobject = (T)serializer.Deserialize(reader); }
         }
 
         public T DeserializeToObject<T>() where T : class
         {
             var serializer = new XmlSerializer(typeof(T));
-            var bytes = Encoding.UTF8.GetBytes(this._xml);
-            using (MemoryStream stream = new MemoryStream(bytes)) { return (T)serializer.Deserialize(stream); }
+            using (StringReader reader = new StringReader(this._xml)) { return (T)serializer.Deserialize(reader); }
         }
 
         /// <summary>

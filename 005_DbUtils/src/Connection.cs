@@ -52,11 +52,11 @@ namespace Db.Utils
         private static string ConvertOLEtoSQL(string conStr)
         {
             var sql_keywords = new List<string>() { "Integrated Security", "Persist Security Info", "Initial Catalog", "Data Source", "Password", "User ID" };
-            var conparts = conStr.Split(';').ToList();
+            var conparts = conStr.Split(';').Select(e => e.Trim()).ToList();
             string result = string.Empty;
-            // Prefix match is case-sensitive and ignores leading spaces, so " Password=x" or
-            // "password=x" is dropped.
-            var tmp = conparts.Where(e => sql_keywords.Any(x => e.StartsWith(x))).ToList();
+            // Prefix match ignores case and the spaces around each part, so " Password=x" and
+            // "password=x" are kept.
+            var tmp = conparts.Where(e => sql_keywords.Any(x => e.StartsWith(x, StringComparison.OrdinalIgnoreCase))).ToList();
             foreach (var item in tmp) { if (result != string.Empty) { result += ";"; }; result += item; }
             // Pooling is always switched off, as in MakeConnectionString.
             result += ";Pooling=false";

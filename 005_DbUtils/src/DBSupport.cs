@@ -82,14 +82,15 @@ namespace Db.Utils
                 int nap;
                 if (int.TryParse(tpfizetesnap.BeallitasErtek, out nap))
                 {
+                    // A value starting with "T" moves the date into the next month, e.g. day 10 of
+                    // March becomes April 10 and day 31 of February March 31; an empty value throws
+                    // in Substring.
+                    if (tpfizetesho.BeallitasErtek.Substring(0, 1) == "T") { result = new DateTime(_ev, _ho, 1).AddMonths(2).AddDays(-1); }
                     // A configured day only counts when it falls before the month end, so a day of
                     // 31 keeps the month end; day 0 or less throws.
                     if (nap < result.Day)
                     {
-                        result = new DateTime(_ev, _ho, nap);
-                        // A value starting with "T" moves the date into the next month, e.g. day
-                        // 10 of March becomes April 10; an empty value throws in Substring.
-                        if (tpfizetesho.BeallitasErtek.Substring(0, 1) == "T") { result = result.AddMonths(1); }
+                        result = new DateTime(result.Year, result.Month, nap);
                     }
                 }
             }
@@ -111,10 +112,11 @@ namespace Db.Utils
                 int nap;
                 if (int.TryParse(berfizetesnap.BeallitasErtek, out nap))
                 {
-                    // Unlike TPfizetesNap the day is not capped, so a day past the month end
-                    // throws.
-                    result = new DateTime(_ev, _ho, nap);
+                    // As in TPfizetesNap, "T" moves the date into the next month and a day past
+                    // that month's end gives the month end.
+                    result = new DateTime(_ev, _ho, 1);
                     if (berfizetesho.BeallitasErtek.Substring(0, 1) == "T") { result = result.AddMonths(1); }
+                    result = new DateTime(result.Year, result.Month, Math.Min(nap, DateTime.DaysInMonth(result.Year, result.Month)));
                 }
             }
 
@@ -204,9 +206,8 @@ namespace Db.Utils
 
         public static string GetAktualisCegCime()
         {
-            // If any address column is null, the whole concatenation is null and ToString below
-            // throws.
-            string qry = "select CIrsz + ' ' + CHely + ' ' + CUtca + ' ' + CKozterJelleg + ' ' + CHazszam + ' ' + Clph + ' ' + CEmAjt  from t_cegadatok";
+            // A null address column, e.g. no floor or door, is taken as empty.
+            string qry = "select isnull(CIrsz, '') + ' ' + isnull(CHely, '') + ' ' + isnull(CUtca, '') + ' ' + isnull(CKozterJelleg, '') + ' ' + isnull(CHazszam, '') + ' ' + isnull(Clph, '') + ' ' + isnull(CEmAjt, '')  from t_cegadatok";
             string cimstr = Connection.LinqCon.Query<string>(qry).FirstOrDefault().ToString();
 
             return cimstr;

@@ -57,8 +57,8 @@ namespace Db.Utils
         {
             DataTable result = new DataTable();
 
-            // An empty string still reaches ExecuteReader; only null is skipped.
-            if (strqry != null)
+            // A null or empty string, e.g. from a missing resource, gives an empty table.
+            if (!string.IsNullOrEmpty(strqry))
             {
                 using (DataReaderAsync reader = Connection.LinqCon.ExecuteReader(strqry))
                 {
