@@ -4,14 +4,14 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 
 namespace GlobalVars
 {
     public static class L4NWrapper
     {
 		/// <summary>
-		/// Disposing pops the shared context stack, so contexts must be disposed in the reverse
-		/// order they were created.
+		/// Disposing takes the context off its thread's context stack, wherever it stands there.
 		/// </summary>
 		private class LogContext: IDisposable
 		{
@@ -60,10 +60,10 @@ namespace GlobalVars
 
 		private const string delimString = " --- ";
 		/// <summary>
-		/// One static stack serves every thread, despite the method name, so contexts from
-		/// different threads mix in the same prefix.
+		/// Each thread has its own stack, so contexts from different threads do not mix in the
+		/// same prefix.
 		/// </summary>
-		private static readonly Stack<LogContext> logCtx = new Stack<LogContext>();
+		private static readonly ThreadLocal<Stack<LogContext>> logCtx = new ThreadLocal<Stack<LogContext>>(() => new Stack<LogContext>());
 		
 
         public static string LogFilePath = string.Empty;
@@ -71,11 +71,11 @@ namespace GlobalVars
 		public static IDisposable CreateThreadLogContext(string ctxString)
 		{
 			LogContext _ctx = new LogContext(ctxString);
-			// Pop takes off the top entry, whichever context that is, not necessarily the one
-			// being disposed.
-			_ctx.dispo += (sender, e) => logCtx.Pop();
-			logCtx.Push(_ctx);
-			return logCtx.Peek();
+			Stack<LogContext> ctxStack = logCtx.Value;
+			// Removes the context being disposed, also when it is not the top entry.
+			_ctx.dispo += (sender, e) => { var rest = ctxStack.Where(c => c != sender).Reverse().ToList(); ctxStack.Clear(); rest.ForEach(ctxStack.Push); };
+			ctxStack.Push(_ctx);
+			return ctxStack.Peek();
 		}
 
 		private static NLog.Logger L4NLogg;
@@ -117,19 +117,19 @@ namespace GlobalVars
 			InitLogger();
 			L4NLogg = NLog.LogManager.GetCurrentClassLogger();
 			string tmp = string.Empty;
-			if (logCtx.Any())
+			if (logCtx.Value.Any())
 			{
 				// A stack enumerates from the top, so Reverse puts the outermost context first,
 				// e.g. "Import --- Row 5 --- msg".
-				var tkn = string.Join(delimString, logCtx.Select(o => o.ctxName).Reverse().ToArray());
+				var tkn = string.Join(delimString, logCtx.Value.Select(o => o.ctxName).Reverse().ToArray());
 				// With a context the prefix is part of the format string, so any braces in a
 				// context name are read as format items.
 				tmp = argList.Any() ? string.Format(tkn + delimString + arg, argList) : tkn + delimString + arg;
 			}
 			else
 			{
-				// Without a context a non-string arg becomes null and logs nothing.
-				tmp = argList.Any() ? string.Format(arg as string, argList) : arg as string;
+				// Without a context a non-string arg, e.g. an exception, is logged as its text.
+				tmp = argList.Any() ? string.Format(arg?.ToString(), argList) : arg?.ToString();
 			}
 
 			L4NLogg.Debug(tmp);
@@ -139,14 +139,14 @@ namespace GlobalVars
 			InitLogger();
 			L4NLogg = NLog.LogManager.GetCurrentClassLogger();
 			string tmp = string.Empty;
-			if (logCtx.Any())
+			if (logCtx.Value.Any())
 			{
-				var tkn = string.Join(delimString, logCtx.Select(o => o.ctxName).Reverse().ToArray());
+				var tkn = string.Join(delimString, logCtx.Value.Select(o => o.ctxName).Reverse().ToArray());
 				tmp = argList.Any() ? string.Format(tkn + delimString + arg, argList) : tkn + delimString + arg;
 			}
 			else
 			{
-				tmp = argList.Any() ? string.Format(arg as string, argList) : arg as string;
+				tmp = argList.Any() ? string.Format(arg?.ToString(), argList) : arg?.ToString();
 			}
 
 			L4NLogg.Error(tmp);
@@ -156,14 +156,14 @@ namespace GlobalVars
 			InitLogger();
 			L4NLogg = NLog.LogManager.GetCurrentClassLogger();
 			string tmp = string.Empty;
-			if (logCtx.Any())
+			if (logCtx.Value.Any())
 			{
-				var tkn = string.Join(delimString, logCtx.Select(o => o.ctxName).Reverse().ToArray());
+				var tkn = string.Join(delimString, logCtx.Value.Select(o => o.ctxName).Reverse().ToArray());
 				tmp = argList.Any() ? string.Format(tkn + delimString + arg, argList) : tkn + delimString + arg;
 			}
 			else
 			{
-				tmp = argList.Any() ? string.Format(arg as string, argList) : arg as string;
+				tmp = argList.Any() ? string.Format(arg?.ToString(), argList) : arg?.ToString();
 			}
 
 			L4NLogg.Info(tmp);

@@ -44,11 +44,10 @@ namespace GlobalVars
             {
                 if (_instance_CegCfg == null)
                 {
-                    // The lock is taken after the null check and there is no second check inside,
-                    // so two threads can each create an instance.
+                    // Checked again inside the lock, so two threads cannot each create an instance.
                     lock (_lock)
                     {
-                        _instance_CegCfg = new CegConfig();
+                        if (_instance_CegCfg == null) _instance_CegCfg = new CegConfig();
                     }
                 }
                 return _instance_CegCfg;
@@ -63,7 +62,7 @@ namespace GlobalVars
                 {
                     lock (_lock)
                     {
-                        _instance_KozosCfg = new KozosConfig();
+                        if (_instance_KozosCfg == null) _instance_KozosCfg = new KozosConfig();
                     }
                 }
                 return _instance_KozosCfg;
@@ -78,7 +77,7 @@ namespace GlobalVars
                 {
                     lock (_lock)
                     {
-                        _instance_CegCfgXml = new CegConfigXML();
+                        if (_instance_CegCfgXml == null) _instance_CegCfgXml = new CegConfigXML();
                     }
                 }
                 return _instance_CegCfgXml;
@@ -93,7 +92,7 @@ namespace GlobalVars
                 {
                     lock (_lock)
                     {
-                        _instance_KozosCfgXml = new KozosConfigXML();
+                        if (_instance_KozosCfgXml == null) _instance_KozosCfgXml = new KozosConfigXML();
                     }
                 }
                 return _instance_KozosCfgXml;
@@ -108,7 +107,7 @@ namespace GlobalVars
                 {
                     lock (_lock)
                     {
-                        _instance_Logger = new Log();
+                        if (_instance_Logger == null) _instance_Logger = new Log();
                     }
                 }
                 return _instance_Logger;
@@ -243,7 +242,7 @@ namespace GlobalVars
 				{
 					lock (_lock)
 					{
-						_instance_Logger = new Log(_logFilePath);
+						if (_instance_Logger == null) _instance_Logger = new Log(_logFilePath);
 					}
 				}
 				return _instance_Logger;
