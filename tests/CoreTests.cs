@@ -82,11 +82,18 @@ namespace Bridario.Tests
             using (L4NWrapper.CreateThreadLogContext("Import"))
             using (L4NWrapper.CreateThreadLogContext("Sor 5"))
                 L4NWrapper.Info("{0} hiba", 2);
-            L4NWrapper.Error("vége");
+            var other = new System.Threading.Thread(() => { using (L4NWrapper.CreateThreadLogContext("Másik szál")) L4NWrapper.Info("vége"); });
+            using (L4NWrapper.CreateThreadLogContext("Fő szál"))
+            {
+                other.Start();
+                other.Join();
+            }
+            L4NWrapper.Error(new InvalidOperationException("rossz sor"));
 
             string text = LogText(dir);
             Assert.Contains("Üzenet:Import --- Sor 5 --- 2 hiba", text);
-            Assert.Contains("Üzenet:vége", text);
+            Assert.Contains("Üzenet:Másik szál --- vége", text);
+            Assert.Contains("Üzenet:System.InvalidOperationException: rossz sor", text);
         }
 
         // J18: ConfigFileHandler and Connection
@@ -108,6 +115,8 @@ namespace Bridario.Tests
             Assert.Equal("jelszó", fromString.Pw);
 
             Assert.False(ConfigFileHandler.ConfigFromString(xml).SerializeToXml(p).succes);
+            xml = ConfigFileHandler.SerializeObjectToString(p); // with its XML declaration
+            Assert.Equal("jelszó", ConfigFileHandler.ConfigFromString(xml).DeserializeToObject<SqlParams>().Pw);
         }
 
         private const string Ole = "Provider=SQLOLEDB.1;Password=titok;Persist Security Info=True;User ID=sa;Initial Catalog=sc2023CegA;Data Source=127.0.0.1,14344;Application Name=BaBér";
@@ -117,7 +126,7 @@ namespace Bridario.Tests
         {
             Assert.Equal("Password=titok;Persist Security Info=True;User ID=sa;Initial Catalog=sc2023CegA;Data Source=127.0.0.1,14344;Pooling=false",
                 Connection.GetConnectionString(Ole));
-            Assert.Equal("Data Source=srv;Pooling=false", Connection.GetConnectionString("data source=x; Password=p;Data Source=srv"));
+            Assert.Equal("data source=x;Password=p;Data Source=srv;Pooling=false", Connection.GetConnectionString("data source=x; Password=p;Data Source=srv"));
             Assert.Equal("Password=titok;Persist Security Info=True;User ID=sa;Initial Catalog=tempdb;Data Source=127.0.0.1,14344;Pooling=false",
                 Connection.GetConnectionStringForTempDB(Ole));
             Assert.Equal("sc2023CegA", Connection.GetInitialCatalog(Ole));
@@ -183,10 +192,24 @@ namespace Bridario.Tests
             var m = new Module();
             Assert.True(m.Start());
             Assert.Equal(ServiceModuleStatus.Started, m.During);
-            Assert.Equal(ServiceModuleStatus.Stopped, m.Status);
+            Assert.Equal(ServiceModuleStatus.Started, m.Status);
+            m.During = ServiceModuleStatus.Stopped;
+            Assert.False(m.Start());
+            Assert.Equal(ServiceModuleStatus.Stopped, m.During);
+            Assert.True(m.Stop());
             m.Result = false;
             Assert.False(m.Start());
+            Assert.Equal(ServiceModuleStatus.Stopped, m.Status);
             Assert.False(m.Stop());
+        }
+
+        [Fact]
+        public void ConfigSavesSqlServerIntoANewFile()
+        {
+            string file = Path.Combine(NewDir(), "Config.xml");
+            var cfg = new BridaRioServiceCommon.Config(file) { SqlServer = "127.0.0.1,14344" };
+            cfg.Save();
+            Assert.Equal("127.0.0.1,14344", new BridaRioServiceCommon.Config(file).SqlServer);
         }
 
         [Fact]
@@ -333,6 +356,8 @@ namespace Bridario.Tests
             Assert.Equal(new DateTime(2023, 3, 1), DBSupport.GetActMonthStart());
             Assert.Equal(new DateTime(2023, 3, 31), DBSupport.GetActMonthEnd());
             Assert.Equal("1111 Budapest Fő utca 1. A 2/3", DBSupport.GetAktualisCegCime());
+            Connection.LinqCon.Execute("update t_cegadatok set Clph = null");
+            Assert.Equal("1111 Budapest Fő utca 1.  2/3", DBSupport.GetAktualisCegCime());
             Assert.NotEmpty(DBSupport.GetSQLProperty(DBSupport.SQLPropertyType.productversion));
             Assert.False(DBSupport.MasokIsHasznaljak());
             var other = new SqlConnectionStringBuilder(SqlServerFixture.ConnectionString(fx.Database)) { WorkstationID = "MASIK-GEP", ApplicationName = "BaBér 2023" };
@@ -359,7 +384,11 @@ namespace Bridario.Tests
             Assert.Equal(new DateTime(0), DBSupport.BerfizetesNap(2023, 2));
             Rows(B("TPfizetesHo", "A"), B("TPfizetesNap", "10"), B("BerfizetesHo", "A"), B("BerfizetesNap", "31"));
             Assert.Equal(new DateTime(2023, 3, 10), DBSupport.TPfizetesNap(2023, 3));
-            Assert.Throws<ArgumentOutOfRangeException>(() => DBSupport.BerfizetesNap(2023, 2));
+            Assert.Equal(new DateTime(2023, 2, 28), DBSupport.BerfizetesNap(2023, 2));
+            Rows(B("TPfizetesHo", "T"), B("TPfizetesNap", "31"), B("BerfizetesHo", "T"), B("BerfizetesNap", "31"));
+            Assert.Equal(new DateTime(2023, 3, 31), DBSupport.TPfizetesNap(2023, 2));
+            Assert.Equal(new DateTime(2023, 4, 30), DBSupport.TPfizetesNap(2023, 3));
+            Assert.Equal(new DateTime(2023, 3, 31), DBSupport.BerfizetesNap(2023, 2));
         }
 
         [SqlFact]
