@@ -47,7 +47,7 @@ namespace Bridario.Tests
         public void GoodParametersFillTheYearsConfig()
         {
             var years = new ConfigAutoBackup.Years();
-            var result = CmdParameters.SaveParameters(new[] { "/SQLSN=srv", "/SSPI=1", "/Y=2023", "/ACDB=1", "/LP=", "/NP=n", "/SP=s", "/SD=0" }, ref years);
+            var result = CmdParameters.SaveParameters(new[] { "/SQLSN=srv", "/SSPI=1", "/SQLPW=ab=cd", "/Y=2023", "/ACDB=1", "/LP=", "/NP=n", "/SP=s", "/SD=0" }, ref years);
 
             Assert.True(result.succes, result.msg);
             Assert.Equal(2023, years.Year);
@@ -55,6 +55,7 @@ namespace Bridario.Tests
             Assert.False(years.SaveToSubDirectoryByDate);
             Assert.True(years.LogToFile);
             Assert.Equal("", years.LocalPath);
+            Assert.Equal("ab=cd", years.bridarioConnection.Password);
         }
     }
 }

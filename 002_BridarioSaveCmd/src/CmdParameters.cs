@@ -51,11 +51,11 @@ namespace BridarioSaveCmd
                     throw new Exception(strHelp);
 
                 string year = "";
-                // Splits each argument on every '='. A value that itself contains '=' gives more
-                // than two parts and becomes null, so it is ignored. A repeated key makes
-                // ToDictionary throw, and that exception's message is returned. Keys are
-                // case-sensitive, so "/sqlsn" is silently ignored.
-                var param = args.Select(x => x.Split('=')).ToDictionary(x => x[0], x => x.Length == 2 ? x[1] : null);
+                // Splits each argument at its first '=', so a value may itself contain '='
+                // ("/SQLPW=ab=cd" gives "ab=cd"). A repeated key makes ToDictionary throw, and that
+                // exception's message is returned. Keys are case-sensitive, so "/sqlsn" is
+                // silently ignored.
+                var param = args.Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => x.Length == 2 ? x[1] : null);
                 // Both flags default to true only when the key is absent. If the key is present,
                 // the switch below sets the value, so "/SD=0" gives false. A bare "/SD" with no
                 // value is skipped by the switch and stays false.
