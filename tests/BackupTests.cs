@@ -77,6 +77,32 @@ namespace Bridario.Tests
         }
 
         /// <summary>
+        /// A manual run backs up a year with no schedule; without the date subfolder a second run
+        /// replaces the archives and leaves no temporary files.
+        /// </summary>
+        [SqlFact]
+        public void ManualRunsOfAnUnscheduledYear()
+        {
+            string old = IoHelper.BasePath;
+            IoHelper.BasePath = Directory.CreateDirectory(Dir).FullName;
+            try
+            {
+                var cfg = new ConfigAutoBackup();
+                cfg.AutoBackupYears.Add(new ConfigAutoBackup.Years(
+                    new BridarioConnection { SQLServerName = Login.DataSource, Username = Login.UserID, Password = Login.Password, BridarioYear = "2023", SelectedDatabases = { "sc2023CegA" } },
+                    new ServiceHelperPrireDor.ServiceTimer(), false, true, false, Dir + "/kezi", Dir + "/lp", Dir + "/lp"));
+                Assert.True(ConfigAutoBackup.SaveConfig(cfg));
+                new BackUp().Execute(true);
+                new BackUp().Execute(true);
+
+                Assert.True(File.Exists(Dir + "/kezi/CegA.sc"));
+                Assert.True(File.Exists(Dir + "/kezi/Kozos.sc"));
+                Assert.Empty(Directory.GetFiles(Dir + "/lp/_Mentes"));
+            }
+            finally { IoHelper.BasePath = old; }
+        }
+
+        /// <summary>
         /// The plug-in runs under the service host example, as the service runs it: one due year
         /// is backed up, and the saved config holds the new run times with the password protected.
         /// </summary>

@@ -52,11 +52,16 @@ namespace AutoBackupServicePlugin
             {
                 if (!string.IsNullOrEmpty(backupConfig.serviceTimer.Timing) || manual)
                 {
-                    CronExpression ce = new CronExpression(backupConfig.serviceTimer.Timing);
-                    ce.TimeZone = TimeZoneInfo.Local;
-                    // Next fire time strictly after now, in local time. Example: "0 0 2 * * ?"
-                    // evaluated at 10:00 gives 02:00 the next day.
-                    DateTime nextTime = (DateTime)ce.GetNextValidTimeAfter(DateTime.Now).Value.LocalDateTime;
+                    // A manual run uses no fire time, so a year with no schedule runs as well.
+                    DateTime nextTime = DateTime.MaxValue;
+                    if (!manual)
+                    {
+                        CronExpression ce = new CronExpression(backupConfig.serviceTimer.Timing);
+                        ce.TimeZone = TimeZoneInfo.Local;
+                        // Next fire time strictly after now, in local time. Example: "0 0 2 * * ?"
+                        // evaluated at 10:00 gives 02:00 the next day.
+                        nextTime = (DateTime)ce.GetNextValidTimeAfter(DateTime.Now).Value.LocalDateTime;
+                    }
                     // NextRun holds the fire time computed on the previous run. Once that time has
                     // passed, the freshly computed time lies beyond it and the backup runs.
                     // Example: NextRun is 02:00; a check at 02:05 yields 02:00 the next day, so
@@ -288,8 +293,13 @@ namespace AutoBackupServicePlugin
                                 BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog("Közös adatbázis mentése folyamatban...", Log.MsgTyp.info);
                             }
 
-                            // mentesParams still holds the company name, size and identifier of
-                            // the last company processed.
+                            // The common archive describes the common database, not the last
+                            // company processed; the edition is read even if every company was
+                            // skipped.
+                            mentesParams.Cegneve = "";
+                            mentesParams.DBSize = getDBSize(string.Format(commondb, bckpConfig.Year.ToString()));
+                            mentesParams.DBAzonosito = "";
+                            mentesParams.ExpressEdition = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.edition).Substring(0, 7) == "Express";
                             Classes.Result resultk = BackupOneDatabase(string.Format(commondb, bckpConfig.Year.ToString()), bckpConfig.LocalPath, bckpConfig.NetworkPath, mentesParams, savePath);
                             if (console)
                             {
@@ -357,9 +367,8 @@ namespace AutoBackupServicePlugin
 
         /// <summary>
         /// SQL Server writes the .bak under LocalPath\_Mentes, and this process reads it back under
-        /// NetworkPath\_Mentes, so both paths must reach the same folder. File.Copy does not
-        /// overwrite; an existing target file fails this database and leaves the temporary files in
-        /// place.
+        /// NetworkPath\_Mentes, so both paths must reach the same folder. File.Copy overwrites the
+        /// archive of an earlier run in the same save folder (no date subfolder).
         /// </summary>
         private Classes.Result BackupOneDatabase(string databaseName, string SqlLocalPath, string SqlNetworkPath, Classes.MentesParams mentesParams, string savePath)
         {
@@ -386,7 +395,7 @@ namespace AutoBackupServicePlugin
                 string xml = MentesParamstoXml(mentesParams);
                 Compressor.Compression(SqlNetworkPath + mentesTargetDir + databaseName, destFile, xml);
 
-                File.Copy(destFile, destFileName);
+                File.Copy(destFile, destFileName, true);
 
                 if (File.Exists(SqlNetworkPath + mentesTargetDir + databaseName))
                     File.Delete(SqlNetworkPath + mentesTargetDir + databaseName);
