@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
+using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using ExcelHelper;
 using Xunit;
@@ -62,7 +63,9 @@ namespace Bridario.Tests
         {
             string path = Tmp("lista.xlsx");
             Assert.Equal(1, Hungarian(() => new EH().SaveDataSetAsExcel(new[] { Table("Első"), Table("Második/lap?") }, path)));
-            new EH().AddDataSetToExcel(Table("CSED"), path, false, null, 2, 3, Formats);
+            var csed = Table("CSED");
+            csed.Rows[0][1] = new DateTime(2024, 3, 15, 14, 30, 0);
+            new EH().AddDataSetToExcel(csed, path, false, null, 2, 3, Formats, true);
 
             using (var wb = new XLWorkbook(path))
             {
@@ -75,6 +78,7 @@ namespace Bridario.Tests
                 Assert.Equal(XLBorderStyleValues.Thin, ws.Cell("C4").Style.Border.BottomBorder);
                 ws = wb.Worksheet("CSED");
                 Assert.Equal(4, ws.Cell("D2").Style.NumberFormat.NumberFormatId);
+                Assert.Equal("2024-03-15 - 14:30", S(ws, "B2"));
                 // The total row sums from row 1 (the header) to the last data row.
                 Assert.Equal("SUM(C1:C4)", ws.Cell("C5").FormulaA1);
                 Assert.Equal(10.0, ws.Cell("C5").GetDouble());
@@ -270,7 +274,7 @@ namespace Bridario.Tests
         public void SaveAndOpenDialogsActOnTheFileChosen()
         {
             string saved = Tmp("mentett.xlsx");
-            string input = Book("megnyit.xlsx", "A1", "Kód", "B1", "Érték", "C1", "Összeg", "A2", "x", "B2", 1, "C2", 2, "A3", "y", "B3", 3, "C3", 4);
+            string input = Book("megnyit.xlsx", "A1", "Kód", "B1", "Érték", "C1", "Összeg", "A2", "x", "C2", 2, "A3", "y", "B3", 3, "C3", 4);
             using (var user = new User(saved, input, null, input))
             {
                 Assert.True(EH.SaveExcelFile(Table("Mentés"), "lista.xlsx"));
@@ -283,6 +287,8 @@ namespace Bridario.Tests
                 Assert.Equal(new object[] { "y", "3", "4" }, dt.Rows[1].ItemArray);
                 Assert.Equal("", none);
                 Assert.Equal(new[] { "Kód", "Érték", "Összeg" }, Cols(tables[0]));
+                // A cell left out of the row leaves its column empty; the others stay in theirs.
+                Assert.Equal(new object[] { "x", "", "2" }, tables[0].Rows[0].ItemArray);
                 Assert.Equal(new[] { "Kód_A", "Érték_B", "Összeg_C" }, Cols(tables[1]));
                 Assert.Equal(new[] { "x", "y" }, Cols(tables[2]));
                 Assert.Equal(new object[] { "2", "4" }, tables[2].Rows[1].ItemArray);
@@ -300,6 +306,21 @@ namespace Bridario.Tests
             Assert.Equal(new object[] { "Nagy Béla", "X1", "7" }, dt.Rows[1].ItemArray);
             // Without shifting, a missing cell moves the rest of its row left.
             Assert.Equal(new object[] { "Kiss Anna", "1234.5", DBNull.Value }, EH.FillDataFromXls(path, 1, false).Rows[0].ItemArray);
+
+            // The header on row 10, and an empty row 12 between the data rows.
+            path = Book("tizedik.xlsx", "A10", "Név", "B10", "Kód", "A11", "Kiss Anna", "B11", "K1", "A13", "Nagy Béla", "B13", "K2");
+            string lyukas = Book("lyukas.xlsx", "A1", "Név", "A2", "Kiss Anna", "A4", "Nagy Béla");
+            DataTable fromSheet;
+            using (var user = new User())
+            using (var doc = SpreadsheetDocument.Open(lyukas, false))
+            {
+                dt = EH.FillDataFromXls(path, 10, true);
+                fromSheet = EH.FillDataFromWorksheet(doc.WorkbookPart, doc.WorkbookPart.WorksheetParts.First().Worksheet);
+                Assert.Empty(user.Messages);
+            }
+            Assert.Equal(new[] { "Név", "Kód" }, Cols(dt));
+            Assert.Equal(new object[] { "Nagy Béla", "K2" }, dt.Rows[1].ItemArray);
+            Assert.Equal("Nagy Béla", fromSheet.Rows[1][0]);
         }
 
         [Fact]
@@ -307,11 +328,14 @@ namespace Bridario.Tests
         {
             // As JelenletiAtforgato reads an attendance sheet with its header on row 4.
             string path = Book("jelenlet.xlsx", "A4", "Név", "B4", "1", "C4", "2", "A5", "nem olvassa",
-                "A7", "Kiss Anna", "C7", "8", "A8", "Nagy Béla", "B8", "4", "C8", "6");
-            var res = EH.FillTwoDataFromXls(path, 4);
+                "A7", "Kiss Anna", "C7", "8", "A8", "Nagy Béla", "B8", "4", "C8", "6", "A10", "Tóth Cecília", "C10", "5");
+            Tuple<DataTable, List<string>> res;
+            // Row 9 is empty.
+            using (new User()) res = EH.FillTwoDataFromXls(path, 4);
             Assert.Equal(new[] { "Név", "1", "2" }, res.Item2);
             Assert.Equal(new object[] { "Kiss Anna", "", "8" }, res.Item1.Rows[0].ItemArray);
             Assert.Equal(new object[] { "Nagy Béla", "4", "6" }, res.Item1.Rows[1].ItemArray);
+            Assert.Equal(new object[] { "Tóth Cecília", "", "5" }, res.Item1.Rows[2].ItemArray);
         }
 
         [Theory]

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using WorkbookPart = DocumentFormat.OpenXml.Packaging.WorkbookPart;
 using System.Text.RegularExpressions;
@@ -162,9 +163,11 @@ namespace ExcelHelper
 
                 // The table name is cleaned above because sheet names may not contain ? : [ ] / \
                 // *, and it is cut to 30 characters because the limit for a sheet name is 31. An
-                // empty name becomes "Munka" followed by the sheet id.
+                // empty name becomes "Munka" followed by the sheet id, and the table takes that
+                // name too, so the sheet can be found by the table's name afterwards.
                 Sheet sheet = new Sheet() { Id = spreadSheet.WorkbookPart.GetIdOfPart(worksheetPart), SheetId = sheetId, Name = dataTable.TableName == "" ? "Munka" + sheetId : dataTable.TableName };
                 sheets.Append(sheet);
+                dataTable.TableName = sheet.Name;
 
                 using (OpenXmlWriter writer = OpenXmlWriter.Create(worksheetPart))
                 {
@@ -237,7 +240,7 @@ namespace ExcelHelper
                                         // Dates are written as inline text, not as date serial
                                         // numbers, so the spreadsheet treats them as text and will
                                         // not sort or sum them as dates.
-                                        oWriter.WriteCellValueSax(writer, ((DateTime)dataRow[field]).ToString((useTimePartInDates) ? "yyyy-MM-dd - hh:mm" : "yyyy-MM-dd"), DocumentFormat.OpenXml.Spreadsheet.CellValues.InlineString, attributes);
+                                        oWriter.WriteCellValueSax(writer, ((DateTime)dataRow[field]).ToString((useTimePartInDates) ? "yyyy-MM-dd - HH:mm" : "yyyy-MM-dd"), DocumentFormat.OpenXml.Spreadsheet.CellValues.InlineString, attributes);
                                         break;
                                     case "System.Int16":
                                     case "System.Int32":
@@ -254,15 +257,15 @@ namespace ExcelHelper
                                         if (colTip == "EzresEgesz")
                                         {
                                             attributes = new List<OpenXmlAttribute> { new OpenXmlAttribute("s", null, ((int)CellaStilusEnum.EzresTordelEgesz).ToString()) };
-                                            oWriter.WriteCellValueSax(writer, dataRow[field].ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, attributes);
+                                            oWriter.WriteCellValueSax(writer, Convert.ToString(dataRow[field], CultureInfo.InvariantCulture), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, attributes);
                                         }
                                         else if (colTip == "EzresTort")
                                         {
                                             attributes = new List<OpenXmlAttribute> { new OpenXmlAttribute("s", null, ((int)CellaStilusEnum.EzresTordelTizedes).ToString()) };
-                                            oWriter.WriteCellValueSax(writer, dataRow[field].ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, attributes);
+                                            oWriter.WriteCellValueSax(writer, Convert.ToString(dataRow[field], CultureInfo.InvariantCulture), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, attributes);
                                         }
                                         else
-                                            oWriter.WriteCellValueSax(writer, dataRow[field].ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number);
+                                            oWriter.WriteCellValueSax(writer, Convert.ToString(dataRow[field], CultureInfo.InvariantCulture), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number);
                                         break;
                                     case "System.Double":
                                         double cellDouble;
@@ -274,15 +277,15 @@ namespace ExcelHelper
                                         if (colTip == "EzresEgesz")
                                         {
                                             attributes = new List<OpenXmlAttribute> { new OpenXmlAttribute("s", null, ((int)CellaStilusEnum.EzresTordelEgesz).ToString()) };
-                                            oWriter.WriteCellValueSax(writer, cellDouble.ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, attributes);
+                                            oWriter.WriteCellValueSax(writer, cellDouble.ToString(CultureInfo.InvariantCulture), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, attributes);
                                         }
                                         else if (colTip == "EzresTort")
                                         {
                                             attributes = new List<OpenXmlAttribute> { new OpenXmlAttribute("s", null, ((int)CellaStilusEnum.EzresTordelTizedes).ToString()) };
-                                            oWriter.WriteCellValueSax(writer, cellDouble.ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, attributes);
+                                            oWriter.WriteCellValueSax(writer, cellDouble.ToString(CultureInfo.InvariantCulture), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, attributes);
                                         }
                                         else
-                                            oWriter.WriteCellValueSax(writer, cellDouble.ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number);
+                                            oWriter.WriteCellValueSax(writer, cellDouble.ToString(CultureInfo.InvariantCulture), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number);
                                         break;
                                     case "System.Boolean":
                                         // Boolean values are written as the words "Igen" and
@@ -349,7 +352,7 @@ namespace ExcelHelper
                 res = SaveDataSetAsExcel(dataTable[i], exceloutFilePath,false,firstColIndex,lastColIndex, colFormaz, useTimePartInDates);
                 // Styles are applied after each table is written, to the sheet named after that
                 // table. The name used is the table name as it stands after the cleaning done
-                // while writing.
+                // while writing, which for an unnamed table is its sheet's "Munka" name.
                 FejlecFormaz(exceloutFilePath, dataTable[i].TableName);
             }
             return res;
@@ -776,11 +779,9 @@ namespace ExcelHelper
                             foreach (Cell cell in row.Descendants<Cell>())
                             {
                                 dt.Columns.Add(GetValue(document, cell));
-                                // This keeps only the column letters by cutting one character off
-                                // the end. That is right only for header rows 1 to 9, where the
-                                // row number is a single digit. "B1" gives "B", but "B12" would
-                                // give "B1".
-                                fields.Add(cell.CellReference.ToString().Substring(0, cell.CellReference.ToString().Length - 1));
+                                // This keeps only the column letters by removing the row number's
+                                // digits, so "B1" and "B12" both give "B".
+                                fields.Add(Regex.Replace(cell.CellReference.ToString(), @"[\d]", string.Empty));
                             }
                         }
                         else
@@ -800,13 +801,9 @@ namespace ExcelHelper
                                         // Empty cells are left out of the row, so this fills
                                         // blanks until the expected reference matches the cell's
                                         // own. The expected reference is the column letters from
-                                        // the header plus the data row's sheet number, worked out
-                                        // as the rows added so far plus the header row number.
-                                        // With header row 1, the first data row is expected at
-                                        // "A2". This only holds while data rows have no empty rows
-                                        // between them, because empty rows are skipped and never
-                                        // counted.
-                                        while (fields[fi] + ((decimal)dt.Rows.Count + xfejlecsor).ToString() != cell.CellReference)
+                                        // the header plus the row's own number, so empty rows
+                                        // between the data rows, which are skipped, do not matter.
+                                        while (fields[fi] + row.RowIndex.Value.ToString() != cell.CellReference)
                                         {
                                             dt.Rows[dt.Rows.Count - 1][fi] = "";
                                             fi++;
@@ -862,7 +859,7 @@ namespace ExcelHelper
                             int fi = 0;
                             foreach (Cell cell in row.Descendants<Cell>())
                             {
-                                while (fields[fi] + ((dt.Rows.Count + fejlecsor)).ToString() != cell.CellReference)
+                                while (fields[fi] + row.RowIndex.Value.ToString() != cell.CellReference)
                                 {
                                     dt.Rows[dt.Rows.Count - 1][fi] = "";
                                     fi++;
@@ -1383,7 +1380,7 @@ namespace ExcelHelper
                         for (int fi = xlsData[xdti].colFrom - 1; fi < colIndTill; fi++)
                         {
                             originalColumnName = GetValue(document, cells[fi]);
-                            var columnColIndex = ((string)cells[fi].CellReference).ToString().Substring(0, cells[fi].CellReference.ToString().Length - 1);
+                            var columnColIndex = Regex.Replace(cells[fi].CellReference.ToString(), @"[\d]", string.Empty);
 
                             // A repeated header name gets the column letters added, so a second
                             // "Total" in column D becomes "Total_D". The list of names already
@@ -1405,11 +1402,12 @@ namespace ExcelHelper
                             DataRow newRow = dt.NewRow();
                             for (int fir = 0, rii = xlsData[xdti].colFrom - 1; rii < colIndTill; rii++)
                             {
-                                // The cells in a row are picked by their position in the row, not
-                                // by their reference. A row that leaves out empty cells will
-                                // therefore shift its values to the left. A row shorter than the
-                                // range is padded with empty text.
-                                newRow[fir] = (rii >= cells.Count) ? "" : GetValue(document, cells[rii]);
+                                // The cells in a row are picked by their column letters, as the
+                                // header's were, so a row that leaves out empty cells keeps its
+                                // values in their columns. A column the row has no cell in gets
+                                // empty text.
+                                Cell dataCell = cells.FirstOrDefault(c => Regex.Replace(c.CellReference.ToString(), @"[\d]", string.Empty) == fields[fir]);
+                                newRow[fir] = (dataCell == null) ? "" : GetValue(document, dataCell);
                                 fir++;
                             }
                             // A row is added only when at least one of its cells is not empty.
@@ -1495,7 +1493,7 @@ namespace ExcelHelper
                             foreach (Cell cell in row.Descendants<Cell>())
                             {
                                 dt.Columns.Add(GetValue(document, cell));
-                                fields.Add(cell.CellReference.ToString().Substring(0, cell.CellReference.ToString().Length - 1));
+                                fields.Add(Regex.Replace(cell.CellReference.ToString(), @"[\d]", string.Empty));
                                 fields2.Add(GetValue(document, cell));
                             }
                         }
@@ -1513,12 +1511,11 @@ namespace ExcelHelper
                                 int fi = 0;
                                 foreach (Cell cell in row.Descendants<Cell>())
                                 {
-                                    // Data rows are expected to start two rows below the header,
-                                    // so the expected reference adds 2. With the header on row 1,
-                                    // the first data row taken is row 4. The filter in the
-                                    // condition above keeps only rows numbered from header + 3 up
-                                    // to 37.
-                                    while (fields[fi] + ((decimal)dt.Rows.Count + xfejlecsor+2).ToString() != cell.CellReference)
+                                    // The expected reference is the column letters from the
+                                    // header plus the row's own number, so empty rows between the
+                                    // data rows do not matter. The filter in the condition above
+                                    // keeps only rows numbered from header + 3 up to 37.
+                                    while (fields[fi] + row.RowIndex.Value.ToString() != cell.CellReference)
                                     {
                                         dt.Rows[dt.Rows.Count - 1][fi] = "";
                                         fi++;
