@@ -146,6 +146,10 @@ namespace Bridario.Tests
             foreach (var c in "Erteknap Nev TAJszam tappenz kozeg gyap baleset csed gyed tpharmad".Split(' ')) reszlet.Columns.Add(c).DefaultValue = "0";
             reszlet.Rows.Add("2024.03.05", "Kiss Anna", "123456789", "1000");
             new TBExcelFormaz().SegelyPenztarFejlec(penztar, "", "Minta Kft.", "2024. március", reszlet);
+            // A month with no payments: the journal holds only its header and no payee details.
+            string ures = Tmp("ures.xlsx");
+            new EH().SaveDataSetAsExcel(naplo.Clone(), ures);
+            new TBExcelFormaz().SegelyPenztarFejlec(ures, "", "Minta Kft.", "2024. április", reszlet.Clone());
 
             using (var wb = new XLWorkbook(path))
             {
@@ -171,6 +175,16 @@ namespace Bridario.Tests
                 Assert.Equal(110.0, ws.Cell("C7").GetDouble());
                 Assert.Equal("Kiss Anna", S(ws, "B11"));
                 Assert.Equal(4, ws.SheetView.SplitRow);
+            }
+            using (var wb = new XLWorkbook(ures))
+            {
+                var ws = wb.Worksheet(1);
+                Assert.Equal("Összesen:", S(ws, "A5"));
+                Assert.Equal("Összesen:", S(ws, "A8"));
+                // Both totals are 0, not a SUM back over their own cells.
+                Assert.Equal("0", ws.Cell("C5").FormulaA1);
+                Assert.Equal("0", ws.Cell("C8").FormulaA1);
+                Assert.Equal(0.0, ws.Cell("C8").GetDouble());
             }
         }
 

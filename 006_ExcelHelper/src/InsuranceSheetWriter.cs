@@ -156,10 +156,9 @@ namespace ExcelHelper
                     worksheet.MergeCells(worksheet.Range["L11:M11"]);
 
 
-                    // Column A is merged across the whole identification block, so A8 ends up
-                    // inside the merged area A6:A11. When merging, the library keeps only the
-                    // top-left cell's value, so A6 decides what this column shows.
-                    worksheet.MergeCells(worksheet.Range["A6:A11"]);
+                    // Column A is merged down the seat rows 8 to 11, so the "1.2." label in A8,
+                    // the top-left cell the library keeps when merging, shows beside them.
+                    worksheet.MergeCells(worksheet.Range["A8:A11"]);
 
                     //Célzó területek határolása
                     CellRange range = worksheet.Range["A6:M11"];

@@ -136,8 +136,7 @@ namespace ExcelHelper
 						FormatId = 0
 					};
 					cellFormats.Append(cellFormat10);
-					// Count is not refreshed here, so the stored count stays one below the real
-					// number of cell formats.
+					cellFormats.Count = (uint)cellFormats.ChildElements.Count;
 					var cellFormat10index = cellFormats.ChildElements.Count - 1;
 
 					// stíluslap mentése

@@ -81,6 +81,7 @@ namespace ExcelHelper
                     ApplyNumberFormat = true
                 };
                 cellFormats.Append(cellFormat2);
+                cellFormats.Count = (UInt32)cellFormats.ChildElements.Count;
                 // Same rule as above. This is the last appended format, so its index is the new
                 // count minus one.
                 int cellformat2Id = (int)(cellFormats.ChildElements.Count - 1);
@@ -207,8 +208,10 @@ namespace ExcelHelper
                     {
                         DocumentFormat.OpenXml.Spreadsheet.CellFormula formula1 = new DocumentFormat.OpenXml.Spreadsheet.CellFormula();
                         // The sum always starts at row 5, the first data row after the titles. It
-                        // ends at the last existing row. With 9 rows this gives SUM(C5:C9).
-                        formula1.Text = string.Format("SUM({0}{1}:{2}{3})", colIndex, 5, colIndex, headerRowCount.ToString());
+                        // ends at the last existing row. With 9 rows this gives SUM(C5:C9). With
+                        // no data rows the total is 0, as a range back to row 4 would take in
+                        // this totals cell itself.
+                        formula1.Text = headerRowCount >= 5 ? string.Format("SUM({0}{1}:{2}{3})", colIndex, 5, colIndex, headerRowCount.ToString()) : "0";
                         DocumentFormat.OpenXml.Spreadsheet.CellValue cellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue();
                         cellO.Append(formula1);
                         // An empty CellValue next to the formula leaves the result to be
@@ -523,8 +526,9 @@ namespace ExcelHelper
                         // The range runs from the first Név row to the last row written, which is
                         // the last payee's empty row. It covers the Név, TAJ and empty rows. SUM
                         // ignores the text and blank cells there. With one payee on rows 13 to 16,
-                        // this gives SUM(C14:C16).
-                        formula1.Text = "SUM(" + colIndex + r9 + ":" + colIndex + (r8 - 1) + ")";
+                        // this gives SUM(C14:C16). With no payees the total is 0, as the range
+                        // would run back over this totals cell itself.
+                        formula1.Text = dtReszlet.Rows.Count > 0 ? "SUM(" + colIndex + r9 + ":" + colIndex + (r8 - 1) + ")" : "0";
                         DocumentFormat.OpenXml.Spreadsheet.CellValue cellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue();
                         cellO.Append(formula1);
                         cellO.Append(cellValue);
@@ -926,8 +930,8 @@ namespace ExcelHelper
                 DocumentFormat.OpenXml.Spreadsheet.DefinedName cn = new DocumentFormat.OpenXml.Spreadsheet.DefinedName()
                 {
                     Name = "_xlnm.Print_Titles",
-                    LocalSheetId = 0U,
-                    Text = String.Format("'{0}'!${1}:${2}", "Segélyezési pénztárnapló", 1, 3)
+                    LocalSheetId = (UInt32)wbPart.Workbook.Descendants<Sheet>().ToList().IndexOf(sheets1.First()),
+                    Text = String.Format("'{0}'!${1}:${2}", sheets1.First().Name, 1, 3)
                 };
 
                 // A DefinedNames element is created only when the workbook has none. The
