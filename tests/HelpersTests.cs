@@ -339,6 +339,8 @@ namespace Bridario.Tests
         {
             const string name = "HelpersTesztSzolg";
             ServiceExe(name);
+            // The installer and uninstaller take 0.85 s: the service shows or goes at the check after the fifth 200 ms pause.
+            File.WriteAllText(Path.Combine(Bin, name + ".exe"), $"#!/bin/sh\nsleep 0.85\n. '{Path.Combine(Repo, "stubs", "ServiceControl", "ServiceExe")}'\n");
             Assert.Equal("Nincs telepítve!", ServiceHelper.ServiceStatus(name));
             ServiceHelper.InstallService(name);
             Assert.Equal("Telepítve, de nem fut!", ServiceHelper.ServiceStatus(name));

@@ -49,7 +49,8 @@ namespace Helpers
         #region Install / Uninstall Windows Service
         /// <summary>
         /// The installer runs through the shell and is not awaited. Registration is polled 5 times,
-        /// 200 ms apart (about 1 s in total), and the method throws if the service is still absent.
+        /// 200 ms apart (about 1 s in total), and the method throws if the service is still absent
+        /// at the check after the last pause.
         /// </summary>
         public static void InstallService(string serviceName)
         {
@@ -69,7 +70,7 @@ namespace Helpers
                     nRetry++;
                     Thread.Sleep(200);
                 }
-                if (nRetry == 5) throw new Exception("Service telepítése nem sikerült!");
+                if (!ServiceIsInstalled(serviceName)) throw new Exception("Service telepítése nem sikerült!");
 
                 // The start type is changed only if setting the recovery options returned 0. res
                 // keeps the first non-zero sc exit code, which the log reports.
@@ -148,7 +149,7 @@ namespace Helpers
                     nRetry++;
                     Thread.Sleep(200);
                 }
-                if (nRetry == 5) throw new Exception("Service törlése nem sikerült!");
+                if (ServiceIsInstalled(serviceName)) throw new Exception("Service törlése nem sikerült!");
                 GlobalVars.Singletons.Logger.serviceMode = true;
                 GlobalVars.Singletons.Logger.WriteLog("Service törlése kész!", GlobalVars.Log.MsgTyp.info);
             }
