@@ -18,8 +18,10 @@ namespace Helpers
             try
             {
                 // try to find service name
-                ServiceController service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == serviceName);
-                return service != null;
+                ServiceController[] services = ServiceController.GetServices();
+                bool installed = services.Any(s => s.ServiceName == serviceName);
+                foreach (ServiceController s in services) s.Dispose();
+                return installed;
             }
             catch
             {
@@ -32,9 +34,12 @@ namespace Helpers
         {
             try
             {
-                ServiceController service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == serviceName);
+                ServiceController[] services = ServiceController.GetServices();
+                ServiceController service = services.FirstOrDefault(s => s.ServiceName == serviceName);
                 // A missing service or any access error yields false.
-                return service.Status == ServiceControllerStatus.Running;
+                bool running = service?.Status == ServiceControllerStatus.Running;
+                foreach (ServiceController s in services) s.Dispose();
+                return running;
             }
             catch { return false; }
         }
@@ -63,7 +68,7 @@ namespace Helpers
                 psi.FileName = $"{GlobalVars.Paths.GetAssemblyPath()}\\{serviceName}.exe";
                 psi.Arguments = " -install";
                 psi.UseShellExecute = true;
-                Process.Start(psi);
+                Process.Start(psi)?.Dispose();
                 int nRetry = 0;
                 while (!ServiceIsInstalled(serviceName) && nRetry < 5)
                 {
@@ -142,7 +147,7 @@ namespace Helpers
                 psi.FileName = $"{GlobalVars.Paths.GetAssemblyPath()}\\{serviceName}.exe";
                 psi.Arguments = " -uninstall";
                 psi.UseShellExecute = true;
-                Process.Start(psi);
+                Process.Start(psi)?.Dispose();
                 int nRetry = 0;
                 while (ServiceIsInstalled(serviceName) && nRetry < 5)
                 {
@@ -158,8 +163,8 @@ namespace Helpers
         {
             if (ServiceIsInstalled(serviceName))
             {
-                ServiceController service = new ServiceController(serviceName);
-                service.Start();
+                using (ServiceController service = new ServiceController(serviceName))
+                    service.Start();
                 // Start returns as soon as the request is sent. The fixed 2 s pause does not
                 // guarantee the service has reached Running.
                 Thread.Sleep(2000);
@@ -171,10 +176,12 @@ namespace Helpers
             {
                 if (ServiceIsRunning(serviceName))
                 {
-                    ServiceController service = new ServiceController(serviceName);
-                    // Stop does not wait, so the service may still be StopPending when this
-                    // returns.
-                    service.Stop();
+                    using (ServiceController service = new ServiceController(serviceName))
+                    {
+                        // Stop does not wait, so the service may still be StopPending when this
+                        // returns.
+                        service.Stop();
+                    }
                 }
             }
         }

@@ -200,7 +200,9 @@ namespace Helpers
             _serviceStatus = ServiceStatus.not_installed;
             // get list of Windows services
             // try to find service name
-            ServiceController service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == _serviceName);
+            ServiceController[] services = ServiceController.GetServices();
+            ServiceController service = services.FirstOrDefault(s => s.ServiceName == _serviceName);
+            foreach (ServiceController s in services) s.Dispose();
             if (service == null)
             {
                 return false;
@@ -218,8 +220,10 @@ namespace Helpers
             // running test.
             if (!ServiceIsInstalled())
                 return false;
-            ServiceController service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == _serviceName);
-            if (service.Status == ServiceControllerStatus.Running)
+            ServiceController[] services = ServiceController.GetServices();
+            bool running = services.FirstOrDefault(s => s.ServiceName == _serviceName).Status == ServiceControllerStatus.Running;
+            foreach (ServiceController s in services) s.Dispose();
+            if (running)
             {
                 _serviceStatus = ServiceStatus.running;
                 return true;
@@ -261,11 +265,12 @@ namespace Helpers
                     // Without the shell, the installer inherits this process's rights and console,
                     // and no elevation prompt can appear.
                     psi.UseShellExecute = false;
-                    Process proc = Process.Start(psi);
-                    
-                    // Waits at most 50 s. After a timeout it continues as if the install had
-                    // finished.
-                    proc.WaitForExit(50000);
+                    using (Process proc = Process.Start(psi))
+                    {
+                        // Waits at most 50 s. After a timeout it continues as if the install had
+                        // finished.
+                        proc.WaitForExit(50000);
+                    }
                     // The installer reports failures by writing install_error.txt next to itself.
                     // The file is deleted after reading so a stale message cannot fail the next
                     // install.
@@ -300,10 +305,12 @@ namespace Helpers
                     psi.FileName = _serviceFileName;
                     psi.Arguments = " -uninstall";
                     psi.UseShellExecute = true;
-                    Process proc = Process.Start(psi);
-                    // Waits at most 5 s, and the state becomes not_installed whatever the
-                    // uninstaller's outcome.
-                    proc.WaitForExit(5000);
+                    using (Process proc = Process.Start(psi))
+                    {
+                        // Waits at most 5 s, and the state becomes not_installed whatever the
+                        // uninstaller's outcome.
+                        proc.WaitForExit(5000);
+                    }
                     _serviceStatus = ServiceStatus.not_installed;
                 }
                 GlobalVars.Singletons.Logger.WriteLog("Szolgáltatás törölve!");
@@ -327,10 +334,13 @@ namespace Helpers
                     InstallService();
                 if (!ServiceIsRunning())
                 {
-                    ServiceController service = new ServiceController(_serviceName);
-                    service.Start();
-                    // Has no timeout, so the call blocks until the service reports Running.
-                    service.WaitForStatus(ServiceControllerStatus.Running);
+                    using (ServiceController service = new ServiceController(_serviceName))
+                    {
+                        service.Start();
+                        // Waits at most 30 s, the service manager's own start timeout. A service
+                        // that does not reach Running by then makes the start fail.
+                        service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                    }
                     _serviceStatus = ServiceStatus.running;
                 }
                 GlobalVars.Singletons.Logger.WriteLog("Szolgáltatás elindítva az alkalmazásból!");
@@ -353,10 +363,13 @@ namespace Helpers
             {
                 if (ServiceIsInstalled() && ServiceIsRunning())
                 {
-                    ServiceController service = new ServiceController(_serviceName);
-                    service.Stop();
-                    // Has no timeout, so the call blocks until the service reports Stopped.
-                    service.WaitForStatus(ServiceControllerStatus.Stopped);
+                    using (ServiceController service = new ServiceController(_serviceName))
+                    {
+                        service.Stop();
+                        // Waits at most 30 s. A service that does not reach Stopped by then makes
+                        // the stop fail.
+                        service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                    }
                     _serviceStatus = ServiceStatus.not_running;
                 }
                 GlobalVars.Singletons.Logger.WriteLog("Szolgáltatás leállítva az alkalmazásból!");

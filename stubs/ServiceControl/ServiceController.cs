@@ -14,7 +14,7 @@ namespace System.ServiceProcess
         Running = 4
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private static string Root => Environment.GetEnvironmentVariable("SC_SERVICES") ?? Path.Combine(Path.GetTempPath(), "sc-services");
 
@@ -61,6 +61,28 @@ namespace System.ServiceProcess
         {
             while (Status != desiredStatus)
                 Thread.Sleep(250);
+        }
+
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+        {
+            DateTime end = DateTime.UtcNow + timeout;
+            while (Status != desiredStatus)
+            {
+                if (DateTime.UtcNow >= end)
+                    throw new TimeoutException("Time out has expired and the operation has not been completed.");
+                Thread.Sleep(250);
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class TimeoutException : SystemException
+    {
+        public TimeoutException(string message) : base(message)
+        {
         }
     }
 }
