@@ -111,10 +111,10 @@ namespace Bridario.Tests
 
         [Theory]
         [InlineData("True False 1 True 8 30 False 0 False 0", "0 30 8 ? * *")]
-        [InlineData("True False 1 False 0 0 True 2 False 0", "0 2 * * * ? *")]
-        [InlineData("True False 1 False 0 0 False 0 True 5", "5 * * * * ? *")]
+        [InlineData("True False 1 False 0 0 True 2 False 0", "0 0 0/2 * * ? *")]
+        [InlineData("True False 1 False 0 0 False 0 True 5", "0 0/5 * * * ? *")]
         [InlineData("False True 15 True 6 0 False 0 False 0", "0 0 6 15 * ?")]
-        [InlineData("False True 15 False 0 0 True 3 False 0", "0 3 * 15 * ? *")]
+        [InlineData("False True 15 False 0 0 True 3 False 0", "0 0 0/3 15 * ? *")]
         [InlineData("True True 10 True 6 0 False 0 False 0", "0 0 6 10 * ?")]
         [InlineData("False False 1 False 0 0 False 0 False 0", "* * * ? * * 2099")]
         public void CronTimingFromTheSetup(string setup, string cron)

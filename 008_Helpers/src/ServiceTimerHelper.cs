@@ -36,11 +36,11 @@ namespace Helpers
                     }
                     if (Boolean.Parse(Setup[6]))//Addition Hour
                     {
-                        whenTrigger = CronScheduleBuilder.CronSchedule(string.Format("0 {0} * * * ? *", tAddHour.ToString()));
+                        whenTrigger = CronScheduleBuilder.CronSchedule(string.Format("0 0 0/{0} * * ? *", tAddHour.ToString()));
                     }
                     if (Boolean.Parse(Setup[8]))//Addition Minute
                     {
-                        whenTrigger = CronScheduleBuilder.CronSchedule(string.Format("{0} * * * * ? *", tAddMinute.ToString()));
+                        whenTrigger = CronScheduleBuilder.CronSchedule(string.Format("0 0/{0} * * * ? *", tAddMinute.ToString()));
                     }
                 }
                 if (Boolean.Parse(Setup[1]))//MonthlyTrigger
@@ -52,7 +52,7 @@ namespace Helpers
                     }
                     if (Boolean.Parse(Setup[6]))//Addition Hour
                     {
-                        whenTrigger = CronScheduleBuilder.CronSchedule(string.Format("0 {0} * {1} * ? *", tAddHour.ToString(), tMonthDay.ToString()));
+                        whenTrigger = CronScheduleBuilder.CronSchedule(string.Format("0 0 0/{0} {1} * ? *", tAddHour.ToString(), tMonthDay.ToString()));
                     }
                 }                
 
