@@ -95,15 +95,24 @@ namespace Bridario.Tests
             dt.Columns.Add("Osszeg", typeof(int));
             dt.Rows.Add("Kiss; János", 1500);
             dt.Rows.Add(DBNull.Value, 20);
+            dt.Rows.Add("Kis \"Öcsi\"", 3);
             string file = Path.Combine(TempDir(), "ki.csv");
 
             Assert.True(CsvWriter.DataTableToCsv(dt, ";", file).succes);
             var lines = File.ReadAllLines(file).ToList();
-            Assert.Equal(new[] { "Nev;Osszeg", "\"Kiss; János\";1500", ";20" }, lines);
+            Assert.Equal(new[] { "Nev;Osszeg", "\"Kiss; János\";1500", ";20", "\"Kis \"\"Öcsi\"\"\";3" }, lines);
             var back = CsvReader.CsvToDataTable(lines, true);
             Assert.Equal(new object[] { "Kiss; János", "1500" }, back.Rows[0].ItemArray);
-            Assert.Equal("Osszeg", back.Columns[1].ColumnName);
-            Assert.Equal(3, CsvReader.CsvToDataTable(lines).Rows.Count);
+            Assert.Equal(("Osszeg", "Kis \"Öcsi\""), (back.Columns[1].ColumnName, back.Rows[2][0]));
+            Assert.Equal(4, CsvReader.CsvToDataTable(lines).Rows.Count);
+            dt.Rows[1][0] = "két\nsor";
+            Assert.True(CsvWriter.DataTableToCsv(dt, ";", file).succes);
+            Assert.Contains("\n\"két\nsor\";20\n", File.ReadAllText(file));
+
+            // read in chunks of 100000 lines, each chunk's rows under the header's names
+            lines.AddRange(Enumerable.Range(0, 100000).Select(i => "n" + i + ";" + i));
+            back = CsvReader.CsvToDataTable(lines, true);
+            Assert.Equal((100003, "n99997", "99999"), (back.Rows.Count, back.Rows[100000][0], back.Rows[100002]["Osszeg"]));
             Assert.NotEqual("", CsvWriter.DataTableToCsv(dt, ";", Path.Combine(file, "x.csv")).msg);
         }
 

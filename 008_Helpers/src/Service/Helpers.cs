@@ -805,9 +805,11 @@ namespace Helpers.CSV
                             // ToString follows the current culture. Under a decimal-comma culture,
                             // 1.5 prints as "1,5" and gets quoted when the separator is a comma.
                             datatext = dr[j].ToString();
-                            if (datatext.Contains(separator))
+                            // A value with the separator, a quote or a line break is quoted, its
+                            // quotes doubled.
+                            if (datatext.Contains(separator) || datatext.Contains("\"") || datatext.Contains("\n") || datatext.Contains("\r"))
                             {
-                                datatext = String.Format("\"{0}\"", datatext);
+                                datatext = String.Format("\"{0}\"", datatext.Replace("\"", "\"\""));
                             }
                         }
                         linetext += (j == 0 ? "" : separator) + datatext;
@@ -893,7 +895,8 @@ namespace Helpers.CSV
 
                 for (int num = 1; num < iterationLoop; num++)
                 {
-                    takeCsvData = csvData.Skip(num * chunkSize).Take(chunkSize);
+                    // A later chunk gets the header line first, so its columns carry the same names.
+                    takeCsvData = csvData.Take(firstRowContainsColumnNames ? 1 : 0).Concat(csvData.Skip(num * chunkSize).Take(chunkSize));
                     CsvData = new System.IO.StringReader(string.Join("\n", takeCsvData));
                     XmlConfigText = new System.IO.StringReader(Db.Utils.SqlHelper.GetSqlFromResource("Helpers.CSV.Config.config.xml")
                         .Replace("<FirstRowHasHeader>True</FirstRowHasHeader>", "<FirstRowHasHeader>" + firstRowContainsColumnNames.ToString() + "</FirstRowHasHeader>")
@@ -916,7 +919,7 @@ namespace Helpers.CSV
                 }
                 if (iterationLoop > 0)
                 {
-                    takeCsvData = csvData.Skip(iterationLoop * chunkSize);
+                    takeCsvData = csvData.Take(firstRowContainsColumnNames ? 1 : 0).Concat(csvData.Skip(iterationLoop * chunkSize));
                     CsvData = new System.IO.StringReader(string.Join("\n", takeCsvData));
                     XmlConfigText = new System.IO.StringReader(Db.Utils.SqlHelper.GetSqlFromResource("Helpers.CSV.Config.config.xml")
                         .Replace("<FirstRowHasHeader>True</FirstRowHasHeader>", "<FirstRowHasHeader>" + firstRowContainsColumnNames.ToString() + "</FirstRowHasHeader>")
