@@ -173,6 +173,19 @@ namespace Bridario.Tests
             Assert.Equal(new object[] { DBNull.Value, "2" }, dt.Rows[1].ItemArray);
             var lt = new List<Adat> { new Adat { Nev = "x" } }.ListToDataTable();
             Assert.Equal((typeof(int), (object)DBNull.Value), (lt.Columns["Kor"].DataType, lt.Rows[0]["Kor"]));
+            var rejtett = new List<Rejtett> { new Rejtett { Kod = "K1" } }.ListToDataTable();  // the hidden base Kod gets no column
+            Assert.Equal(new object[] { "K1", DBNull.Value }, rejtett.Rows[0].ItemArray);
+        }
+
+        public class Alap
+        {
+            public int Kod { get; set; }
+            public string Megj { get; set; }
+        }
+
+        public class Rejtett : Alap
+        {
+            public new string Kod { get; set; }
         }
 
         public enum Allapot
@@ -204,6 +217,7 @@ namespace Bridario.Tests
             copy.Lista[0].Nev = "C";
             Assert.Equal(("a", 5, "b", 1, "c", "alap"), (copy.Nev, copy.Kor.Value, orig.Belso.Nev, orig.Szamok[0], orig.Lista[0].Nev, copy.Alap));
             Assert.Throws<ArgumentNullException>(() => Support.DeepCopy<Adat>(null));
+            Assert.Equal("alap osztály", Support.DeepCopy(new Rejtett { Megj = "alap osztály" }).Megj);
             Assert.Equal(("12345", "Árv", "Ár"), (Support.CsakSzamok("12-34 5"), "Árvíz".Truncate(3), "Ár".Truncate(3)));
         }
 

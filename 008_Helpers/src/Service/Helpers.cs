@@ -205,10 +205,15 @@ namespace Helpers
             else if (type.IsClass)
             {
                 object toret = Activator.CreateInstance(obj.GetType());
-                System.Reflection.FieldInfo[] fields = type.GetFields(
+                // Each class of the hierarchy gives its own fields, so the private fields of base
+                // classes (auto-property backing fields too) are copied as well.
+                List<System.Reflection.FieldInfo> fields = new List<System.Reflection.FieldInfo>();
+                for (Type t = type; t != null; t = t.BaseType)
+                    fields.AddRange(t.GetFields(
                             System.Reflection.BindingFlags.Public |
                             System.Reflection.BindingFlags.NonPublic |
-                            System.Reflection.BindingFlags.Instance);
+                            System.Reflection.BindingFlags.Instance |
+                            System.Reflection.BindingFlags.DeclaredOnly));
                 foreach (var field in fields)
                 {
                     object fieldValue = field.GetValue(obj);
@@ -723,14 +728,18 @@ namespace Helpers.IEnumToDataTable
         {
             var tb = new System.Data.DataTable(typeof(T).Name);
             System.Reflection.PropertyInfo[] props = typeof(T).GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+            // Only the properties that got a column give values, so the row values line up.
+            var added = new List<System.Reflection.PropertyInfo>();
             foreach (var prop in props)
             {
                 try
                 {
                     tb.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
+                    added.Add(prop);
                 }
                 catch { }// prop.Name.Contains("OriginalException")kivétel tutajdonság nem létezik, series és granulality (megj:Dimetion Type) property nem létezhet adatbázisba mint oszlop
             }
+            props = added.ToArray();
 
             foreach (var item in items)
             {
