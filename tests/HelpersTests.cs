@@ -330,6 +330,19 @@ namespace Bridario.Tests
             Assert.Empty(Down(ftp, remote, ".txt"));
             Assert.Equal(new[] { "a.txt" }, Down(ftp, remote + "/Archive", ".txt"));
             Assert.Equal(new[] { "b.xml" }, Down(ftp, remote, ".xml"));
+
+            // a download that fails leaves no local copy behind, so the next run fetches the file
+            string dir = TempDir();
+            Assert.True(ftp.UploadFile(a, remote));
+            using (var cl = new Renci.SshNet.SftpClient(Env("SFTP_HOST", "127.0.0.1"), int.Parse(Env("SFTP_PORT", "2222")), Env("SFTP_USER", "bridsftp"), Env("SFTP_PASSWORD", "Teszt-sFTP-2023")))
+            {
+                cl.Connect();
+                cl.ChangePermissions(remote + "/a.txt", 0);
+                Assert.False(ftp.DownlodFiles(remote, dir, ".txt", false));
+                cl.ChangePermissions(remote + "/a.txt", 420);
+            }
+            Assert.True(ftp.DownlodFiles(remote, dir, ".txt", false));
+            Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "a.txt")));
         }
 
         [Fact]

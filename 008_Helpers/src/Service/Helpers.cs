@@ -637,12 +637,21 @@ namespace Helpers
                     // the archive.
                     if (!File.Exists(LocalFileName))
                     {
-                        using (var fileStream = File.OpenWrite(LocalFileName))
+                        try
                         {
-                            _sftpClient.DownloadFile(file.FullName, fileStream);
-                            // The remote file is deleted only after the download into the stream
-                            // has completed. If DownloadFile throws, the file stays on the server.
-                            _sftpClient.DeleteFile(file.FullName);
+                            using (var fileStream = File.OpenWrite(LocalFileName))
+                            {
+                                _sftpClient.DownloadFile(file.FullName, fileStream);
+                                // The remote file is deleted only after the download into the stream
+                                // has completed. If DownloadFile throws, the file stays on the server.
+                                _sftpClient.DeleteFile(file.FullName);
+                            }
+                        }
+                        catch
+                        {
+                            // A partial local copy would count as downloaded on the next run.
+                            File.Delete(LocalFileName);
+                            throw;
                         }
                     }
                     GlobalVars.Singletons.Logger.WriteLog(string.Format("sFTP letöltés: {0}", file.Name));
