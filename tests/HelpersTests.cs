@@ -293,7 +293,8 @@ namespace Bridario.Tests
             m.AddMezo("0.00", "0A0001C012BA", 3, true);
             m.AddMezo("", "0A0001C012BA", 4, true);
             m.AddMezo("2020.03.05", "0A0001C012BA", 5, false, "D");
-            Assert.Equal(new[] { "0A0002C005A0002=0", "0A0001C012BA=0", "0A0001C012BA=20200305" }, Mezok(m.mezok));
+            m.AddMezo("2020.03.06", "0A0001C012BA", 6, true, "D");
+            Assert.Equal(new[] { "0A0002C005A0002=0", "0A0001C012BA=0", "0A0001C012BA=20200305", "0A0001C012BA=20200306" }, Mezok(m.mezok));
         }
 
         // ---- sFTP (OpenSSH at SFTP_HOST:SFTP_PORT, user SFTP_USER/SFTP_PASSWORD, as .ci/run sets them)
@@ -478,7 +479,7 @@ select case when s not like '________________' and s not like '_________________
         [SqlFact]
         public void AtadasAnykbaHandsTheFileToTheImportStarter()
         {
-            string anyk = HelpersTests.TempDir(), xml = Path.Combine(anyk, "08.xml"), imported = Path.Combine(anyk, "import", "08.xml");
+            string anyk = HelpersTests.TempDir(), xml = Path.Combine(anyk, "08 bevallás.xml"), imported = Path.Combine(anyk, "import", "08 bevallás.xml");
             File.Copy(Path.Combine(HelpersTests.Repo, "stubs", "ANYK", "abevjava_start_import.bat"), Path.Combine(anyk, "abevjava_start_import.bat"));
             File.WriteAllText(xml, "<nyomtatvanyok/>");
             db.Execute(SqlServerFixture.ConfigObjects);

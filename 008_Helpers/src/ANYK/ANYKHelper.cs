@@ -33,7 +33,8 @@ namespace Helpers.ANYK
                 Process p = new Process();
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.FileName = cmdFile;
-                p.StartInfo.Arguments = fileName;
+                // Quoted, so a path with spaces reaches the batch as one argument.
+                p.StartInfo.Arguments = "\"" + fileName + "\"";
                 p.Start();
             }
             catch
@@ -229,6 +230,12 @@ namespace Helpers.ANYK
                 // With kelladat set, zero values are kept, and empty values are still skipped.
                 if (comma > 0 && Decimal.TryParse(adat.ToString(), NumberStyles.Any, CultureInfo.CurrentCulture, out dval))
                     adat = adat.ToString().Substring(0, comma);
+
+                if (xtype == "D")
+                {
+                    if (DateTime.TryParse(adat.ToString(), out dt))
+                        adat = dt.ToString("yyyyMMdd");
+                }
 
                 if (!adat.ToString().Equals(String.Empty))
                 {
