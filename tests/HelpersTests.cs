@@ -165,8 +165,16 @@ namespace Bridario.Tests
             tv1.Nodes.Add("a", "A").Nodes.Add("b", "B");
             tv2.Nodes.Add("a", "más szöveg").Nodes.Add("b", "B");
             Assert.True(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
+            tv2.Nodes[0].Nodes.Add("c", "C");
+            Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
             tv2.Nodes[0].Nodes.Insert(0, "c", "C");
             Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
+            tv1.Nodes.Clear();
+            tv2.Nodes.Clear();
+            tv1.Nodes.Add("a", "A");
+            tv2.Nodes.Add("b", "A");
+            Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
+            Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(new System.Windows.Forms.TreeView(), tv2));
 
             var dt = Helpers.Converter.Converter.ToDataTable(new List<Dictionary<string, object>>
                 { new Dictionary<string, object> { { "Nev", "a" }, { "Kor", 1 } }, new Dictionary<string, object> { { "Kor", 2 } } });

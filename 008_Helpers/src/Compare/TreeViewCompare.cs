@@ -11,8 +11,9 @@ namespace Helpers.Compare
         // Compare two tree views of same type
         private static bool CompareRecursiveTree(System.Windows.Forms.TreeNode tn1, System.Windows.Forms.TreeNode tn2)
         {
-            // Only the shorter child list is walked, so extra children on either side do not
-            // count. A node with no children matches any node.
+            // Child lists of different length differ; otherwise each pair is compared in order.
+            if (tn1.Nodes.Count != tn2.Nodes.Count)
+                return false;
             for (int i = 0, lim = Math.Min(tn1.Nodes.Count, tn2.Nodes.Count); i < lim; i++)
             {
                 if (!tn1.Nodes[i].Name.Equals(tn2.Nodes[i].Name))
@@ -33,10 +34,12 @@ namespace Helpers.Compare
 
         public static bool CompareTreeViews(System.Windows.Forms.TreeView tv1, System.Windows.Forms.TreeView tv2)
         {
-            // Extra root nodes are ignored the same way, so an empty TreeView equals any TreeView.
+            // Root lists are compared the same way as child lists: count, Name, then the subtree.
+            if (tv1.Nodes.Count != tv2.Nodes.Count)
+                return false;
             for (int i = 0, lim = Math.Min(tv1.Nodes.Count, tv2.Nodes.Count); i < lim; i++)
             {
-                if (!CompareRecursiveTree(tv1.Nodes[i], tv2.Nodes[i]))
+                if (!tv1.Nodes[i].Name.Equals(tv2.Nodes[i].Name) || !CompareRecursiveTree(tv1.Nodes[i], tv2.Nodes[i]))
                 {
                     return false;
                 }
