@@ -94,7 +94,10 @@ namespace Helpers
                             {
                                 // Since at this point we don't know what the size of decrypted data will be allocate the buffer long enough to hold ciphertext
                                 byte[] plainTextBytes = new byte[cipherBytes.Length];
-                                int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                                // Read may return fewer bytes than asked, so it is called until the end.
+                                int decryptedByteCount = 0, readCount;
+                                while ((readCount = cryptoStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+                                    decryptedByteCount += readCount;
 
                                 return Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);
                             }

@@ -71,7 +71,8 @@ namespace Helpers.Bridario
             if (ret.succes)
             {
                 // 30 s is well inside the 5-minute window, so a live session never looks stale. A
-                // new timer is made on each call, and any earlier timer is not stopped here.
+                // new timer is made on each call, and the earlier one is released first.
+                _timer.Dispose();
                 _timer = new System.Timers.Timer(1000*30);
                 _timer.Elapsed += OnTimedEvent;
                 _timer.Enabled = true;
