@@ -95,15 +95,24 @@ namespace Bridario.Tests
             dt.Columns.Add("Osszeg", typeof(int));
             dt.Rows.Add("Kiss; János", 1500);
             dt.Rows.Add(DBNull.Value, 20);
+            dt.Rows.Add("Kis \"Öcsi\"", 3);
             string file = Path.Combine(TempDir(), "ki.csv");
 
             Assert.True(CsvWriter.DataTableToCsv(dt, ";", file).succes);
             var lines = File.ReadAllLines(file).ToList();
-            Assert.Equal(new[] { "Nev;Osszeg", "\"Kiss; János\";1500", ";20" }, lines);
+            Assert.Equal(new[] { "Nev;Osszeg", "\"Kiss; János\";1500", ";20", "\"Kis \"\"Öcsi\"\"\";3" }, lines);
             var back = CsvReader.CsvToDataTable(lines, true);
             Assert.Equal(new object[] { "Kiss; János", "1500" }, back.Rows[0].ItemArray);
-            Assert.Equal("Osszeg", back.Columns[1].ColumnName);
-            Assert.Equal(3, CsvReader.CsvToDataTable(lines).Rows.Count);
+            Assert.Equal(("Osszeg", "Kis \"Öcsi\""), (back.Columns[1].ColumnName, back.Rows[2][0]));
+            Assert.Equal(4, CsvReader.CsvToDataTable(lines).Rows.Count);
+            dt.Rows[1][0] = "két\nsor";
+            Assert.True(CsvWriter.DataTableToCsv(dt, ";", file).succes);
+            Assert.Contains("\n\"két\nsor\";20\n", File.ReadAllText(file));
+
+            // read in chunks of 100000 lines, each chunk's rows under the header's names
+            lines.AddRange(Enumerable.Range(0, 100000).Select(i => "n" + i + ";" + i));
+            back = CsvReader.CsvToDataTable(lines, true);
+            Assert.Equal((100003, "n99997", "99999"), (back.Rows.Count, back.Rows[100000][0], back.Rows[100002]["Osszeg"]));
             Assert.NotEqual("", CsvWriter.DataTableToCsv(dt, ";", Path.Combine(file, "x.csv")).msg);
         }
 
@@ -111,10 +120,10 @@ namespace Bridario.Tests
 
         [Theory]
         [InlineData("True False 1 True 8 30 False 0 False 0", "0 30 8 ? * *")]
-        [InlineData("True False 1 False 0 0 True 2 False 0", "0 2 * * * ? *")]
-        [InlineData("True False 1 False 0 0 False 0 True 5", "5 * * * * ? *")]
+        [InlineData("True False 1 False 0 0 True 2 False 0", "0 0 0/2 * * ? *")]
+        [InlineData("True False 1 False 0 0 False 0 True 5", "0 0/5 * * * ? *")]
         [InlineData("False True 15 True 6 0 False 0 False 0", "0 0 6 15 * ?")]
-        [InlineData("False True 15 False 0 0 True 3 False 0", "0 3 * 15 * ? *")]
+        [InlineData("False True 15 False 0 0 True 3 False 0", "0 0 0/3 15 * ? *")]
         [InlineData("True True 10 True 6 0 False 0 False 0", "0 0 6 10 * ?")]
         [InlineData("False False 1 False 0 0 False 0 False 0", "* * * ? * * 2099")]
         public void CronTimingFromTheSetup(string setup, string cron)
@@ -156,14 +165,35 @@ namespace Bridario.Tests
             tv1.Nodes.Add("a", "A").Nodes.Add("b", "B");
             tv2.Nodes.Add("a", "más szöveg").Nodes.Add("b", "B");
             Assert.True(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
+            tv2.Nodes[0].Nodes.Add("c", "C");
+            Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
             tv2.Nodes[0].Nodes.Insert(0, "c", "C");
             Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
+            tv1.Nodes.Clear();
+            tv2.Nodes.Clear();
+            tv1.Nodes.Add("a", "A");
+            tv2.Nodes.Add("b", "A");
+            Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(tv1, tv2));
+            Assert.False(Helpers.Compare.TreeViewCompare.CompareTreeViews(new System.Windows.Forms.TreeView(), tv2));
 
             var dt = Helpers.Converter.Converter.ToDataTable(new List<Dictionary<string, object>>
                 { new Dictionary<string, object> { { "Nev", "a" }, { "Kor", 1 } }, new Dictionary<string, object> { { "Kor", 2 } } });
             Assert.Equal(new object[] { DBNull.Value, "2" }, dt.Rows[1].ItemArray);
             var lt = new List<Adat> { new Adat { Nev = "x" } }.ListToDataTable();
             Assert.Equal((typeof(int), (object)DBNull.Value), (lt.Columns["Kor"].DataType, lt.Rows[0]["Kor"]));
+            var rejtett = new List<Rejtett> { new Rejtett { Kod = "K1" } }.ListToDataTable();  // the hidden base Kod gets no column
+            Assert.Equal(new object[] { "K1", DBNull.Value }, rejtett.Rows[0].ItemArray);
+        }
+
+        public class Alap
+        {
+            public int Kod { get; set; }
+            public string Megj { get; set; }
+        }
+
+        public class Rejtett : Alap
+        {
+            public new string Kod { get; set; }
         }
 
         public enum Allapot
@@ -195,6 +225,7 @@ namespace Bridario.Tests
             copy.Lista[0].Nev = "C";
             Assert.Equal(("a", 5, "b", 1, "c", "alap"), (copy.Nev, copy.Kor.Value, orig.Belso.Nev, orig.Szamok[0], orig.Lista[0].Nev, copy.Alap));
             Assert.Throws<ArgumentNullException>(() => Support.DeepCopy<Adat>(null));
+            Assert.Equal("alap osztály", Support.DeepCopy(new Rejtett { Megj = "alap osztály" }).Megj);
             Assert.Equal(("12345", "Árv", "Ár"), (Support.CsakSzamok("12-34 5"), "Árvíz".Truncate(3), "Ár".Truncate(3)));
         }
 
@@ -270,7 +301,8 @@ namespace Bridario.Tests
             m.AddMezo("0.00", "0A0001C012BA", 3, true);
             m.AddMezo("", "0A0001C012BA", 4, true);
             m.AddMezo("2020.03.05", "0A0001C012BA", 5, false, "D");
-            Assert.Equal(new[] { "0A0002C005A0002=0", "0A0001C012BA=0", "0A0001C012BA=20200305" }, Mezok(m.mezok));
+            m.AddMezo("2020.03.06", "0A0001C012BA", 6, true, "D");
+            Assert.Equal(new[] { "0A0002C005A0002=0", "0A0001C012BA=0", "0A0001C012BA=20200305", "0A0001C012BA=20200306" }, Mezok(m.mezok));
         }
 
         // ---- sFTP (OpenSSH at SFTP_HOST:SFTP_PORT, user SFTP_USER/SFTP_PASSWORD, as .ci/run sets them)
@@ -307,6 +339,19 @@ namespace Bridario.Tests
             Assert.Empty(Down(ftp, remote, ".txt"));
             Assert.Equal(new[] { "a.txt" }, Down(ftp, remote + "/Archive", ".txt"));
             Assert.Equal(new[] { "b.xml" }, Down(ftp, remote, ".xml"));
+
+            // a download that fails leaves no local copy behind, so the next run fetches the file
+            string dir = TempDir();
+            Assert.True(ftp.UploadFile(a, remote));
+            using (var cl = new Renci.SshNet.SftpClient(Env("SFTP_HOST", "127.0.0.1"), int.Parse(Env("SFTP_PORT", "2222")), Env("SFTP_USER", "bridsftp"), Env("SFTP_PASSWORD", "Teszt-sFTP-2023")))
+            {
+                cl.Connect();
+                cl.ChangePermissions(remote + "/a.txt", 0);
+                Assert.False(ftp.DownlodFiles(remote, dir, ".txt", false));
+                cl.ChangePermissions(remote + "/a.txt", 420);
+            }
+            Assert.True(ftp.DownlodFiles(remote, dir, ".txt", false));
+            Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "a.txt")));
         }
 
         [Fact]
@@ -339,6 +384,8 @@ namespace Bridario.Tests
         {
             const string name = "HelpersTesztSzolg";
             ServiceExe(name);
+            // The installer and uninstaller take 0.85 s: the service shows or goes at the check after the fifth 200 ms pause.
+            File.WriteAllText(Path.Combine(Bin, name + ".exe"), $"#!/bin/sh\nsleep 0.85\n. '{Path.Combine(Repo, "stubs", "ServiceControl", "ServiceExe")}'\n");
             Assert.Equal("Nincs telepítve!", ServiceHelper.ServiceStatus(name));
             ServiceHelper.InstallService(name);
             Assert.Equal("Telepítve, de nem fut!", ServiceHelper.ServiceStatus(name));
@@ -440,7 +487,7 @@ select case when s not like '________________' and s not like '_________________
         [SqlFact]
         public void AtadasAnykbaHandsTheFileToTheImportStarter()
         {
-            string anyk = HelpersTests.TempDir(), xml = Path.Combine(anyk, "08.xml"), imported = Path.Combine(anyk, "import", "08.xml");
+            string anyk = HelpersTests.TempDir(), xml = Path.Combine(anyk, "08 bevallás.xml"), imported = Path.Combine(anyk, "import", "08 bevallás.xml");
             File.Copy(Path.Combine(HelpersTests.Repo, "stubs", "ANYK", "abevjava_start_import.bat"), Path.Combine(anyk, "abevjava_start_import.bat"));
             File.WriteAllText(xml, "<nyomtatvanyok/>");
             db.Execute(SqlServerFixture.ConfigObjects);

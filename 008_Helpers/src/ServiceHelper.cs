@@ -18,8 +18,10 @@ namespace Helpers
             try
             {
                 // try to find service name
-                ServiceController service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == serviceName);
-                return service != null;
+                ServiceController[] services = ServiceController.GetServices();
+                bool installed = services.Any(s => s.ServiceName == serviceName);
+                foreach (ServiceController s in services) s.Dispose();
+                return installed;
             }
             catch
             {
@@ -32,9 +34,12 @@ namespace Helpers
         {
             try
             {
-                ServiceController service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == serviceName);
+                ServiceController[] services = ServiceController.GetServices();
+                ServiceController service = services.FirstOrDefault(s => s.ServiceName == serviceName);
                 // A missing service or any access error yields false.
-                return service.Status == ServiceControllerStatus.Running;
+                bool running = service?.Status == ServiceControllerStatus.Running;
+                foreach (ServiceController s in services) s.Dispose();
+                return running;
             }
             catch { return false; }
         }
@@ -49,7 +54,8 @@ namespace Helpers
         #region Install / Uninstall Windows Service
         /// <summary>
         /// The installer runs through the shell and is not awaited. Registration is polled 5 times,
-        /// 200 ms apart (about 1 s in total), and the method throws if the service is still absent.
+        /// 200 ms apart (about 1 s in total), and the method throws if the service is still absent
+        /// at the check after the last pause.
         /// </summary>
         public static void InstallService(string serviceName)
         {
@@ -62,14 +68,14 @@ namespace Helpers
                 psi.FileName = $"{GlobalVars.Paths.GetAssemblyPath()}\\{serviceName}.exe";
                 psi.Arguments = " -install";
                 psi.UseShellExecute = true;
-                Process.Start(psi);
+                Process.Start(psi)?.Dispose();
                 int nRetry = 0;
                 while (!ServiceIsInstalled(serviceName) && nRetry < 5)
                 {
                     nRetry++;
                     Thread.Sleep(200);
                 }
-                if (nRetry == 5) throw new Exception("Service telepítése nem sikerült!");
+                if (!ServiceIsInstalled(serviceName)) throw new Exception("Service telepítése nem sikerült!");
 
                 // The start type is changed only if setting the recovery options returned 0. res
                 // keeps the first non-zero sc exit code, which the log reports.
@@ -141,14 +147,14 @@ namespace Helpers
                 psi.FileName = $"{GlobalVars.Paths.GetAssemblyPath()}\\{serviceName}.exe";
                 psi.Arguments = " -uninstall";
                 psi.UseShellExecute = true;
-                Process.Start(psi);
+                Process.Start(psi)?.Dispose();
                 int nRetry = 0;
                 while (ServiceIsInstalled(serviceName) && nRetry < 5)
                 {
                     nRetry++;
                     Thread.Sleep(200);
                 }
-                if (nRetry == 5) throw new Exception("Service törlése nem sikerült!");
+                if (ServiceIsInstalled(serviceName)) throw new Exception("Service törlése nem sikerült!");
                 GlobalVars.Singletons.Logger.serviceMode = true;
                 GlobalVars.Singletons.Logger.WriteLog("Service törlése kész!", GlobalVars.Log.MsgTyp.info);
             }
@@ -157,8 +163,8 @@ namespace Helpers
         {
             if (ServiceIsInstalled(serviceName))
             {
-                ServiceController service = new ServiceController(serviceName);
-                service.Start();
+                using (ServiceController service = new ServiceController(serviceName))
+                    service.Start();
                 // Start returns as soon as the request is sent. The fixed 2 s pause does not
                 // guarantee the service has reached Running.
                 Thread.Sleep(2000);
@@ -170,10 +176,12 @@ namespace Helpers
             {
                 if (ServiceIsRunning(serviceName))
                 {
-                    ServiceController service = new ServiceController(serviceName);
-                    // Stop does not wait, so the service may still be StopPending when this
-                    // returns.
-                    service.Stop();
+                    using (ServiceController service = new ServiceController(serviceName))
+                    {
+                        // Stop does not wait, so the service may still be StopPending when this
+                        // returns.
+                        service.Stop();
+                    }
                 }
             }
         }

@@ -205,10 +205,15 @@ namespace Helpers
             else if (type.IsClass)
             {
                 object toret = Activator.CreateInstance(obj.GetType());
-                System.Reflection.FieldInfo[] fields = type.GetFields(
+                // Each class of the hierarchy gives its own fields, so the private fields of base
+                // classes (auto-property backing fields too) are copied as well.
+                List<System.Reflection.FieldInfo> fields = new List<System.Reflection.FieldInfo>();
+                for (Type t = type; t != null; t = t.BaseType)
+                    fields.AddRange(t.GetFields(
                             System.Reflection.BindingFlags.Public |
                             System.Reflection.BindingFlags.NonPublic |
-                            System.Reflection.BindingFlags.Instance);
+                            System.Reflection.BindingFlags.Instance |
+                            System.Reflection.BindingFlags.DeclaredOnly));
                 foreach (var field in fields)
                 {
                     object fieldValue = field.GetValue(obj);
@@ -632,12 +637,21 @@ namespace Helpers
                     // the archive.
                     if (!File.Exists(LocalFileName))
                     {
-                        using (var fileStream = File.OpenWrite(LocalFileName))
+                        try
                         {
-                            _sftpClient.DownloadFile(file.FullName, fileStream);
-                            // The remote file is deleted only after the download into the stream
-                            // has completed. If DownloadFile throws, the file stays on the server.
-                            _sftpClient.DeleteFile(file.FullName);
+                            using (var fileStream = File.OpenWrite(LocalFileName))
+                            {
+                                _sftpClient.DownloadFile(file.FullName, fileStream);
+                                // The remote file is deleted only after the download into the stream
+                                // has completed. If DownloadFile throws, the file stays on the server.
+                                _sftpClient.DeleteFile(file.FullName);
+                            }
+                        }
+                        catch
+                        {
+                            // A partial local copy would count as downloaded on the next run.
+                            File.Delete(LocalFileName);
+                            throw;
                         }
                     }
                     GlobalVars.Singletons.Logger.WriteLog(string.Format("sFTP letöltés: {0}", file.Name));
@@ -723,14 +737,18 @@ namespace Helpers.IEnumToDataTable
         {
             var tb = new System.Data.DataTable(typeof(T).Name);
             System.Reflection.PropertyInfo[] props = typeof(T).GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+            // Only the properties that got a column give values, so the row values line up.
+            var added = new List<System.Reflection.PropertyInfo>();
             foreach (var prop in props)
             {
                 try
                 {
                     tb.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
+                    added.Add(prop);
                 }
                 catch { }// prop.Name.Contains("OriginalException")kivétel tutajdonság nem létezik, series és granulality (megj:Dimetion Type) property nem létezhet adatbázisba mint oszlop
             }
+            props = added.ToArray();
 
             foreach (var item in items)
             {
@@ -805,9 +823,11 @@ namespace Helpers.CSV
                             // ToString follows the current culture. Under a decimal-comma culture,
                             // 1.5 prints as "1,5" and gets quoted when the separator is a comma.
                             datatext = dr[j].ToString();
-                            if (datatext.Contains(separator))
+                            // A value with the separator, a quote or a line break is quoted, its
+                            // quotes doubled.
+                            if (datatext.Contains(separator) || datatext.Contains("\"") || datatext.Contains("\n") || datatext.Contains("\r"))
                             {
-                                datatext = String.Format("\"{0}\"", datatext);
+                                datatext = String.Format("\"{0}\"", datatext.Replace("\"", "\"\""));
                             }
                         }
                         linetext += (j == 0 ? "" : separator) + datatext;
@@ -893,7 +913,8 @@ namespace Helpers.CSV
 
                 for (int num = 1; num < iterationLoop; num++)
                 {
-                    takeCsvData = csvData.Skip(num * chunkSize).Take(chunkSize);
+                    // A later chunk gets the header line first, so its columns carry the same names.
+                    takeCsvData = csvData.Take(firstRowContainsColumnNames ? 1 : 0).Concat(csvData.Skip(num * chunkSize).Take(chunkSize));
                     CsvData = new System.IO.StringReader(string.Join("\n", takeCsvData));
                     XmlConfigText = new System.IO.StringReader(Db.Utils.SqlHelper.GetSqlFromResource("Helpers.CSV.Config.config.xml")
                         .Replace("<FirstRowHasHeader>True</FirstRowHasHeader>", "<FirstRowHasHeader>" + firstRowContainsColumnNames.ToString() + "</FirstRowHasHeader>")
@@ -916,7 +937,7 @@ namespace Helpers.CSV
                 }
                 if (iterationLoop > 0)
                 {
-                    takeCsvData = csvData.Skip(iterationLoop * chunkSize);
+                    takeCsvData = csvData.Take(firstRowContainsColumnNames ? 1 : 0).Concat(csvData.Skip(iterationLoop * chunkSize));
                     CsvData = new System.IO.StringReader(string.Join("\n", takeCsvData));
                     XmlConfigText = new System.IO.StringReader(Db.Utils.SqlHelper.GetSqlFromResource("Helpers.CSV.Config.config.xml")
                         .Replace("<FirstRowHasHeader>True</FirstRowHasHeader>", "<FirstRowHasHeader>" + firstRowContainsColumnNames.ToString() + "</FirstRowHasHeader>")
