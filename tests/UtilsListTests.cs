@@ -282,10 +282,10 @@ namespace Bridario.Tests
                 Assert.Equal(1, Hungarian(() => JelenletiAtforgato.JelenletiAtforgatoform("")));
                 Assert.Empty(user.Messages);
             }
-            // The collector's first, third, second and fourth columns; an empty cell is 0:00.
+            // The collector's first, third, fourth and second columns, as the header names them; an empty cell is 0:00.
             var lines = File.ReadAllLines(csv);
-            Assert.Equal(new[] { "TORZSSZAM;DATUM;Ledolgozott;SzabadsagAlap;Tulora;Beteg", "8123456789;2023.03.01;8:00;0:00;0:00;1:30",
-                "8123456789;2023.03.02;0:00;0:00;8:00;0:00", "8123456789;2023.03.03;0:00;8:00;0:00;0:00", "8234567890;2023.03.03;7:30;0:00;0:00;2:00" },
+            Assert.Equal(new[] { "TORZSSZAM;DATUM;Ledolgozott;SzabadsagAlap;Tulora;Beteg", "8123456789;2023.03.01;8:00;0:00;1:30;0:00",
+                "8123456789;2023.03.02;0:00;0:00;0:00;8:00", "8123456789;2023.03.03;0:00;8:00;0:00;0:00", "8234567890;2023.03.03;7:30;0:00;2:00;0:00" },
                 new[] { 0, 1, 2, 3, 6 }.Select(i => lines[i]));
             Assert.Equal(8, lines.Length);
         }
@@ -306,7 +306,7 @@ namespace Bridario.Tests
         public void JelenletiAtforgatoBFBWritesTheImportAndListsUnknownPeople()
         {
             string csv = F("import.csv"), errors = F("hibak.xlsx");
-            using (var user = new User(Export("Kiss Anna - 8123456789", "Ismeretlen Ida - 8999999999", "Nagy Béla - 8234567890"), csv, errors))
+            using (var user = new User(Export("Kiss Anna - 8123456789", "Ismeretlen Ida - 8999999999", "Nagy Béla - 8234567890", "Tóth Cecília - 8345678901"), csv, errors))
             {
                 Assert.Equal(1, JelenletiAtforgatoSOLMELOR.JelenletiAtforgatoBFBform(""));
                 Assert.Equal(new[] { "A hibalista elkészült. " }, user.Messages);
@@ -316,9 +316,11 @@ namespace Bridario.Tests
                 // With a shift the worked time and the overtime columns; without one the time is overtime base.
                 "8123456789;2023.03.01;8:00;0:00;0:00;1:00;1:00;;;;;0:30;;;", "8123456789;2023.03.04;;0:00;0:00;;4:00;;;;;;;;",
                 // Leave and home office take the day's hours of the person's shift (7.5 hours: 7:30).
-                "8234567890;2023.03.02;0:00;7:30;;;;;;;;;;;", "8234567890;2023.03.03;0:00;;8:00;;;;;;;;;;", "8234567890;2023.03.06;0:00;;;;;;;;;;;7:30;" },
-                new[] { 1, 4, 7, 8, 10 }.Select(i => lines[i]));
-            Assert.Equal(12, lines.Length);
+                "8234567890;2023.03.02;0:00;7:30;;;;;;;;;;;", "8234567890;2023.03.03;0:00;;8:00;;;;;;;;;;", "8234567890;2023.03.06;0:00;;;;;;;;;;;7:30;",
+                // Without a shift the day's hours are 0:00.
+                "8345678901;2023.03.02;0:00;0:00;;;;;;;;;;;" },
+                new[] { 1, 4, 7, 8, 10, 12 }.Select(i => lines[i]));
+            Assert.Equal(17, lines.Length);
             using (var wb = new XLWorkbook(errors))
             {
                 var ws = wb.Worksheet("Eredmény lista");

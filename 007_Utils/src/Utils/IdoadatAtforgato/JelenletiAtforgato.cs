@@ -139,7 +139,7 @@ namespace Utils.IdoadatAtforgato
                         tulor = dte.Rows[sor][gyujtosor + 3].ToString();
                     else
                         tulor = "0:00";
-                    szoveg = szoveg + bent + ";" + hianyzas + ";" + beteg + ";" + tulor;
+                    szoveg = szoveg + bent + ";" + hianyzas + ";" + tulor + ";" + beteg;
 
                     txtlines.Add(szoveg);
                 }

@@ -131,7 +131,7 @@ namespace Utils.IdoadatAtforgato
                 }
                 else
                 {
-                    datumalap = foundRows[0].Field<decimal>("Napioraszam");
+                    datumalap = foundRows[0].Field<decimal?>("Napioraszam") ?? 0;
                     string datumalapstring = TimeSpan.FromHours((double)datumalap).ToString(@"h\:mm");
 
                     // A konkrét gyűjtőhöz tartozó napi értékek kiíratása 
