@@ -43,7 +43,7 @@ namespace Bridario.Tests
                 t_080303 (JavSorsz int, Honap int)";
             Execute(new[] { QueueTable }.Concat(ConfigObjects).Concat(tables.Split('\n').Concat("t_0806 t_0809 t_080901 t_080902 t_0810 t_0811 t_0812".Split(' ').Select(t => t + " (M08Azon int)"))
                 .Select(t => "create table " + Regex.Replace(t.Trim(), @" ([sd])\b", m => m.Value == " s" ? " varchar(50)" : " decimal(15,2)")))
-                .Concat(new[] { "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', '1112', 'Budapest', 'Posta', 'út', '2.', 'Ügyintéző Éva', '+3611234567', '12345676-2-42', '')" }).ToArray());
+                .Concat(new[] { "insert into t_cegadatok values ('Teszt Kft.', 'Teszt', '1111', 'Budapest', 'Fő', 'utca', '1.', '1112', 'Budapest', 'Posta', 'út', '2.', 'Ügyintéző Éva', '+3611234567', '12345676-2-42', '8000000003')" }).ToArray());
         }
 
         public override void Dispose()
@@ -134,6 +134,7 @@ namespace Bridario.Tests
             Assert.Equal(1, Job(Utils._08XML._08Xml.CreateXml, Params08 + $"<Path>{path}</Path><Valtozat>XML</Valtozat>"));
 
             Assert.Equal(new[] { "2308A", "2308M", "2308M" }, Ids(path));
+            Assert.StartsWith("<?xml version=\"1.0\" encoding=\"windows-1250\"?>", File.ReadAllText(path, System.Text.Encoding.GetEncoding(1250)));
             var info = XDocument.Load(path).Root.Elements(Ns + "nyomtatvany").Select(n => n.Element(Ns + "nyomtatvanyinformacio")).ToArray();
             Assert.Equal(new[] { "3.0", "Kiss Anna", "Nagy Béla" }, new[] { info[0].Element(Ns + "nyomtatvanyverzio").Value }
                 .Concat(info.Skip(1).Select(i => i.Element(Ns + "munkavallalo").Element(Ns + "nev").Value)));
@@ -187,17 +188,17 @@ namespace Bridario.Tests
             Assert.Equal(1, Job(Utils._T1041XML._T1041Xml.CreateT1041Xml, Params1041 + $"<Alkalmimv>0</Alkalmimv><Path>{path}</Path>"));
 
             Assert.Equal(new[] { "23T1041" }, Ids(path));
-            Assert.Equal(new[] { "0A0001C001A=12345676-2-42", "0A0001C003A=Teszt Kft.", "0A0001C010A=1", "0A0001C011A=2", "0A0001C012A=X", "0A0001C013A=IK-7", "0A0001C020A=" + Ma, "0A0001C021A=Ügyintéző Éva",
-                "0B0001C001A=Teszt Kft.", "0B0001C002A=12345676-2-42", "0B0001C010A=8123456789", "0B0001C011A=123456788", "0B0001C012A=Nagy", "0B0001C013A=Béla", "0B0001C020A=20230201", "0B0001C021A=X",
-                "0C0001C001A=Teszt Kft.", "0C0001C002A=12345676-2-42", "0C0001C010A=8345678901", "0C0001C011A=345678907", "0C0001C012A=20230110",
+            Assert.Equal(new[] { "0A0001C001A=12345676-2-42", "0A0001C002A=8000000003", "0A0001C003A=Teszt Kft.", "0A0001C010A=1", "0A0001C011A=2", "0A0001C012A=X", "0A0001C013A=IK-7", "0A0001C020A=" + Ma, "0A0001C021A=Ügyintéző Éva",
+                "0B0001C001A=Teszt Kft.", "0B0001C002A=12345676-2-42", "0B0001C003A=8000000003", "0B0001C010A=8123456789", "0B0001C011A=123456788", "0B0001C012A=Nagy", "0B0001C013A=Béla", "0B0001C020A=20230201", "0B0001C021A=X",
+                "0C0001C001A=Teszt Kft.", "0C0001C002A=12345676-2-42", "0C0001C003A=8000000003", "0C0001C010A=8345678901", "0C0001C011A=345678907", "0C0001C012A=20230110",
                 "0C0001C021A=34567890-1-13", "0C0001C022A=Harmadik Kft.", "0C0001C023A=L", "0C0001C024A=teljes",
                 "0C0001C031A=56789012-1-15", "0C0001C032A=Negyedik Bt.", "0C0001C033A=U", "0C0001C034A=alkalmi",
-                "0C0002C001A=Teszt Kft.", "0C0002C002A=12345676-2-42", "0C0002C010A=8234567890", "0C0002C011A=987654320", "0C0002C012A=20230215",
+                "0C0002C001A=Teszt Kft.", "0C0002C002A=12345676-2-42", "0C0002C003A=8000000003", "0C0002C010A=8234567890", "0C0002C011A=987654320", "0C0002C012A=20230215",
                 "0C0002C021A=23456789-1-13", "0C0002C022A=Másik Bt.", "0C0002C023A=U", "0C0002C024A=részmunkaidő" }, Forms(path)[0]);
             Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Imported(path)));
         }
 
-        // Alkalmi: a T1042E with a 23 pótlap a person, the first names split at the first space.
+        // Alkalmi: a T1042E (the employer's tax id in its own field) with a 23 pótlap a person, the first names split at the first space.
         [SqlFact]
         public void CreateT1041Xml_Alkalmi_WritesT1042EWithPotlap23()
         {
@@ -207,9 +208,9 @@ namespace Bridario.Tests
             Assert.Equal(1, Job(Utils._T1041XML._T1041Xml.CreateT1041Xml, Params1041 + $"<Alkalmimv>1</Alkalmimv><Path>{path}</Path>"));
 
             Assert.Equal(new[] { "23T1042E" }, Ids(path));
-            Assert.Equal(new[] { "0A0001C001A=12345676-2-42", "0A0001C003A=2", "0A0001C010A=" + Ma, "0A0001C011A=Ügyintéző Éva", "0A0001C012A=IK-7",
-                "0B0001C001A=12345676-2-42", "0B0001C010A=8234567890", "0B0001C011A=987654320", "0B0001C012A=Kiss", "0B0001C013A=Anna", "0B0001C014A=Mária", "0B0001C020A=20230215",
-                "0B0002C001A=12345676-2-42", "0B0002C010A=8123456789", "0B0002C011A=123456788", "0B0002C012A=Nagy", "0B0002C013A=Béla", "0B0002C020A=20230201" }, Forms(path)[0]);
+            Assert.Equal(new[] { "0A0001C001A=12345676-2-42", "0A0001C002A=8000000003", "0A0001C003A=2", "0A0001C010A=" + Ma, "0A0001C011A=Ügyintéző Éva", "0A0001C012A=IK-7",
+                "0B0001C001A=12345676-2-42", "0B0001C002A=8000000003", "0B0001C010A=8234567890", "0B0001C011A=987654320", "0B0001C012A=Kiss", "0B0001C013A=Anna", "0B0001C014A=Mária", "0B0001C020A=20230215",
+                "0B0002C001A=12345676-2-42", "0B0002C002A=8000000003", "0B0002C010A=8123456789", "0B0002C011A=123456788", "0B0002C012A=Nagy", "0B0002C013A=Béla", "0B0002C020A=20230201" }, Forms(path)[0]);
         }
 
         private static readonly string[] Fejlec = { "NEV", "ADOAZON", "HONAP", "SZULNEV", "ANYJANEV", "SZULDAT", "NEME", "ALLAMPOLG", "SZULHELY", "OSZTALÉK BR", "OSZTALÉKADÓ" };
@@ -231,8 +232,8 @@ namespace Bridario.Tests
                 return wb.Worksheet(1).RowsUsed().Skip(1).Select(r => string.Join(";", r.Cells(1, 4).Select(c => c.GetString()))).ToArray();
         }
 
-        // J10: rows of people not on the payroll become M pages after the A page; a bad birth date or
-        // a person still employed that month goes to the error workbook instead.
+        // J10: rows of people not on the payroll become M pages after the A page, which counts them; a
+        // bad birth date or a person still employed that month goes to the error workbook instead.
         [SqlFact]
         public void Get08XmlFromXls_WritesTheReturnAndTheErrorWorkbook()
         {
@@ -248,7 +249,7 @@ namespace Bridario.Tests
             Assert.StartsWith("Az XML készítés befejeződött, de vannak hibás sorok", Assert.Single(shown));
             Assert.Equal(new[] { "2108A", "2108M", "2108M" }, Ids(Out("osztalek.xml")));
             var forms = Forms(Out("osztalek.xml"));
-            Assert.Subset(new HashSet<string>(forms[0]), new HashSet<string> { "0A0001C017A=1111", "0A0001C037A=Ügyintéző Éva", "0A0001C040A=20230331", "0A0001C044A=4" });
+            Assert.Subset(new HashSet<string>(forms[0]), new HashSet<string> { "0A0001C017A=1111", "0A0001C037A=Ügyintéző Éva", "0A0001C040A=20230331", "0A0001C044A=2" });
             Assert.Equal(new[] { "0A0001C001A=12345676242", "0A0001C003A=Teszt Kft.", "0A0001C018A=Kovács", "0A0001C019A=Jenő", "0A0001C007A=8456789012", "0A0001E001A=20230301", "0A0001E002A=20230331",
                 "0A0001C023A=Kovács", "0A0001C024A=Jenő", "0A0001C025A=Szabó", "0A0001C026A=Ilona Mária", "0A0001C028A=19700506", "0A0001C008A=1", "0A0001C009A=HU", "0A0001C027A=Szeged",
                 "0E0001C0364BA=1000000", "0E0001C0369BA=1000000", "0E0001C0364DA=150000", "0E0001C0369DA=150000" }, forms[1]);

@@ -141,8 +141,7 @@ namespace Utils.OsztalekAtalakito
 
                                 if (doc.Root != null && hibaExcel.TableName != null)
                                 {
-                                    // The page count given is the sheet's full row count, rejected
-                                    // rows included.
+                                    // The page count is set once the M pages are written, below.
                                     var aPage = GenerateAPageData(drError, hibaExcel.Rows.Count);
                                     doc.Root.Add(aPage);
                                     pageInProcess = true;
@@ -170,13 +169,13 @@ namespace Utils.OsztalekAtalakito
                                     case "NEV":
                                         // Splits at the first space into surname and the rest,
                                         // e.g. "Kiss Anna Mária" gives "Kiss" and "Anna Mária". A
-                                        // one-word name has no second part, and the resulting
-                                        // exception aborts the whole conversion.
+                                        // one-word name has no second part, and its field is left
+                                        // empty.
                                         var splitNev = drError[dr].ToString().Trim(' ').Split(new[] { ' ' }, 2);
                                         nev = new XElement(ns + "nev", drError[dr].ToString().Trim(' '));
                                         xn4.AddFirst(nev);
                                         AddMezo(ref xn7, splitNev[0], "0A0001C018A");
-                                        AddMezo(ref xn7, splitNev[1], "0A0001C019A");
+                                        AddMezo(ref xn7, splitNev.ElementAtOrDefault(1), "0A0001C019A");
 
 
                                         break;
@@ -200,13 +199,13 @@ namespace Utils.OsztalekAtalakito
                                     case "SZULNEV":
                                         var splitSzulNev = drError[dr].ToString().Trim(' ').Split(new[] { ' ' }, 2);
                                         AddMezo(ref xn7, splitSzulNev[0], "0A0001C023A");
-                                        AddMezo(ref xn7, splitSzulNev[1], "0A0001C024A");
+                                        AddMezo(ref xn7, splitSzulNev.ElementAtOrDefault(1), "0A0001C024A");
 
                                         break;
                                     case "ANYJANEV":
                                         var splitAnyjNev = drError[dr].ToString().Trim(' ').Split(new[] { ' ' }, 2);
                                         AddMezo(ref xn7, splitAnyjNev[0], "0A0001C025A");
-                                        AddMezo(ref xn7, splitAnyjNev[1], "0A0001C026A");
+                                        AddMezo(ref xn7, splitAnyjNev.ElementAtOrDefault(1), "0A0001C026A");
 
                                         break;
                                     case "SZULDAT":
@@ -282,6 +281,8 @@ namespace Utils.OsztalekAtalakito
 
 
                     }
+                    // The A page's page count is the number of M pages written after it.
+                    doc.Root.Descendants(ns + "mezo").FirstOrDefault(m => (string)m.Attribute("eazon") == "0A0001C044A")?.SetValue(doc.Root.Elements().Count() - 1);
                     // Only the XML is saved here; the error workbook is written below even when
                     // the month check failed.
                     doc.Save(_resultPath);

@@ -697,7 +697,7 @@ namespace Utils._08XML
         }
         private XDocument SortUserInfo(XDocument UserInfo)
         {
-            return new XDocument(
+            return new XDocument(UserInfo.Declaration,
                 new XElement(UserInfo.Root.Name,
                     from user in UserInfo.Root.Descendants(ns + "nyomtatvany")
                     orderby (string)user.Element(ns + "nyomtatvanyinformacio").Element(ns + "munkavallalo").Element(ns + "nev")
