@@ -98,7 +98,7 @@ namespace Bridario.Tests
             Assert.EndsWith(": 0A9999C001A", shown);
         }
 
-        private const string M30Rows =
+        internal const string M30Rows =
             "<M30><row><torzs><Adoazonositojel>8312345678</Adoazonositojel><Nev>Kiss Ödön</Nev><KulsoAzonosito>K 1</KulsoAzonosito><Cim>Fő utca 1.</Cim></torzs>"
             + "<ceg><CegNev>Minta Kft.</CegNev></ceg><m30><Adoazonositojel>0012345678</Adoazonositojel><Jovedelem>1234567.8</Jovedelem></m30>"
             + "<jarulekigazolas><jogviszony><TAJszam>012345678</TAJszam><Jarulekalap>1000000</Jarulekalap></jogviszony><jogviszony><Jarulekalap>234567</Jarulekalap></jogviszony></jarulekigazolas>"
@@ -178,6 +178,31 @@ namespace Bridario.Tests
             string text = PdfTests.Text(_dir + "osszefuzve/Kilepo_8312345678_Nagy.pdf");
             Assert.True(text.IndexOf("Nagy Éva") >= 0 && text.IndexOf("Nagy Éva") < text.IndexOf("Kiss Ödön"), text);
             Assert.False(File.Exists(_dir + "8312345678_Kiss_Kilepo_1.pdf"));
+        }
+
+        [SqlFact]
+        public void PrintM30PdfLeavesOutAFormThatFailsRatherThanGiveABlankPage()
+        {
+            // No 2022 templates: each form fails with a message, and each person keeps only the cover.
+            using (var user = new User())
+                Assert.Equal(1, TestSupport.Call(Utils.PdfNyomtato.PdfNyomtatvany.PrintM30Pdf, E("XML", E("AktEv", "2022"), E("XmlAdat", PdfTests.M30Rows), E("PdfDest", _dir),
+                    E("Elolap", "1"), E("Egyfile", "0"), E("Alairas", ""), E("Pecset", ""), E("FajlnevbeEgyediazonosito", "0")).ToString()));
+            Assert.Equal(new[] { 1, 1 }, Directory.GetFiles(_dir, "83*.pdf").Select(f => PdfTests.Text(f).Count(c => c == '\f')));
+        }
+
+        [SqlFact]
+        public void KilepoPDFosszefuzKeepsTheSourcesWhenOneCannotBeMerged()
+        {
+            Assert.Equal(1, Call(Utils.PdfNyomtato.PdfNyomtatvany.PrintPdf, E("Tipus", "08"), E("AktEv", "2023"),
+                E("XmlAdat", PdfTests.Form08("adozo_nev=Kiss Ödön")), E("PdfDest", _dir + "8312345678_Kiss_Kilepo_1.pdf")));
+            File.WriteAllText(_dir + "8312345678_Rossz_Kilepo_1.pdf", "nem PDF");
+            using (var user = new User())
+            {
+                Assert.Equal(0, TestSupport.Call(Utils.PdfNyomtato.PdfNyomtatvany.KilepoPDFosszefuz, E("XML", E("PdfHonnan", _dir),
+                    E("fnevek", E("fnev", "8312345678_Kiss_Kilepo_1.pdf"), E("fnev", "8312345678_Rossz_Kilepo_1.pdf"))).ToString()));
+                Assert.Single(user.Messages);
+            }
+            Assert.Equal(2, Directory.GetFiles(_dir, "*_Kilepo_1.pdf").Length);
         }
     }
 }

@@ -85,8 +85,8 @@ namespace PdfNyomtatvany.Print
                     }
 
                     // The template resource is chosen by the ev prefix. GetM30 returns null when
-                    // the row lacks a ceg, torzs or m30 section, and the main form is then left
-                    // out.
+                    // the row lacks a ceg, torzs or m30 section or the form fails, and the main
+                    // form is then left out.
                     byte[] m30 = GetM30(string.Format("Utils.PdfNyomtato.Pdf.M30.{0}_M30.pdf", ev), Nyomtatvany.OuterXml, "m30");
 
                     
@@ -271,6 +271,7 @@ namespace PdfNyomtatvany.Print
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
+                throw;
             }
         }
         private byte[] GetElolap(string resourceName, string srcxml)
@@ -303,8 +304,9 @@ namespace PdfNyomtatvany.Print
             }
             catch (Exception ex)
             {
+                // A cover that failed is left out, as an empty torzs is.
                 MessageBox.Show(ex.Message + ": " + ez);
-                bigPdf.Close();
+                return null;
             }
             return memoryStreamForFile.ToArray();
         }
@@ -406,11 +408,9 @@ namespace PdfNyomtatvany.Print
             }
             catch (Exception ex)
             {
+                // A form that failed is left out, as a missing section is.
                 MessageBox.Show(ex.Message + ": " + ez);
-                if (bigPdf != null)
-                {
-                    bigPdf.Close();
-                }
+                return null;
             }
             return memoryStreamForFile.ToArray();
         }

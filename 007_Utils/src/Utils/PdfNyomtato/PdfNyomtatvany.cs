@@ -107,23 +107,29 @@ namespace Utils.PdfNyomtato
                     string dPath = sPath + @"osszefuzve\" + filenev;
 
 
-                    PdfDocument pdf = new PdfDocument(new PdfWriter(dPath).SetSmartMode(true));
-                    PdfMerger merger = new PdfMerger(pdf);
-
-                    foreach (string s in sfnevek)
+                    using (PdfDocument pdf = new PdfDocument(new PdfWriter(dPath).SetSmartMode(true)))
                     {
-                        if (File.Exists(sPath + s))
-                        {
-                            using (PdfDocument firstSourcePdf = new PdfDocument(new PdfReader(sPath + s)))
-                            {
-                                merger.Merge(firstSourcePdf, 1, firstSourcePdf.GetNumberOfPages());
-                            }
+                        PdfMerger merger = new PdfMerger(pdf);
 
-                            File.Delete(sPath + s);
+                        foreach (string s in sfnevek)
+                        {
+                            if (File.Exists(sPath + s))
+                            {
+                                using (PdfDocument firstSourcePdf = new PdfDocument(new PdfReader(sPath + s)))
+                                {
+                                    merger.Merge(firstSourcePdf, 1, firstSourcePdf.GetNumberOfPages());
+                                }
+                            }
                         }
+
+                        pdf.Close();
                     }
 
-                    pdf.Close();
+                    // The sources go only once the merged file is written.
+                    foreach (string s in sfnevek)
+                    {
+                        File.Delete(sPath + s);
+                    }
                 }
                 return 1;
             }
