@@ -37,8 +37,7 @@ namespace Utils.Fokonyv
             try
             {
                 sumIFParams sapCydedex = CreateExcelHelper();
-                Update(sapCydedex);
-                return 1;
+                return Update(sapCydedex) == 1 ? 1 : 0;
             }
             catch (Exception ex)
             {
@@ -63,23 +62,24 @@ namespace Utils.Fokonyv
             };
         }
 
-        private void Update(sumIFParams sapCydedexExcel)
+        private int Update(sumIFParams sapCydedexExcel)
         {
             try
             {
-                DoUpdate(sapCydedexExcel);
+                return DoUpdate(sapCydedexExcel);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return 0;
             }
         }
 
-        private void DoUpdate(sumIFParams sapCydedexExcel)
+        private int DoUpdate(sumIFParams sapCydedexExcel)
         {
    
             string fileName = GetStringParamField("FileName");
-            sapCydedexExcel.SumIf(fileName);
+            return sapCydedexExcel.SumIf(fileName);
         }
 
         public int GetIntParamField(string fieldName)

@@ -73,6 +73,7 @@ namespace Utils.KATAsegedlet
                     {
                         MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
+                        return 0;
                     }
                 }
                 else

@@ -49,7 +49,7 @@ namespace Utils.LetiltasKarton
             get
             {
                 // The schema is embedded, but the report connection takes file paths, so it is
-                // copied to a temp file before each run.
+                // copied to a temp file for each run.
                 return Helpers.ResourceHelper.GetStrFromResource("Utils.LetiltasKarton.Reports.LetiltasKarton.xsd");
             }
         }
@@ -88,6 +88,7 @@ namespace Utils.LetiltasKarton
                     // the XML file from the parameters.
                     report.SetParameterValue("pConnection", $"XsdFile = {xsdPath}; XmlFile = \"{_xmlPath}\"");
                     report.Show();
+                    File.Delete(xsdPath);
                 }
 
 
@@ -136,7 +137,8 @@ namespace Utils.LetiltasKarton
 
                     // The file name has no directory, so it is saved relative to the current
                     // working directory, then opened.
-                    report.Export(excelExport, "letiltasKarton" + DateTime.Now.ToString("yyyyMMddhhmmss")  + ".xlsx");
+                    report.Export(excelExport, "letiltasKarton" + DateTime.Now.ToString("yyyyMMddHHmmss")  + ".xlsx");
+                    File.Delete(xsdPath);
                 }
                 return 1;
             }

@@ -67,6 +67,7 @@ namespace Utils.TPlistak
 
                 if (excelHelper.SaveDataSetAsExcel(dt, fnev) == 1)
                     excelFormaz.TPegyszeriFejlec(fnev, dt.TableName, 17, dtFej);
+                AppDomain.Unload(domExcelHelper);
             }
         }
         private static void EgyszeriGYED()
@@ -91,6 +92,7 @@ namespace Utils.TPlistak
 
             excelHelper.AddDataSetToExcel(dt, fnev, false);
             excelFormaz.TPegyszeriFejlec(fnev, dt.TableName, 11, dtFej);
+            AppDomain.Unload(domExcelHelper);
         }
         private static void EgyszeriCSED()
         {
@@ -116,6 +118,7 @@ namespace Utils.TPlistak
             excelHelper.AddDataSetToExcel(dt, fnev, false);
             if (excelFormaz.TPegyszeriFejlec(fnev, dt.TableName, 11, dtFej) == 1)
                 MessageBox.Show("A lista elkészült");
+            AppDomain.Unload(domExcelHelper);
         }
     }
 }
