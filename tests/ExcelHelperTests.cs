@@ -13,6 +13,7 @@ using EH = ExcelHelper.ExcelHelper;
 
 namespace Bridario.Tests
 {
+    [Collection(SqlServerFixture.Serial)]
     public class ExcelHelperTests : IDisposable
     {
         static readonly string Dir = Path.Combine(Path.GetTempPath(), "bridario-excel-" + System.Diagnostics.Process.GetCurrentProcess().Id);

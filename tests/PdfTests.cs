@@ -7,6 +7,7 @@ using Xunit;
 namespace Bridario.Tests
 {
     // The PDF form jobs (PdfNyomtatvany) through their inner classes BasePrint and M30Print.
+    [Collection(SqlServerFixture.Serial)]
     public class PdfTests : IDisposable
     {
         private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGNgYPgPAAEDAQAIicLsAAAAAElFTkSuQmCC";

@@ -12,7 +12,8 @@ namespace Bridario.Tests
     /// BRIDARIO_TEST_SQL holds the server's connection string (.ci/run sets it, e.g.
     /// "Data Source=127.0.0.1,14344;User ID=sa;Password=x"); without it [SqlFact] tests are skipped.
     /// Classes that set the code's process-wide statics (Connection.LinqCon, L4NWrapper.LogFilePath,
-    /// IoHelper.BasePath) join [Collection(SqlServerFixture.Serial)], which runs alone.
+    /// IoHelper.BasePath), and those that show windows (Mono's Windows Forms hangs when two
+    /// threads show them at once), join [Collection(SqlServerFixture.Serial)], which runs alone.
     /// </summary>
     public class SqlServerFixture : IDisposable
     {
