@@ -16,7 +16,7 @@ namespace AutoBackupServicePlugin
         /// </summary>
         protected override bool OnStart()
         {
-            try { ConfigAutoBackup.autoBackupLogger.Logger.serviceMode = true; BackUp backUp = new BackUp(); backUp.Execute(); }
+            try { ConfigAutoBackup.autoBackupLogger.Logger.serviceMode = true; new BackUp().Execute(); }
             catch (Exception ex) { ConfigAutoBackup.autoBackupLogger.Logger.WriteLog("Hiba az automata mentés indítása közben: " + ex.Message + "\n" + ex.StackTrace, Log.MsgTyp.error); return false; }
             return true;
         }

@@ -37,7 +37,6 @@ namespace AutoBackupServicePlugin
 
         public void Init()
         {
-            _configAutoBackup = new ConfigAutoBackup();
             _configAutoBackup = ConfigAutoBackup.LoadConfig();
         }
 
@@ -60,7 +59,7 @@ namespace AutoBackupServicePlugin
                         ce.TimeZone = TimeZoneInfo.Local;
                         // Next fire time strictly after now, in local time. Example: "0 0 2 * * ?"
                         // evaluated at 10:00 gives 02:00 the next day.
-                        nextTime = (DateTime)ce.GetNextValidTimeAfter(DateTime.Now).Value.LocalDateTime;
+                        nextTime = ce.GetNextValidTimeAfter(DateTime.Now).Value.LocalDateTime;
                     }
                     // NextRun holds the fire time computed on the previous run. Once that time has
                     // passed, the freshly computed time lies beyond it and the backup runs.
@@ -169,7 +168,7 @@ namespace AutoBackupServicePlugin
                 Db.Utils.SqlParams sqlParams = bckpConfig.bridarioConnection.ToSqlParams();
                 string connStr = Connection.MakeConnectionString(sqlParams, "master");
 
-                string ce;
+                string mssql;
 
                 Classes.MentesParams mentesParams = new Classes.MentesParams();
                 mentesParams.UserName = bckpConfig.bridarioConnection.SSPI ? System.Environment.UserName : bckpConfig.bridarioConnection.Username;
@@ -187,14 +186,14 @@ namespace AutoBackupServicePlugin
                     {
                         if (bckpConfig.AllCompanyDb)
                         {
-                            ce = string.Format(cMindenceg, bckpConfig.Year.ToString());
+                            mssql = string.Format(cMindenceg, bckpConfig.Year.ToString());
                         }
                         else
                         {
-                            ce = string.Format(cKivalasztottcegek, bckpConfig.Year.ToString(), string.Join("', '", bckpConfig.bridarioConnection.SelectedDatabases.Select(x => EscapeLiteral(x))));
+                            mssql = string.Format(cKivalasztottcegek, bckpConfig.Year.ToString(), string.Join("', '", bckpConfig.bridarioConnection.SelectedDatabases.Select(x => EscapeLiteral(x))));
                         }
                         mentesParams.Naplo = ((Config)Singletons.KozosCfg).AsString("mentes.kellnaplotmenteni");
-                        var cegek = Connection.LinqCon.Query<Db.Model.Kozos.TCegek>(ce).ToList();
+                        var cegek = Connection.LinqCon.Query<Db.Model.Kozos.TCegek>(mssql).ToList();
 
 
                         //végignézzük, hogy a projetben szereplő adatbázisok benne vannak-e a cégtáblában, ha nem akkor kiirjuk
@@ -208,8 +207,8 @@ namespace AutoBackupServicePlugin
                             new string('-', 200)), Log.MsgTyp.error);
                         // Keeps only the company databases that exist on the server. Names are
                         // escaped for the IN list.
-                        ce = string.Format("select name from sys.databases where name in ('{0}')", string.Join("', '", cegek.Select(x => EscapeLiteral(x.Adatbazisnev)).ToList()));
-                        SL = Connection.LinqCon.Query<string>(ce).ToList();
+                        mssql = string.Format("select name from sys.databases where name in ('{0}')", string.Join("', '", cegek.Select(x => EscapeLiteral(x.Adatbazisnev)).ToList()));
+                        SL = Connection.LinqCon.Query<string>(mssql).ToList();
                         // SL now holds company database names that match an existing database,
                         // again by substring.
                         SL = cegek.Select(x => x.Adatbazisnev).Where(y => SL.Any(z => y.Contains(z))).ToList();
@@ -245,10 +244,10 @@ namespace AutoBackupServicePlugin
                             // ("a|b" gives "a"). For earlier years the value left by the previous
                             // company stays, because mentesParams is shared.
                             if (bckpConfig.Year >= 2020)
-                                mentesParams.VerzioSzam = ceg.IndexHash.ToString().Split('|')[0];
+                                mentesParams.VerzioSzam = ceg.IndexHash.Split('|')[0];
 
-                            mentesParams.DBSize = getDBSize(ceg.Adatbazisnev.ToString());
-                            mentesParams.DBAzonosito = getDBAzonosito(ceg.Adatbazisnev.ToString());
+                            mentesParams.DBSize = getDBSize(ceg.Adatbazisnev);
+                            mentesParams.DBAzonosito = getDBAzonosito(ceg.Adatbazisnev);
                             mentesParams.SQLServerVersion = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.productversion);
                             mentesParams.SQLServerCollation = Db.Utils.DBSupport.GetSQLProperty(Db.Utils.DBSupport.SQLPropertyType.collation);
                             // The edition string is compared on its first seven characters; the
@@ -264,7 +263,7 @@ namespace AutoBackupServicePlugin
                                 BridaRioServiceCommon.Configs.ConfigAutoBackup.autoBackupLogger.Logger.WriteLog(String.Format("A cég mentése folyamatban... Cég neve: {0}, Adatbázis neve: {1}", ceg.Cegnev, ceg.Adatbazisnev), Log.MsgTyp.info);
                             }
 
-                            Classes.Result result = BackupOneDatabase(ceg.Adatbazisnev.ToString(), bckpConfig.LocalPath, bckpConfig.NetworkPath, mentesParams, savePath);
+                            Classes.Result result = BackupOneDatabase(ceg.Adatbazisnev, bckpConfig.LocalPath, bckpConfig.NetworkPath, mentesParams, savePath);
                             if (console)
                             {
                                 SendLogMsg(string.Format(
@@ -325,11 +324,11 @@ namespace AutoBackupServicePlugin
             {
                 if (console)
                 {
-                    SendLogMsg(ex.Message.ToString(), Log.MsgTyp.error);
-                    res.msg = ex.Message.ToString();
+                    SendLogMsg(ex.Message, Log.MsgTyp.error);
+                    res.msg = ex.Message;
                 }
                 else
-                    res.msg = "Automantikus mentés hiba!" + "\n" + ex.Message.ToString();
+                    res.msg = "Automantikus mentés hiba!" + "\n" + ex.Message;
                 res.succes = false;
             }
             finally
@@ -408,7 +407,7 @@ namespace AutoBackupServicePlugin
             }
             catch (Exception ex)
             {
-                result.msg += " sikertelen! " + ex.Message.ToString();
+                result.msg += " sikertelen! " + ex.Message;
                 result.succes = false;
                 return result;
             }
@@ -437,8 +436,7 @@ namespace AutoBackupServicePlugin
             mentesParamsXML.VerzioSzam = mentesParams.VerzioSzam;
             mentesParamsXML.Megjegyzes = "";
             ConfigFileHandler config = ConfigFileHandler.ConfigFromFile("");
-            string xml = config.SerializeToString<Classes.MentesParamsXML>(mentesParamsXML, true);
-            return xml;
+            return config.SerializeToString<Classes.MentesParamsXML>(mentesParamsXML, true);
         }
 
         private Classes.MentesParams InitMentesParams(string connStr)
@@ -486,9 +484,7 @@ namespace AutoBackupServicePlugin
         /// </summary>
         public static Classes.Result BackCmd(ConfigAutoBackup.Years bckpConfig)
         {
-            BackUp backup = new BackUp(true);
-            Classes.Result result = backup.DoBackup(bckpConfig, true);
-            return result;
+            return new BackUp(true).DoBackup(bckpConfig, true);
         }
     }
 }
