@@ -21,9 +21,7 @@ namespace GlobalVars
 			// For bool the stored text must be "True" or "False" (any case); a stored "1" or "0"
 			// makes ChangeType throw. Numbers are read as the server writes them (SetFloat's 1.5 is
 			// stored as "1.5"), whatever the culture.
-			T returnValue = value == null ? _defaultValue : (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
-
-			return returnValue;
+			return value == null ? _defaultValue : (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		protected void SetValue<T>(string _name,T _value)
