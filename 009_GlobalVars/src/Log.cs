@@ -19,7 +19,7 @@ namespace GlobalVars
 		/// <summary>
 		/// The buffer holds (message, type, order); order sets the output sequence at flush time.
 		/// </summary>
-		private List<Tuple<string, MsgTyp, int>> _Logger;
+		private List<Tuple<string, MsgTyp, int>> _buffer;
 		private string _logFilePath;
 		
 		public bool serviceMode = false;
@@ -28,14 +28,14 @@ namespace GlobalVars
 		public Log(string LogFilePath = "")
 		{
 			_logFilePath = LogFilePath;
-			_Logger = new List<Tuple<string, MsgTyp, int>>();
+			_buffer = new List<Tuple<string, MsgTyp, int>>();
 		}
 
 		public void AddLog (string aMsg, int order = 0)
 		{
 			if (MehetANaplozas)
 			{
-					_Logger.Add(new Tuple<string, MsgTyp, int>(aMsg, MsgTyp.info, order));
+					_buffer.Add(new Tuple<string, MsgTyp, int>(aMsg, MsgTyp.info, order));
 			}
 		}
 		/// <summary>
@@ -43,14 +43,14 @@ namespace GlobalVars
 		/// </summary>
 		public void AddError(string aMsg, int order = 0)
 		{
-				_Logger.Add(new Tuple<string, MsgTyp, int>(aMsg, MsgTyp.error, order));
+				_buffer.Add(new Tuple<string, MsgTyp, int>(aMsg, MsgTyp.error, order));
 		}
 
 		public void AddWarning(string aMsg, int order = 0)
 		{
 			if (MehetANaplozas)
 			{
-					_Logger.Add(new Tuple<string, MsgTyp, int>(aMsg, MsgTyp.warn, order));
+					_buffer.Add(new Tuple<string, MsgTyp, int>(aMsg, MsgTyp.warn, order));
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace GlobalVars
 		{
 			if (MehetANaplozas)
 			{
-					_Logger.Add(new Tuple<string, MsgTyp, int>(aMsg, msgType, order));
+					_buffer.Add(new Tuple<string, MsgTyp, int>(aMsg, msgType, order));
 			}
 		}
 
@@ -141,7 +141,7 @@ namespace GlobalVars
 			{
                 // Distinct drops exact duplicate tuples, so the same text with a different order
                 // value is kept; ordering is by the order field.
-                var infomsg = string.Join("\n", _Logger.Distinct().ToList().OrderBy(p=>p.Item3).Where(z=>z.Item2== MsgTyp.info).Select(c => c.Item1));
+                var infomsg = string.Join("\n", _buffer.Distinct().ToList().OrderBy(p=>p.Item3).Where(z=>z.Item2== MsgTyp.info).Select(c => c.Item1));
 				if (infomsg != string.Empty && MehetANaplozas)
 				{
                     L4NWrapper.Info(infomsg);
@@ -149,12 +149,12 @@ namespace GlobalVars
 
 				// Warnings and character entries in the buffer are dropped by the Clear that
 				// follows.
-				infomsg = string.Join("\n", _Logger.Distinct().ToList().OrderBy(p=>p.Item3).Where(z => z.Item2 == MsgTyp.error).Select(c => c.Item1));
+				infomsg = string.Join("\n", _buffer.Distinct().ToList().OrderBy(p=>p.Item3).Where(z => z.Item2 == MsgTyp.error).Select(c => c.Item1));
 				if (infomsg != string.Empty)
 				{
                     L4NWrapper.Error(infomsg);
 				}
-				_Logger.Clear();
+				_buffer.Clear();
 			}
 			catch { }
 
@@ -162,7 +162,7 @@ namespace GlobalVars
 
 		public void ClearBuffer()
 		{
-			_Logger.Clear();
+			_buffer.Clear();
 		}
 
 	}
