@@ -52,8 +52,7 @@ namespace BridaRioServiceCommon
 
         private string GetNodeValueStr(string xmlPath, string node)
         {
-            var n = GetNode(xmlPath, node);
-            return n?.InnerText;
+            return GetNode(xmlPath, node)?.InnerText;
         }
 
         /// <summary>

@@ -36,8 +36,7 @@ namespace BridaRioServiceCommon
         /// </summary>
         public void SaveToXml()
         {
-            Db.Utils.ConfigFileHandler confHandler = Db.Utils.ConfigFileHandler.ConfigFromFile(_configFileName);
-            confHandler.SerializeToXml<Config>(config);
+            Db.Utils.ConfigFileHandler.ConfigFromFile(_configFileName).SerializeToXml<Config>(config);
         }
 
         public class Config

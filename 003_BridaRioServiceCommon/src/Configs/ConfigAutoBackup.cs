@@ -18,10 +18,9 @@ namespace BridaRioServiceCommon.Configs
         public static ConfigAutoBackup LoadConfig()
         {
             ConfigAutoBackup cfgab = new ConfigAutoBackup();
-            Db.Utils.ConfigFileHandler confHandler = Db.Utils.ConfigFileHandler.ConfigFromFile(FileNames.AutoBackupConfigFileName);
             // The instance passed by ref keeps an empty list if deserialization fills nothing, so
             // the loop below may run zero times.
-            confHandler.DeserializeToObject<ConfigAutoBackup>(ref cfgab);
+            Db.Utils.ConfigFileHandler.ConfigFromFile(FileNames.AutoBackupConfigFileName).DeserializeToObject<ConfigAutoBackup>(ref cfgab);
 
             for (int i = 0; i < cfgab.AutoBackupYears.Count; i++)
             {
@@ -46,8 +45,7 @@ namespace BridaRioServiceCommon.Configs
                     configAutoBackup.AutoBackupYears[i].bridarioConnection.Password = StringCrypter.Protect(configAutoBackup.AutoBackupYears[i].bridarioConnection.Password, "PLACEHOLDER_ENTROPY", DataProtectionScope.LocalMachine);
                 }
 
-                Db.Utils.ConfigFileHandler confHandler = Db.Utils.ConfigFileHandler.ConfigFromFile(FileNames.AutoBackupConfigFileName);
-                confHandler.SerializeToXml<ConfigAutoBackup>(configAutoBackup);
+                Db.Utils.ConfigFileHandler.ConfigFromFile(FileNames.AutoBackupConfigFileName).SerializeToXml<ConfigAutoBackup>(configAutoBackup);
 
                 return true;
             }
