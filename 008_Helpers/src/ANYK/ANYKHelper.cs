@@ -29,7 +29,7 @@ namespace Helpers.ANYK
             {
                 // The folder comes from the beallitasok.ANYKUtvonal setting. If that setting is
                 // empty, the batch is looked up by its bare name.
-                cmdFile = Path.Combine(((GlobalVars.Config)GlobalVars.Singletons.CegCfg).AsString("beallitasok.ANYKUtvonal", ""), "abevjava_start_import.bat");
+                cmdFile = Path.Combine(GlobalVars.Singletons.CegCfg.AsString("beallitasok.ANYKUtvonal", ""), "abevjava_start_import.bat");
                 Process p = new Process();
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.FileName = cmdFile;

@@ -508,7 +508,7 @@ namespace Helpers.Validate
             {
                 // The database function does the check. 0 means valid, and -1 to -3 are turned
                 // into messages below.
-                int i = (int)Db.Utils.Connection.LinqCon.Query<int>($"select dbo.func_checkbankszamla(@_szla)"
+                int i = Db.Utils.Connection.LinqCon.Query<int>($"select dbo.func_checkbankszamla(@_szla)"
                     , new { _szla = szla }).FirstOrDefault();
 
                 if (i == 0)
