@@ -290,7 +290,7 @@ namespace Helpers
             }
             catch (Exception ex)
             {
-                _lastErrorMsg = ex.Message.ToString();
+                _lastErrorMsg = ex.Message;
                 return false;
             }
         }
@@ -318,7 +318,7 @@ namespace Helpers
             }
             catch (Exception ex)
             {
-                _lastErrorMsg = ex.Message.ToString();
+                _lastErrorMsg = ex.Message;
                 GlobalVars.Singletons.Logger.WriteLog(_lastErrorMsg, GlobalVars.Log.MsgTyp.error);
                 return false;
             }
@@ -348,7 +348,7 @@ namespace Helpers
             }
             catch (Exception ex)
             {
-                _lastErrorMsg = ex.Message.ToString();
+                _lastErrorMsg = ex.Message;
                 // The inner exception usually carries the service control manager's own error
                 // text.
                 if (ex.InnerException!=null)
@@ -377,7 +377,7 @@ namespace Helpers
             }
             catch (Exception ex)
             {
-                _lastErrorMsg = ex.Message.ToString();
+                _lastErrorMsg = ex.Message;
                 GlobalVars.Singletons.Logger.WriteLog(_lastErrorMsg, GlobalVars.Log.MsgTyp.error);
                 return false;
             }

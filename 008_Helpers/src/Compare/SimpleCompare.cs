@@ -46,7 +46,7 @@ namespace Helpers.Compare
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
             }
             return ret;
         }

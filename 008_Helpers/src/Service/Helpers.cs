@@ -367,7 +367,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
         }
@@ -403,7 +403,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
 
@@ -451,7 +451,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
         }
@@ -496,7 +496,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
         }
@@ -533,7 +533,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
         }
