@@ -23,8 +23,7 @@ namespace Helpers
                 // empty string.
                 if (stream != null)
                 {
-                    StreamReader reader = new StreamReader(stream);
-                    result = reader.ReadToEnd();
+                    result = new StreamReader(stream).ReadToEnd();
                 }
             }
             return result;

@@ -77,9 +77,8 @@ namespace Helpers
         public static DateTime GetNextRun(string cronExpression)
         {
             CronExpression cron = new CronExpression(cronExpression);
-            var localTimeZone = TimeZoneInfo.Local;
             // Fire times are worked out in the machine's local zone, not in UTC.
-            cron.TimeZone = localTimeZone;
+            cron.TimeZone = TimeZoneInfo.Local;
 
             DateTimeOffset? nextRunTime = cron.GetNextValidTimeAfter(DateTimeOffset.Now);
             // Throws InvalidOperationException when the expression has no fire time after now.

@@ -145,8 +145,7 @@ namespace Helpers
             if (string.IsNullOrEmpty(s))
                 return s;
 
-            var st = new string(s.Where(c => char.IsDigit(c)).ToArray());
-            return st;
+            return new string(s.Where(c => char.IsDigit(c)).ToArray());
         }
 
         public static bool isPRINEREXCeg(string _ugyfelAzon)
@@ -324,8 +323,7 @@ namespace Helpers.Enums
         {
             // A value that is not a single named member, such as a combined flags value, makes
             // GetField return null, and this line then throws.
-            var atrrib = enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false).SingleOrDefault();
-            var attribute = atrrib as System.ComponentModel.DescriptionAttribute;
+            var attribute = enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false).SingleOrDefault() as System.ComponentModel.DescriptionAttribute;
 
             return attribute == null ? enumValue.ToString() : attribute.Description;
         }
