@@ -145,8 +145,7 @@ namespace Helpers
             if (string.IsNullOrEmpty(s))
                 return s;
 
-            var st = new string(s.Where(c => char.IsDigit(c)).ToArray());
-            return st;
+            return new string(s.Where(c => char.IsDigit(c)).ToArray());
         }
 
         public static bool isPRINEREXCeg(string _ugyfelAzon)
@@ -324,8 +323,7 @@ namespace Helpers.Enums
         {
             // A value that is not a single named member, such as a combined flags value, makes
             // GetField return null, and this line then throws.
-            var atrrib = enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false).SingleOrDefault();
-            var attribute = atrrib as System.ComponentModel.DescriptionAttribute;
+            var attribute = enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false).SingleOrDefault() as System.ComponentModel.DescriptionAttribute;
 
             return attribute == null ? enumValue.ToString() : attribute.Description;
         }
@@ -367,7 +365,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
         }
@@ -403,7 +401,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
 
@@ -451,7 +449,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
         }
@@ -496,7 +494,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
         }
@@ -508,7 +506,7 @@ namespace Helpers.Validate
             {
                 // The database function does the check. 0 means valid, and -1 to -3 are turned
                 // into messages below.
-                int i = (int)Db.Utils.Connection.LinqCon.Query<int>($"select dbo.func_checkbankszamla(@_szla)"
+                int i = Db.Utils.Connection.LinqCon.Query<int>($"select dbo.func_checkbankszamla(@_szla)"
                     , new { _szla = szla }).FirstOrDefault();
 
                 if (i == 0)
@@ -533,7 +531,7 @@ namespace Helpers.Validate
             }
             catch (Exception exc)
             {
-                res.msg = exc.Message.ToString();
+                res.msg = exc.Message;
             }
             return res;
         }
