@@ -30,7 +30,7 @@ namespace Utils.Compression
                 dtQueueParamter = Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList();
                 var _dtQueueParamter = dtQueueParamter.FirstOrDefault();
                 var doc = new System.Xml.XmlDocument();
-                doc.LoadXml(_dtQueueParamter.Paramter.ToString());
+                doc.LoadXml(_dtQueueParamter.Paramter);
                 var nds = doc.DocumentElement.SelectNodes("/XML");
                 string filesLabel = nds[0]["fileToCompress"].InnerText;
                 string archiveFile = nds[0]["destFile"].InnerText;
@@ -102,7 +102,7 @@ namespace Utils.Compression
                 dtQueueParamter = Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList();
                 var _dtQueueParamter = dtQueueParamter.FirstOrDefault();
                 var doc = new System.Xml.XmlDocument();
-                doc.LoadXml(_dtQueueParamter.Paramter.ToString());
+                doc.LoadXml(_dtQueueParamter.Paramter);
                 var nds = doc.DocumentElement.SelectNodes("/XML");
 
                 string filesLabel = nds[0]["fileToDecompress"].InnerText;
@@ -160,7 +160,7 @@ namespace Utils.Compression
                 dtQueueParamter = Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList();
                 var _dtQueueParamter = dtQueueParamter.FirstOrDefault();
                 var doc = new System.Xml.XmlDocument();
-                doc.LoadXml(_dtQueueParamter.Paramter.ToString());
+                doc.LoadXml(_dtQueueParamter.Paramter);
                 var nds = doc.DocumentElement.SelectNodes("/XML");
                 string fileInfoLabel = nds[0]["infoFile"].InnerText;
                 string fileArchiveLabel = nds[0]["archiveFile"].InnerText;
@@ -225,7 +225,7 @@ namespace Utils.Compression
             dtQueueParamter = Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList();
             var _dtQueueParamter = dtQueueParamter.FirstOrDefault();
             var doc = new System.Xml.XmlDocument();
-            doc.LoadXml(_dtQueueParamter.Paramter.ToString());
+            doc.LoadXml(_dtQueueParamter.Paramter);
             var nds = doc.DocumentElement.SelectNodes("/XML");
             string fileArchiveLabel = nds[0]["archiveFile"].InnerText;
             string res = "";

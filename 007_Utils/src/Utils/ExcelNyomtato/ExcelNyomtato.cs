@@ -23,7 +23,7 @@ namespace Utils.ExcelNyomtato
                 var doc = new System.Xml.XmlDocument();
                 // CR and LF become spaces before parsing, so line breaks inside the Sql text reach
                 // the query as spaces.
-                doc.LoadXml(_dtQueueParamer.Paramter.ToString().Replace("\n", " ").Replace("\r", " "));
+                doc.LoadXml(_dtQueueParamer.Paramter.Replace("\n", " ").Replace("\r", " "));
                 var nds = doc.DocumentElement.SelectNodes("/XML");
                 string sqlScript = nds[0]["Sql"].InnerText;
                 string fileNev = nds[0]["FileNev"].InnerText;
@@ -59,7 +59,7 @@ namespace Utils.ExcelNyomtato
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return -1;
             }
         }

@@ -24,7 +24,7 @@ namespace Utils.FizetesiJegyzekEllenorzo
         {
             Db.Model.Ceg.QueueParamter param = Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(param.Paramter.ToString());
+            doc.LoadXml(param.Paramter);
             return doc.DocumentElement.SelectNodes("/XML");
         }
 

@@ -28,7 +28,7 @@ namespace Utils.Fokonyv
         {
             Db.Model.Ceg.QueueParamter param = Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(param.Paramter.ToString());
+            doc.LoadXml(param.Paramter);
             return doc.DocumentElement.SelectNodes("/XML");
         }
 
@@ -70,7 +70,7 @@ namespace Utils.Fokonyv
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return 0;
             }
         }
