@@ -135,7 +135,7 @@ namespace PdfNyomtatvany.Print
                     {
                         // Each jogviszony fills its own copy of the jig template, using the whole
                         // row plus only this node's fields.
-                        jig = GetM30(string.Format("Utils.PdfNyomtato.Pdf.M30.{0}_jig.pdf", ev.ToString()), Nyomtatvany.OuterXml, "jarulekigazolas", Jig.OuterXml, "jogviszony");
+                        jig = GetM30(string.Format("Utils.PdfNyomtato.Pdf.M30.{0}_jig.pdf", ev), Nyomtatvany.OuterXml, "jarulekigazolas", Jig.OuterXml, "jogviszony");
                         MemoryStream jig_mem = null;
                         if (jig != null)
                         {

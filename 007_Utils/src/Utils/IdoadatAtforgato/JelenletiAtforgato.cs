@@ -49,7 +49,7 @@ namespace Utils.IdoadatAtforgato
                 catch (Exception ex)
                 {
 
-                    MessageBox.Show(ex.Message.ToString(), "Hiba az import során!", MessageBoxButtons.OK,
+                    MessageBox.Show(ex.Message, "Hiba az import során!", MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
                     return 0;
                 }
@@ -63,7 +63,7 @@ namespace Utils.IdoadatAtforgato
         {
             //Meghátározzuk az év és hónap paramétereket
             List<string> txtlines = new List<string>();
-            string segedmezo = coll[0].ToString();
+            string segedmezo = coll[0];
             string ev = segedmezo.Substring(0, 4);
             segedmezo = segedmezo.Substring(5, segedmezo.Length - 5);
             int ho = (int)(GlobalVars.Constants.HonapNevek)Enum.Parse(typeof(GlobalVars.Constants.HonapNevek), segedmezo);
@@ -77,8 +77,8 @@ namespace Utils.IdoadatAtforgato
             List<string> bunitetoColl = new List<string>();
             for (int i = 1; i < coll.Count; i++)
             {
-                if (coll[i].ToString() != string.Empty)
-                    bunitetoColl.Add(coll[i].ToString());
+                if (coll[i] != string.Empty)
+                    bunitetoColl.Add(coll[i]);
             }
             string fejlec = string.Empty;
             fejlec = "TORZSSZAM;DATUM;Ledolgozott;SzabadsagAlap;Tulora;Beteg";
@@ -94,8 +94,8 @@ namespace Utils.IdoadatAtforgato
                 string tulor = string.Empty;
                 string beteg = string.Empty;
                 string szoveg = string.Empty;
-                int pos = bunitetoColl[i].ToString().Trim().Replace("\n", " ").LastIndexOf(" ");
-                azon = bunitetoColl[i].ToString().Substring(pos, 11);
+                int pos = bunitetoColl[i].Trim().Replace("\n", " ").LastIndexOf(" ");
+                azon = bunitetoColl[i].Substring(pos, 11);
                 szoveg = azon + ";";
 
                 //Inicializáljuk a konkrét gyűjtőhöz tartozó értéket
@@ -161,8 +161,8 @@ namespace Utils.IdoadatAtforgato
 
                     for (int i = 0; i <= txtlines.Count - 1; i++)
                     {
-                        if (txtlines[i].ToString() != string.Empty)
-                            file.WriteLine(txtlines[i].ToString().Replace("\n", ""));
+                        if (txtlines[i] != string.Empty)
+                            file.WriteLine(txtlines[i].Replace("\n", ""));
                     }
                     file.WriteLine();
                 }

@@ -51,7 +51,7 @@ namespace Utils.IdoadatAtforgato
                 catch (Exception ex)
                 {
 
-                    MessageBox.Show(ex.Message.ToString(), "Hiba az import során!", MessageBoxButtons.OK,
+                    MessageBox.Show(ex.Message, "Hiba az import során!", MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
                     return 0;
                 }
@@ -115,8 +115,8 @@ namespace Utils.IdoadatAtforgato
                 string sqlwhere;
 
 
-                int pos = bunitetoColl[i].ToString().Trim().LastIndexOf("-");
-                azon = bunitetoColl[i].ToString().Substring(pos + 2, 10);
+                int pos = bunitetoColl[i].Trim().LastIndexOf("-");
+                azon = bunitetoColl[i].Substring(pos + 2, 10);
                 sqlwhere = String.Format("Adoazonositojel ='{0}' and kilepes is null", azon.Replace("'", "''"));
 
                 DataRow[] foundRows;
@@ -261,8 +261,8 @@ namespace Utils.IdoadatAtforgato
 
                     for (int i = 0; i <= txtlines.Count - 1; i++)
                     {
-                        if (txtlines[i].ToString() != string.Empty)
-                            file.WriteLine(txtlines[i].ToString().Replace("\n", ""));
+                        if (txtlines[i] != string.Empty)
+                            file.WriteLine(txtlines[i].Replace("\n", ""));
 
                     }
                     file.WriteLine();
