@@ -215,13 +215,11 @@ namespace PdfNyomtatvany.Print
         {
             // Windows-1250 covers Hungarian letters such as ő and ű, which the default Helvetica
             // encoding lacks.
-            PdfFont font = PdfFontFactory.CreateFont("Helvetica", "Windows-1250", PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED);
-            return font;
+            return PdfFontFactory.CreateFont("Helvetica", "Windows-1250", PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED);
         }
         private PdfFont GetBoldFont()
         {
-            PdfFont font = PdfFontFactory.CreateFont("Helvetica-Bold", "Windows-1250", PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED);
-            return font;
+            return PdfFontFactory.CreateFont("Helvetica-Bold", "Windows-1250", PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED);
         }
     }
 }

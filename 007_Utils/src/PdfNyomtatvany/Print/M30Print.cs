@@ -230,8 +230,7 @@ namespace PdfNyomtatvany.Print
         }
         private PdfFont GetDefaultFont()
         {
-            PdfFont font = PdfFontFactory.CreateFont("Helvetica", "Windows-1250", PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED);
-            return font;
+            return PdfFontFactory.CreateFont("Helvetica", "Windows-1250", PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED);
         }
         private void SetFields(IDictionary<string, PdfFormField> fields, XmlNodeList mezokList, bool needConvert)
         {

@@ -30,8 +30,7 @@ namespace Utils.FizetesiJegyzekEllenorzo
 
         public static int FizetesiJegyzekEllenorzoListaExcel(string guid)
         {
-            FizetesiJegyzekEllenorzo sapCydedexExcel = new FizetesiJegyzekEllenorzo(LoadParams(guid));
-            return sapCydedexExcel.FizetesiJegyzekEllenorzoLista();
+            return new FizetesiJegyzekEllenorzo(LoadParams(guid)).FizetesiJegyzekEllenorzoLista();
         }
 
 

@@ -20,8 +20,7 @@ namespace Utils.Fokonyv
 
         public static int SapCydedexExcel(string guid)
         {
-            SapCydedex sapCydedexExcel = new SapCydedex(LoadParams(guid));
-            return sapCydedexExcel.UpdateSapCydedexExcel();
+            return new SapCydedex(LoadParams(guid)).UpdateSapCydedexExcel();
         }
 
         public static XmlNodeList LoadParams(string guid)
@@ -36,8 +35,7 @@ namespace Utils.Fokonyv
         {
             try
             {
-                sumIFParams sapCydedex = CreateExcelHelper();
-                return Update(sapCydedex) == 1 ? 1 : 0;
+                return Update(CreateExcelHelper()) == 1 ? 1 : 0;
             }
             catch (Exception ex)
             {

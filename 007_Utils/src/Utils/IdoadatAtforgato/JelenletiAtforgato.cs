@@ -80,8 +80,7 @@ namespace Utils.IdoadatAtforgato
                 if (coll[i] != string.Empty)
                     bunitetoColl.Add(coll[i]);
             }
-            string fejlec = string.Empty;
-            fejlec = "TORZSSZAM;DATUM;Ledolgozott;SzabadsagAlap;Tulora;Beteg";
+            string fejlec = "TORZSSZAM;DATUM;Ledolgozott;SzabadsagAlap;Tulora;Beteg";
             txtlines.Add(fejlec);
 
             // Iteráljuk végig a gyűjtő-listát
