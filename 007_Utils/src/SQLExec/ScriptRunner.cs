@@ -29,9 +29,9 @@ namespace SQLExec
                 // surrounding whitespace. GO is a batch separator for client tools, not T-SQL, so
                 // SqlCommand cannot run it. A GO inside a line stays part of its batch.
                 string[] SQLCommands = Regex.Split(sqlCmd, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
-                string olecon = ConvertOLEtoSQL(conStr);
+                string sqlConStr = ConvertOLEtoSQL(conStr);
 
-                using (SqlConnection connection = new SqlConnection(olecon))
+                using (SqlConnection connection = new SqlConnection(sqlConStr))
                 {
                     connection.Open();
                     foreach (string commandString in SQLCommands)

@@ -35,7 +35,7 @@ namespace Utils.Fokonyv
         {
             try
             {
-                return Update(CreateExcelHelper()) == 1 ? 1 : 0;
+                return Update(CreateSumIfParams()) == 1 ? 1 : 0;
             }
             catch (Exception ex)
             {
@@ -44,7 +44,7 @@ namespace Utils.Fokonyv
             }
         }
 
-        private sumIFParams CreateExcelHelper()
+        private sumIFParams CreateSumIfParams()
         {
             return new sumIFParams
             {
@@ -60,11 +60,11 @@ namespace Utils.Fokonyv
             };
         }
 
-        private int Update(sumIFParams sapCydedexExcel)
+        private int Update(sumIFParams sumIfParams)
         {
             try
             {
-                return DoUpdate(sapCydedexExcel);
+                return DoUpdate(sumIfParams);
             }
             catch (Exception ex)
             {
@@ -73,11 +73,11 @@ namespace Utils.Fokonyv
             }
         }
 
-        private int DoUpdate(sumIFParams sapCydedexExcel)
+        private int DoUpdate(sumIFParams sumIfParams)
         {
    
             string fileName = GetStringParamField("FileName");
-            return sapCydedexExcel.SumIf(fileName);
+            return sumIfParams.SumIf(fileName);
         }
 
         public int GetIntParamField(string fieldName)

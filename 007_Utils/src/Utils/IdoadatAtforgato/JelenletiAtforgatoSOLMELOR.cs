@@ -68,15 +68,15 @@ namespace Utils.IdoadatAtforgato
             dterror.Columns.Add("Azonosító", typeof(string));
             dterror.Columns.Add("Hiba", typeof(string));
 
-            int ev = Db.Utils.DBSupport.GetActMonth();
+            int ho = Db.Utils.DBSupport.GetActMonth();
 
-            int ho = DateTime.DaysInMonth(GlobalVars.Singletons.ActYear, ev);
+            int honapNapjai = DateTime.DaysInMonth(GlobalVars.Singletons.ActYear, ho);
 
             string evho = GlobalVars.Singletons.ActYear.ToString();
-            if (ev < 10)
-                evho = evho + ".0" + ev.ToString() + ".";
+            if (ho < 10)
+                evho = evho + ".0" + ho.ToString() + ".";
             else
-                evho = evho + "." + ev.ToString() + ".";
+                evho = evho + "." + ho.ToString() + ".";
 
             // Töltsük fel egy listba a gyűjtő koordinátákat
             List<string> bunitetoColl = new List<string>();
