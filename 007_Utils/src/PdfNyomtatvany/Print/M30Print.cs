@@ -135,7 +135,7 @@ namespace PdfNyomtatvany.Print
                     {
                         // Each jogviszony fills its own copy of the jig template, using the whole
                         // row plus only this node's fields.
-                        jig = GetM30(string.Format("Utils.PdfNyomtato.Pdf.M30.{0}_jig.pdf", ev.ToString()), Nyomtatvany.OuterXml, "jarulekigazolas", Jig.OuterXml, "jogviszony");
+                        jig = GetM30(string.Format("Utils.PdfNyomtato.Pdf.M30.{0}_jig.pdf", ev), Nyomtatvany.OuterXml, "jarulekigazolas", Jig.OuterXml, "jogviszony");
                         MemoryStream jig_mem = null;
                         if (jig != null)
                         {
@@ -230,8 +230,7 @@ namespace PdfNyomtatvany.Print
         }
         private PdfFont GetDefaultFont()
         {
-            PdfFont font = PdfFontFactory.CreateFont("Helvetica", "Windows-1250", PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED);
-            return font;
+            return PdfFontFactory.CreateFont("Helvetica", "Windows-1250", PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED);
         }
         private void SetFields(IDictionary<string, PdfFormField> fields, XmlNodeList mezokList, bool needConvert)
         {

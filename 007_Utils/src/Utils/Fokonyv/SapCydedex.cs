@@ -20,15 +20,14 @@ namespace Utils.Fokonyv
 
         public static int SapCydedexExcel(string guid)
         {
-            SapCydedex sapCydedexExcel = new SapCydedex(LoadParams(guid));
-            return sapCydedexExcel.UpdateSapCydedexExcel();
+            return new SapCydedex(LoadParams(guid)).UpdateSapCydedexExcel();
         }
 
         public static XmlNodeList LoadParams(string guid)
         {
             Db.Model.Ceg.QueueParamter param = Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(param.Paramter.ToString());
+            doc.LoadXml(param.Paramter);
             return doc.DocumentElement.SelectNodes("/XML");
         }
 
@@ -36,8 +35,7 @@ namespace Utils.Fokonyv
         {
             try
             {
-                sumIFParams sapCydedex = CreateExcelHelper();
-                return Update(sapCydedex) == 1 ? 1 : 0;
+                return Update(CreateSumIfParams()) == 1 ? 1 : 0;
             }
             catch (Exception ex)
             {
@@ -46,7 +44,7 @@ namespace Utils.Fokonyv
             }
         }
 
-        private sumIFParams CreateExcelHelper()
+        private sumIFParams CreateSumIfParams()
         {
             return new sumIFParams
             {
@@ -62,24 +60,24 @@ namespace Utils.Fokonyv
             };
         }
 
-        private int Update(sumIFParams sapCydedexExcel)
+        private int Update(sumIFParams sumIfParams)
         {
             try
             {
-                return DoUpdate(sapCydedexExcel);
+                return DoUpdate(sumIfParams);
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return 0;
             }
         }
 
-        private int DoUpdate(sumIFParams sapCydedexExcel)
+        private int DoUpdate(sumIFParams sumIfParams)
         {
    
             string fileName = GetStringParamField("FileName");
-            return sapCydedexExcel.SumIf(fileName);
+            return sumIfParams.SumIf(fileName);
         }
 
         public int GetIntParamField(string fieldName)
