@@ -113,8 +113,7 @@ namespace Db.Utils
 
         public static string SerializeObjectToString<T>(T anyobject)
         {
-            var tmp = new ConfigFileHandler();
-            return tmp.SerializeToString(anyobject);
+            return new ConfigFileHandler().SerializeToString(anyobject);
         }
     }
 }

@@ -21,50 +21,38 @@ namespace Db.Utils
         {
             // Takes the first company row; an empty table gives null and the property access
             // throws.
-            var result = Connection.LinqCon.GetTable<Model.TCegadatok>().ToList().FirstOrDefault();
-
-            return result.Cegneve;
+            return Connection.LinqCon.GetTable<Model.TCegadatok>().ToList().FirstOrDefault().Cegneve;
         }
 
         public static string GetAktualisCegRovidNeve()
         {
-            var result = Connection.LinqCon.GetTable<Model.TCegadatok>().ToList().FirstOrDefault();
-
-            return result.RoviditettCegnev;
+            return Connection.LinqCon.GetTable<Model.TCegadatok>().ToList().FirstOrDefault().RoviditettCegnev;
         }
 
         public static int GetActYear()
         {
             string qry = "select dbo.ufn_GetActYear()";
             // An empty result gives 0, not an error.
-            var result = Connection.LinqCon.Query<int>(qry).FirstOrDefault();
-
-            return result;
+            return Connection.LinqCon.Query<int>(qry).FirstOrDefault();
         }
 
         public static int GetActMonth()
         {
             string qry = "select dbo.ufn_GetActMonth()";
-            var result = Connection.LinqCon.Query<int>(qry).FirstOrDefault();
-
-            return result;
+            return Connection.LinqCon.Query<int>(qry).FirstOrDefault();
         }
 
         public static DateTime GetActMonthStart()
         {
             string qry = "select dbo.ufn_GetActMonthStart()";
             // An empty result gives DateTime.MinValue.
-            var result = Connection.LinqCon.Query<DateTime>(qry).FirstOrDefault();
-
-            return result;
+            return Connection.LinqCon.Query<DateTime>(qry).FirstOrDefault();
         }
 
         public static DateTime GetActMonthEnd()
         {
             string qry = "select dbo.ufn_GetActMonthEnd()";
-            var result = Connection.LinqCon.Query<DateTime>(qry).FirstOrDefault();
-
-            return result;
+            return Connection.LinqCon.Query<DateTime>(qry).FirstOrDefault();
         }
 
         /// <summary>
@@ -208,9 +196,7 @@ namespace Db.Utils
         {
             // A null address column, e.g. no floor or door, is taken as empty.
             string qry = "select isnull(CIrsz, '') + ' ' + isnull(CHely, '') + ' ' + isnull(CUtca, '') + ' ' + isnull(CKozterJelleg, '') + ' ' + isnull(CHazszam, '') + ' ' + isnull(Clph, '') + ' ' + isnull(CEmAjt, '')  from t_cegadatok";
-            string cimstr = Connection.LinqCon.Query<string>(qry).FirstOrDefault().ToString();
-
-            return cimstr;
+            return Connection.LinqCon.Query<string>(qry).FirstOrDefault().ToString();
         }
 
         public static string GetSQLProperty(SQLPropertyType sQLPropertyType)

@@ -48,9 +48,7 @@ namespace Db.Utils
         public static DataTable GetDataTableFromResource(string resourceName)
         {
             string strqry = GetSqlFromResource(resourceName);
-            DataTable result = GetDataTableFromString(strqry);
-
-            return result;
+            return GetDataTableFromString(strqry);
         }
 
         public static DataTable GetDataTableFromString(string strqry)
