@@ -75,7 +75,7 @@ namespace Db.Utils
                 using (StreamWriter sw = new StreamWriter(this._xmlFileName)) { serializer.Serialize(sw, anyobject); }
                 result.succes = true;
             }
-            catch (Exception ex) { result.msg = ex.Message.ToString() + Environment.NewLine + ex.StackTrace.ToString(); }
+            catch (Exception ex) { result.msg = ex.Message + Environment.NewLine + ex.StackTrace; }
 
             return result;
         }
