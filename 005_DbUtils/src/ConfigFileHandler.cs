@@ -80,11 +80,10 @@ namespace Db.Utils
             return result;
         }
 
-        class Utf8StringWriter : StringWriter
+        class Windows1250StringWriter : StringWriter
         {
             /// <summary>
-            /// The reported encoding is code page 1250, not UTF-8; it only changes the encoding
-            /// named in the written declaration.
+            /// The reported encoding only changes the encoding named in the written declaration.
             /// </summary>
             public override Encoding Encoding { get { return Encoding.GetEncoding(1250); } }
         }
@@ -100,7 +99,7 @@ namespace Db.Utils
             // An empty namespace list drops the xsi and xsd attributes from the root element.
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty });
 
-            using (StringWriter textWriter = new Utf8StringWriter())
+            using (StringWriter textWriter = new Windows1250StringWriter())
             {
                 using (XmlWriter xmlWriter = XmlWriter.Create(textWriter, removeDeclaration ? settings : null))
                 {
