@@ -22,9 +22,9 @@ namespace Db.Utils
 
             try
             {
-                Assembly SampleAssembly = newDomain.Load(part[0]);
-                var resNames = SampleAssembly.GetManifestResourceNames();
-                using (Stream res = SampleAssembly.GetManifestResourceStream(resourceName))
+                Assembly resourceAssembly = newDomain.Load(part[0]);
+                var resNames = resourceAssembly.GetManifestResourceNames();
+                using (Stream res = resourceAssembly.GetManifestResourceStream(resourceName))
                 {
                     if (res != null)
                     {
