@@ -34,9 +34,7 @@ namespace Db.Utils
             get { return Encoding.UTF8.GetString(this._pw); }
             set
             {
-                // The resize is overwritten by the next line, which assigns a fresh array; a null
-                // value throws in GetByteCount.
-                System.Array.Resize(ref _pw, Encoding.UTF8.GetByteCount(value));
+                // A null value throws in GetBytes.
                 this._pw = Encoding.UTF8.GetBytes(value);
             }
         }
