@@ -56,8 +56,8 @@ namespace Db.Utils
             string result = string.Empty;
             // Prefix match ignores case and the spaces around each part, so " Password=x" and
             // "password=x" are kept.
-            var tmp = conparts.Where(e => sql_keywords.Any(x => e.StartsWith(x, StringComparison.OrdinalIgnoreCase))).ToList();
-            foreach (var item in tmp) { if (result != string.Empty) { result += ";"; }; result += item; }
+            var keptParts = conparts.Where(e => sql_keywords.Any(x => e.StartsWith(x, StringComparison.OrdinalIgnoreCase))).ToList();
+            foreach (var item in keptParts) { if (result != string.Empty) { result += ";"; }; result += item; }
             // Pooling is always switched off, as in MakeConnectionString.
             result += ";Pooling=false";
 
