@@ -57,10 +57,7 @@ namespace Classes
             get { return Encoding.UTF8.GetString(_pw); }
             set
             {
-                Array.Resize(ref _pw, Encoding.UTF8.GetByteCount(value));
-                // Pw is kept as UTF-8 bytes and decoded on each read. GetBytes allocates a fresh
-                // array, so the buffer sized on the line above is replaced at once; assigning null
-                // throws here.
+                // Pw is kept as UTF-8 bytes and decoded on each read; assigning null throws here.
                 _pw = Encoding.UTF8.GetBytes(value);
             }
         }
