@@ -22,9 +22,9 @@ namespace Db.Utils
 
             try
             {
-                Assembly SampleAssembly = newDomain.Load(part[0]);
-                var resNames = SampleAssembly.GetManifestResourceNames();
-                using (Stream res = SampleAssembly.GetManifestResourceStream(resourceName))
+                Assembly resourceAssembly = newDomain.Load(part[0]);
+                var resNames = resourceAssembly.GetManifestResourceNames();
+                using (Stream res = resourceAssembly.GetManifestResourceStream(resourceName))
                 {
                     if (res != null)
                     {
@@ -48,9 +48,7 @@ namespace Db.Utils
         public static DataTable GetDataTableFromResource(string resourceName)
         {
             string strqry = GetSqlFromResource(resourceName);
-            DataTable result = GetDataTableFromString(strqry);
-
-            return result;
+            return GetDataTableFromString(strqry);
         }
 
         public static DataTable GetDataTableFromString(string strqry)
