@@ -8,7 +8,7 @@ namespace Utils
     {
         public static void NincsTalalatUzen(string kiegeszit = "")
         {
-            MessageBox.Show("Nincs a feltételnek megfelelő adat!" + kiegeszit, "Nincs adat", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            MessageBox.Show(GlobalVars.Constants.UzenNincsTalalat + kiegeszit, "Nincs adat", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         }
         /// <param name="driveName">Fájlnév</param>
         /// <returns></returns>

@@ -462,6 +462,6 @@ namespace Utils.OsztalekAtalakito
         /// <summary>
         /// Az xml névtere.
         /// </summary>
-        private static XNamespace ns = "http://www.apeh.hu/abev/nyomtatvanyok/2005/01";
+        private static XNamespace ns = GlobalVars.Constants.AbevNameSpace;
     }
 }

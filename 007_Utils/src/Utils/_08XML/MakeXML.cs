@@ -25,7 +25,7 @@ namespace Utils._08XML
         public string szervezet { get; set; }
         public string valtozat;
         public bool _vanadat = false;
-        string aktEvShort = "2023".Substring(2);
+        string aktEvShort = Constants.AktualisEvStr.Substring(2);
         private List<T0804ext> dtT0804 { get; set; }
         private List<T0805> dtT0805 { get; set; }
         private List<T0806> dtT0806 { get; set; }
@@ -60,7 +60,7 @@ namespace Utils._08XML
         }
 
         public string[] Nyugdijkodok { get; set; }
-        private static XNamespace ns = "http://www.apeh.hu/abev/nyomtatvanyok/2005/01";
+        private static XNamespace ns = Constants.AbevNameSpace;
         public bool Make08Xml()
         {
             if (valtozat == "XML")

@@ -39,13 +39,13 @@ namespace Utils._T1041XML
 
         private ANYK.MezoHelper mh = new ANYK.MezoHelper();
 
-        private string aktEvLong = "2023";
-        private string aktEvShort = "2023".Substring(2);
+        private string aktEvLong = GlobalVars.Constants.AktualisEvStr;
+        private string aktEvShort = GlobalVars.Constants.AktualisEvStr.Substring(2);
 
 
-        private string _aktEv = "2023";
+        private string _aktEv = GlobalVars.Constants.AktualisEvStr;
 
-        private static XNamespace ns = "http://www.apeh.hu/abev/nyomtatvanyok/2005/01";
+        private static XNamespace ns = GlobalVars.Constants.AbevNameSpace;
 
 
         private int _munkaltatodb = 0;
