@@ -19,7 +19,7 @@ namespace Utils.KATAsegedlet
             {
                 Db.Model.Ceg.QueueParamter param = Db.Utils.Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(param.Paramter.ToString());
+                doc.LoadXml(param.Paramter);
                 XmlNodeList mezokList = doc.DocumentElement.SelectNodes("/XML");
 
                 string honap = mezokList[0]["honap"].InnerText;
@@ -71,7 +71,7 @@ namespace Utils.KATAsegedlet
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK,
+                        MessageBox.Show(ex.Message, "Hiba!", MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
                         return 0;
                     }

@@ -157,7 +157,7 @@ namespace Utils.LetiltasKarton
         {
             var xmlGuid = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
             var xmlDoc = new XmlDocument();
-            xmlDoc.LoadXml(xmlGuid.Paramter.ToString());
+            xmlDoc.LoadXml(xmlGuid.Paramter);
             var paramElementList1 = xmlDoc.DocumentElement.SelectNodes("/XML");
 
             _xmlPath = paramElementList1[0]["XmlPath"].InnerText;

@@ -45,7 +45,7 @@ namespace Utils.OsztalekAtalakito
                 // catch below, so the caller gets 0.
                 var xmlGuid = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
                 var xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(xmlGuid.Paramter.ToString());
+                xmlDoc.LoadXml(xmlGuid.Paramter);
                 var paramElementList = xmlDoc.DocumentElement.SelectNodes("/XML");
 
                 _xlsPath = paramElementList[0]["XlsPath"].InnerText;

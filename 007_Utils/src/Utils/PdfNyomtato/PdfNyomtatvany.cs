@@ -24,7 +24,7 @@ namespace Utils.PdfNyomtato
                 var qp = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
 
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.LoadXml(qp.Paramter.ToString());
+                xmlDocument.LoadXml(qp.Paramter);
                 XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
                 string tipus = xnl[0]["Tipus"].InnerText;
@@ -62,7 +62,7 @@ namespace Utils.PdfNyomtato
                 var qp = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
 
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.LoadXml(qp.Paramter.ToString());
+                xmlDocument.LoadXml(qp.Paramter);
                 XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
                 M30Print m30 = new M30Print();
@@ -86,7 +86,7 @@ namespace Utils.PdfNyomtato
                 var qp = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
 
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.LoadXml(qp.Paramter.ToString());
+                xmlDocument.LoadXml(qp.Paramter);
                 XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
                 XmlNodeList fnevek = xmlDocument.SelectNodes("/XML/fnevek/fnev");

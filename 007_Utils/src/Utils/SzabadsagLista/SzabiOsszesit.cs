@@ -20,7 +20,7 @@ namespace Utils.SzabadsagLista
             var qp = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
 
             XmlDocument xmlDocument = new XmlDocument();
-            xmlDocument.LoadXml(qp.Paramter.ToString());
+            xmlDocument.LoadXml(qp.Paramter);
             XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
             string szuroFeltetel = xnl[0]["SzuroFeltetel"].InnerText;
@@ -140,7 +140,7 @@ namespace Utils.SzabadsagLista
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(ex.Message, "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             else

@@ -634,7 +634,7 @@ namespace Utils._08XML
                 case "oldalszam_10":
                 case "oldalszam_11":
                 case "oldalszam_12":
-                    mh.AddMezoWithValue(rowNum.ToString(), column.ColumnName.ToString(), rowNum, _08PageId, "");
+                    mh.AddMezoWithValue(rowNum.ToString(), column.ColumnName, rowNum, _08PageId, "");
                     break;
                 case "_08_nem_biztositott":
                 case "_0102bevallas_oka":
@@ -645,10 +645,10 @@ namespace Utils._08XML
                     mh.AddMezoWithColumName(row, column, column.ColumnName.Substring(1).ToLower(), rowNum, _08PageId, "", "");
                     break;
                 case "bevtol":
-                    mh.AddMezoWithValue(aLapAdatok["bevtol"], column.ColumnName.ToString().ToLower(), rowNum, _08PageId, "");
+                    mh.AddMezoWithValue(aLapAdatok["bevtol"], column.ColumnName.ToLower(), rowNum, _08PageId, "");
                     break;
                 case "bevig":
-                    mh.AddMezoWithValue(aLapAdatok["bevig"], column.ColumnName.ToString().ToLower(), rowNum, _08PageId, "");
+                    mh.AddMezoWithValue(aLapAdatok["bevig"], column.ColumnName.ToLower(), rowNum, _08PageId, "");
                     break;
                 case "lapszam_euny":
                 case "nev_euny":

@@ -20,7 +20,7 @@ namespace Utils._08XML
                 var qp = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
 
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.LoadXml(qp.Paramter.ToString());
+                xmlDocument.LoadXml(qp.Paramter);
                 XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
                 MakeXml mx = new MakeXml();

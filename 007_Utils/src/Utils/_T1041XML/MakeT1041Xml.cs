@@ -335,7 +335,7 @@ namespace Utils._T1041XML
                 case "csaladi_utonev1":
                      string val1 = FirstFirstName(row[column].ToString().Trim());
 
-                    mh.AddMezoWithValue(val1, column.ColumnName.ToString().ToLower(), rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(val1, column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
 
                     string val2= SecondFirstName(row[column].ToString().Trim());
                     mh.AddMezoWithValue(val2, "csaladi_utonev2", rowNum, Lapazonosito, "");
@@ -343,7 +343,7 @@ namespace Utils._T1041XML
                 case "szulinev1":
                     string val3 = FirstFirstName(row[column].ToString().Trim());
                     
-                    mh.AddMezoWithValue(val3, column.ColumnName.ToString().ToLower(), rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(val3, column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
                    
 
                     string val4 = SecondFirstName(row[column].ToString().Trim());
@@ -353,7 +353,7 @@ namespace Utils._T1041XML
                 case "anyja1":
                     string val5 = FirstFirstName(row[column].ToString().Trim());
                     
-                    mh.AddMezoWithValue(val5, column.ColumnName.ToString().ToLower(), rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(val5, column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
                     
                     string val6 = SecondFirstName(row[column].ToString().Trim());
 

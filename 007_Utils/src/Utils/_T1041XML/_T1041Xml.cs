@@ -17,7 +17,7 @@ namespace Utils._T1041XML
             {
                 QueueParamter ejobs = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
                 XmlDocument paramterXml = new XmlDocument();
-                paramterXml.LoadXml(ejobs.Paramter.ToString());
+                paramterXml.LoadXml(ejobs.Paramter);
 
                 XmlNodeList nodelist = paramterXml.DocumentElement.SelectNodes("/XML");
 
