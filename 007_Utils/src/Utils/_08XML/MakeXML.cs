@@ -74,7 +74,7 @@ namespace Utils._08XML
                     if (Vanadat)
                     {
                         xDoc.Save(resultPath);
-                        if (((Config)Singletons.CegCfg).AsBool("beallitasok.AtadasANYKba.08", false) && resultPath != string.Empty) AtadasAnykba(resultPath);
+                        if (Singletons.CegCfg.AsBool("beallitasok.AtadasANYKba.08", false) && resultPath != string.Empty) AtadasAnykba(resultPath);
                         return true;
                     }
                     return false;
@@ -218,7 +218,7 @@ namespace Utils._08XML
                 if (Lap.ToString() == "_04")
                 {
                     Table.Clear();
-                    var a04Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0804.Where(x => ((T0804)x).M08Azon.ToString() == Azon).ToList());
+                    var a04Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0804.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a04Table;
                 }
 
@@ -239,56 +239,56 @@ namespace Utils._08XML
                 if (Lap.ToString() == "_07")
                 {
                     Table.Clear();
-                    var a07Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0807.Where(x => ((T0807)x).M08Azon.ToString() == Azon).ToList());
+                    var a07Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0807.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a07Table;
                 }
 
                 if (Lap.ToString() == "_08")
                 {
                     Table.Clear();
-                    var a08Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0808.Where(x => ((T0808)x).M08Azon.ToString() == Azon).ToList());
+                    var a08Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0808.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a08Table;
                 }
 
                 if (Lap.ToString() == "_09")
                 {
                     Table.Clear();
-                    var a09Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0809.Where(x => ((T0809)x).M08Azon.ToString() == Azon).ToList());
+                    var a09Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0809.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a09Table;
                 }
 
                 if (Lap.ToString() == "_09_01")
                 {
                     Table.Clear();
-                    var a09_01Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080901.Where(x => ((T080901)x).M08Azon.ToString() == Azon).ToList());
+                    var a09_01Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080901.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a09_01Table;
                 }
 
                 if (Lap.ToString() == "_09_02")
                 {
                     Table.Clear();
-                    var a09_02Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080902.Where(x => ((T080902)x).M08Azon.ToString() == Azon).ToList());
+                    var a09_02Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080902.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a09_02Table;
                 }
 
                 if (Lap.ToString() == "_10")
                 {
                     Table.Clear();
-                    var a10Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0810.Where(x => ((T0810)x).M08Azon.ToString() == Azon).ToList());
+                    var a10Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0810.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a10Table;
                 }
 
                 if (Lap.ToString() == "_11")
                 {
                     Table.Clear();
-                    var a11Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0811.Where(x => ((T0811)x).M08Azon.ToString() == Azon).ToList());
+                    var a11Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0811.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a11Table;
                 }
 
                 if (Lap.ToString() == "_12")
                 {
                     Table.Clear();
-                    var a12Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0812.Where(x => ((T0812char)x).M08Azon.ToString() == Azon).ToList());
+                    var a12Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0812.Where(x => x.M08Azon.ToString() == Azon).ToList());
                     Table = a12Table;
                 }
                 #endregion
@@ -444,7 +444,7 @@ namespace Utils._08XML
             }
             #region Mezok het
             XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyazonosito", aktEvShort + "08M"));
-            XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyverzio", ((Config)Singletons.CegCfg).AsString("NAV.XML.08Verzio", "")));
+            XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyverzio", Singletons.CegCfg.AsString("NAV.XML.08Verzio", "")));
             XML.adozo.Add(new XElement(ns + "nev", aLapAdatok["adozo_nev"]));
             XML.adozo.Add(new XElement(ns + "adoszam", aLapAdatok["adozo_adoszam"]));
             XML.adozo.Add(new XElement(ns + "adoazonosito", aLapAdatok["adozo_adoazonosito_jel"]));
@@ -547,7 +547,7 @@ namespace Utils._08XML
 
             XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyazonosito", aktEvShort + "08A"));
 
-            XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyverzio", ((Config)Singletons.CegCfg).AsString("NAV.XML.08Verzio", "")));
+            XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyverzio", Singletons.CegCfg.AsString("NAV.XML.08Verzio", "")));
             XML.adozo.Add(new XElement(ns + "nev", dt_08A.Rows[0]["nev"]));
             XML.adozo.Add(new XElement(ns + "adoszam", dt_08A.Rows[0]["adoszam"]));
             XML.adozo.Add(new XElement(ns + "adoazonosito", dt_08A.Rows[0]["adoazonosito_jel"]));
