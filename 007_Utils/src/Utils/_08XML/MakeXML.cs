@@ -68,8 +68,7 @@ namespace Utils._08XML
                 try
                 {
                     xDoc.Declaration = new XDeclaration("1.0", "windows-1250", "");
-                    XElement root = new XElement(ns + "nyomtatvanyok");
-                    xDoc.Add(root);
+                    xDoc.Add(new XElement(ns + "nyomtatvanyok"));
                     XmlForAnyk();
                     if (Vanadat)
                     {
@@ -218,78 +217,67 @@ namespace Utils._08XML
                 if (Lap.ToString() == "_04")
                 {
                     Table.Clear();
-                    var a04Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0804.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a04Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0804.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_05")
                 {
                     Table.Clear();
-                    var a05Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0805.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a05Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0805.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_06")
                 {
                     Table.Clear();
-                    var a06Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0806.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a06Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0806.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_07")
                 {
                     Table.Clear();
-                    var a07Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0807.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a07Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0807.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_08")
                 {
                     Table.Clear();
-                    var a08Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0808.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a08Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0808.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_09")
                 {
                     Table.Clear();
-                    var a09Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0809.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a09Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0809.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_09_01")
                 {
                     Table.Clear();
-                    var a09_01Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080901.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a09_01Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080901.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_09_02")
                 {
                     Table.Clear();
-                    var a09_02Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080902.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a09_02Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080902.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_10")
                 {
                     Table.Clear();
-                    var a10Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0810.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a10Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0810.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_11")
                 {
                     Table.Clear();
-                    var a11Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0811.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a11Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0811.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_12")
                 {
                     Table.Clear();
-                    var a12Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0812.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a12Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0812.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
                 #endregion
                 if (Table.Rows.Count > 0)

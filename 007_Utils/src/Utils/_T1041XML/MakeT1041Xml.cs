@@ -67,8 +67,7 @@ namespace Utils._T1041XML
             {
                 xDoc.Declaration = new XDeclaration("1.0", "windows-1250", "");
 
-                XElement xE = new XElement(ns + "nyomtatvanyok");
-                xDoc.Add(xE);
+                xDoc.Add(new XElement(ns + "nyomtatvanyok"));
 
               
                 XmlKeszit();
@@ -333,31 +332,20 @@ namespace Utils._T1041XML
                     _munkaltatodb = Convert.ToInt16(row["mdb"].ToString());
                     break;
                 case "csaladi_utonev1":
-                     string val1 = FirstFirstName(row[column].ToString().Trim());
+                    mh.AddMezoWithValue(FirstFirstName(row[column].ToString().Trim()), column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
 
-                    mh.AddMezoWithValue(val1, column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
-
-                    string val2= SecondFirstName(row[column].ToString().Trim());
-                    mh.AddMezoWithValue(val2, "csaladi_utonev2", rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(SecondFirstName(row[column].ToString().Trim()), "csaladi_utonev2", rowNum, Lapazonosito, "");
                     break;
                 case "szulinev1":
-                    string val3 = FirstFirstName(row[column].ToString().Trim());
-                    
-                    mh.AddMezoWithValue(val3, column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(FirstFirstName(row[column].ToString().Trim()), column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
                    
 
-                    string val4 = SecondFirstName(row[column].ToString().Trim());
-
-                    mh.AddMezoWithValue(val4, "szulinev2", rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(SecondFirstName(row[column].ToString().Trim()), "szulinev2", rowNum, Lapazonosito, "");
                     break;
                 case "anyja1":
-                    string val5 = FirstFirstName(row[column].ToString().Trim());
+                    mh.AddMezoWithValue(FirstFirstName(row[column].ToString().Trim()), column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
                     
-                    mh.AddMezoWithValue(val5, column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
-                    
-                    string val6 = SecondFirstName(row[column].ToString().Trim());
-
-                    mh.AddMezoWithValue(val6, "anyja2", rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(SecondFirstName(row[column].ToString().Trim()), "anyja2", rowNum, Lapazonosito, "");
                     break;
                 default:
                     if (Lapazonosito == "23potlap")

@@ -31,8 +31,7 @@ namespace Utils._T1041XML
                 muv.iktatoszam = nodelist[0]["Iktatoszam"].InnerText;
 
 
-                bool result = muv.Make1041Xml();
-                if (result)
+                if (muv.Make1041Xml())
                     return 1;
                 else
                     return 0;
