@@ -27,8 +27,7 @@ namespace Utils.KATAsegedlet
                 string query = @"select kv.Kv_Adoszam as [Adószám], kv.Kv_neve as [Név], kvh.Fiz_adoalap as [Fizetendő adó alapja (ezer Ft)] , kvh.Fiz_ado as [Adó összege (ezer Ft)] , case when kvh.Modositott = 1 then 'X' else '' end as [Módosított] from t_08_01_04_KV kv join t_08_01_04_KV_Honap kvh on kvh.Kv_kod = kv.Kv_kod where kvh.Honap = {0} and kvh.Fiz_adoalap <> 0 order by 1";
                 string ugyfelnev = GlobalVars.Singletons.CegRovidNev;
                 int hsz = Convert.ToInt16(honap);
-                var hn = (GlobalVars.Constants.HonapNevek)hsz;
-                string honapnev = hn.ToString();
+                string honapnev = ((GlobalVars.Constants.HonapNevek)hsz).ToString();
                 string fejlecSzoveg = $"{az} {honapnev}";
                 DataTable dtlista = new DataTable();
 
@@ -61,9 +60,7 @@ namespace Utils.KATAsegedlet
                             formats[2] = "EzresEgesz";
                             formats[3] = "EzresEgesz";
 
-                            ExcelHelper.ExcelHelper excelHelper = new ExcelHelper.ExcelHelper();
-
-                            if (excelHelper.SaveDataSetAsExcel(dtlista, mentesNev, true) == 1)
+                            if (new ExcelHelper.ExcelHelper().SaveDataSetAsExcel(dtlista, mentesNev, true) == 1)
                                 if (ExcelHelper.ExcelHelper.FejlecFormaz(mentesNev, dtlista.TableName, formats) == 1)
                                     if (ExcelHelper.ExcelHelper.OsszegSor(mentesNev, 2, 3, 2, dtlista.TableName, formats, "Mindösszesen") == 1)
                                         MessageBox.Show("A segédlet elkészült");

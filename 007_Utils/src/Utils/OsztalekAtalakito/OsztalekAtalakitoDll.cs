@@ -82,8 +82,7 @@ namespace Utils.OsztalekAtalakito
             // namespace ns.
             var doc = new XDocument();
             doc.Declaration = new XDeclaration("1.0", "utf-8", "");
-            var xe = new XElement(ns + "nyomtatvanyok");
-            doc.Add(xe);
+            doc.Add(new XElement(ns + "nyomtatvanyok"));
             var missing = Missing.Value;
             // Collects every rejected row; it is written to an error workbook next to the input
             // sheet whenever it has at least one row.

@@ -65,9 +65,7 @@ namespace Utils.PdfNyomtato
                 xmlDocument.LoadXml(qp.Paramter);
                 XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
-                M30Print m30 = new M30Print();
-
-                m30.PrintM30Pdf(xnl[0]["AktEv"].InnerText,xnl[0]["XmlAdat"].InnerText, xnl[0]["PdfDest"].InnerText, xnl[0]["Elolap"].InnerText, xnl[0]["Egyfile"].InnerText,
+                new M30Print().PrintM30Pdf(xnl[0]["AktEv"].InnerText,xnl[0]["XmlAdat"].InnerText, xnl[0]["PdfDest"].InnerText, xnl[0]["Elolap"].InnerText, xnl[0]["Egyfile"].InnerText,
                     xnl[0]["Alairas"].InnerText, xnl[0]["Pecset"].InnerText, xnl[0]["FajlnevbeEgyediazonosito"].InnerText);
 
                 return 1;

@@ -39,8 +39,7 @@ namespace Utils.SzabadsagLista
 
             rendezes = rendezes.Replace("E.", "").Replace("Torzs.", "rend, ");
 
-            string sqll = SqlHelper.GetSqlFromResource("Utils.SzabadsagLista.SQL.qrySzabadsagOsszesito.sql");
-            string sql = string.Format(sqll, egyediTabla, feltetel, rendezes, telepOssz, szervOssz, mindOssz);
+            string sql = string.Format(SqlHelper.GetSqlFromResource("Utils.SzabadsagLista.SQL.qrySzabadsagOsszesito.sql"), egyediTabla, feltetel, rendezes, telepOssz, szervOssz, mindOssz);
 
             DataTable datatable = new DataTable();
             using (var rdr = Connection.LinqCon.ExecuteReader(sql))
@@ -132,8 +131,7 @@ namespace Utils.SzabadsagLista
 
                         List<string> lHead = BERExcelFormaz.FixFejlecSorok(datatable.TableName,"");
 
-                        ExcelHelper.ExcelHelper excelHelper = new ExcelHelper.ExcelHelper();
-                        if (excelHelper.SaveDataSetAsExcel(datatable, path) == 1)
+                        if (new ExcelHelper.ExcelHelper().SaveDataSetAsExcel(datatable, path) == 1)
                             if (ExcelHelper.ExcelHelper.FejlecFormaz(path, datatable.TableName, null, lHead, 0, sorokDarab) == 1)
                             MessageBox.Show("A lista elkészült");
                     }

@@ -69,8 +69,7 @@ namespace Utils.TPlistak
 							datatable.Columns.Remove("aaa");
 
 							
-							ExcelHelper excelHelper = new ExcelHelper();
-							if (excelHelper.SaveDataSetAsExcel(datatable, path) == 1)
+							if (new ExcelHelper().SaveDataSetAsExcel(datatable, path) == 1)
                             {
                                 try
                                 {
