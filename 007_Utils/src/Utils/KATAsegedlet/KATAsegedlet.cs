@@ -23,12 +23,12 @@ namespace Utils.KATAsegedlet
                 XmlNodeList mezokList = doc.DocumentElement.SelectNodes("/XML");
 
                 string honap = mezokList[0]["honap"].InnerText;
-                string az = mezokList[0]["AktEv"].InnerText;
+                string aktEv = mezokList[0]["AktEv"].InnerText;
                 string query = @"select kv.Kv_Adoszam as [Adószám], kv.Kv_neve as [Név], kvh.Fiz_adoalap as [Fizetendő adó alapja (ezer Ft)] , kvh.Fiz_ado as [Adó összege (ezer Ft)] , case when kvh.Modositott = 1 then 'X' else '' end as [Módosított] from t_08_01_04_KV kv join t_08_01_04_KV_Honap kvh on kvh.Kv_kod = kv.Kv_kod where kvh.Honap = {0} and kvh.Fiz_adoalap <> 0 order by 1";
                 string ugyfelnev = GlobalVars.Singletons.CegRovidNev;
                 int hsz = Convert.ToInt16(honap);
                 string honapnev = ((GlobalVars.Constants.HonapNevek)hsz).ToString();
-                string fejlecSzoveg = $"{az} {honapnev}";
+                string fejlecSzoveg = $"{aktEv} {honapnev}";
                 DataTable dtlista = new DataTable();
 
                 using (var dta = Db.Utils.Connection.LinqCon.ExecuteReader(
@@ -51,7 +51,7 @@ namespace Utils.KATAsegedlet
                     {
                         if (folderDialog.ShowDialog() == DialogResult.OK)
                         {
-                            string mentesNev = Path.Combine(folderDialog.SelectedPath, $"{ugyfelnev}_08A-01-04 segédlet_{az}_{(honap.Length == 1 ? "0" : "")}{honap}_{DateTime.Now.ToString("yyyyMMddHHmm")}.xlsx");
+                            string mentesNev = Path.Combine(folderDialog.SelectedPath, $"{ugyfelnev}_08A-01-04 segédlet_{aktEv}_{(honap.Length == 1 ? "0" : "")}{honap}_{DateTime.Now.ToString("yyyyMMddHHmm")}.xlsx");
                             GlobalVars.Singletons.CegCfg.SetString("listautvonal.segedlet08A-01-04", folderDialog.SelectedPath);
 
                             dtlista.TableName = "segédlet";

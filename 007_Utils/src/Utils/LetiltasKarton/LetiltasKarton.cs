@@ -158,11 +158,11 @@ namespace Utils.LetiltasKarton
             var xmlGuid = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
             var xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(xmlGuid.Paramter);
-            var paramElementList1 = xmlDoc.DocumentElement.SelectNodes("/XML");
+            var paramElementList = xmlDoc.DocumentElement.SelectNodes("/XML");
 
-            _xmlPath = paramElementList1[0]["XmlPath"].InnerText;
-            _azonosito = paramElementList1[0]["Azonosito"].InnerText;
-            _evszam = paramElementList1[0]["Evszam"].InnerText;
+            _xmlPath = paramElementList[0]["XmlPath"].InnerText;
+            _azonosito = paramElementList[0]["Azonosito"].InnerText;
+            _evszam = paramElementList[0]["Evszam"].InnerText;
         }
     }
 }
