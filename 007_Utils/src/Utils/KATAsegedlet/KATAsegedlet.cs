@@ -19,17 +19,16 @@ namespace Utils.KATAsegedlet
             {
                 Db.Model.Ceg.QueueParamter param = Db.Utils.Connection.LinqCon.GetTable<Db.Model.Ceg.QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(param.Paramter.ToString());
+                doc.LoadXml(param.Paramter);
                 XmlNodeList mezokList = doc.DocumentElement.SelectNodes("/XML");
 
                 string honap = mezokList[0]["honap"].InnerText;
-                string az = mezokList[0]["AktEv"].InnerText;
+                string aktEv = mezokList[0]["AktEv"].InnerText;
                 string query = @"select kv.Kv_Adoszam as [Adószám], kv.Kv_neve as [Név], kvh.Fiz_adoalap as [Fizetendő adó alapja (ezer Ft)] , kvh.Fiz_ado as [Adó összege (ezer Ft)] , case when kvh.Modositott = 1 then 'X' else '' end as [Módosított] from t_08_01_04_KV kv join t_08_01_04_KV_Honap kvh on kvh.Kv_kod = kv.Kv_kod where kvh.Honap = {0} and kvh.Fiz_adoalap <> 0 order by 1";
                 string ugyfelnev = GlobalVars.Singletons.CegRovidNev;
                 int hsz = Convert.ToInt16(honap);
-                var hn = (GlobalVars.Constants.HonapNevek)hsz;
-                string honapnev = hn.ToString();
-                string fejlecSzoveg = $"{az} {honapnev}";
+                string honapnev = ((GlobalVars.Constants.HonapNevek)hsz).ToString();
+                string fejlecSzoveg = $"{aktEv} {honapnev}";
                 DataTable dtlista = new DataTable();
 
                 using (var dta = Db.Utils.Connection.LinqCon.ExecuteReader(
@@ -52,7 +51,7 @@ namespace Utils.KATAsegedlet
                     {
                         if (folderDialog.ShowDialog() == DialogResult.OK)
                         {
-                            string mentesNev = Path.Combine(folderDialog.SelectedPath, $"{ugyfelnev}_08A-01-04 segédlet_{az}_{(honap.Length == 1 ? "0" : "")}{honap}_{DateTime.Now.ToString("yyyyMMddHHmm")}.xlsx");
+                            string mentesNev = Path.Combine(folderDialog.SelectedPath, $"{ugyfelnev}_08A-01-04 segédlet_{aktEv}_{(honap.Length == 1 ? "0" : "")}{honap}_{DateTime.Now.ToString("yyyyMMddHHmm")}.xlsx");
                             GlobalVars.Singletons.CegCfg.SetString("listautvonal.segedlet08A-01-04", folderDialog.SelectedPath);
 
                             dtlista.TableName = "segédlet";
@@ -61,9 +60,7 @@ namespace Utils.KATAsegedlet
                             formats[2] = "EzresEgesz";
                             formats[3] = "EzresEgesz";
 
-                            ExcelHelper.ExcelHelper excelHelper = new ExcelHelper.ExcelHelper();
-
-                            if (excelHelper.SaveDataSetAsExcel(dtlista, mentesNev, true) == 1)
+                            if (new ExcelHelper.ExcelHelper().SaveDataSetAsExcel(dtlista, mentesNev, true) == 1)
                                 if (ExcelHelper.ExcelHelper.FejlecFormaz(mentesNev, dtlista.TableName, formats) == 1)
                                     if (ExcelHelper.ExcelHelper.OsszegSor(mentesNev, 2, 3, 2, dtlista.TableName, formats, "Mindösszesen") == 1)
                                         MessageBox.Show("A segédlet elkészült");
@@ -71,7 +68,7 @@ namespace Utils.KATAsegedlet
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK,
+                        MessageBox.Show(ex.Message, "Hiba!", MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
                         return 0;
                     }

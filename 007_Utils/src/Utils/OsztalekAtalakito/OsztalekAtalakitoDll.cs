@@ -45,7 +45,7 @@ namespace Utils.OsztalekAtalakito
                 // catch below, so the caller gets 0.
                 var xmlGuid = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
                 var xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(xmlGuid.Paramter.ToString());
+                xmlDoc.LoadXml(xmlGuid.Paramter);
                 var paramElementList = xmlDoc.DocumentElement.SelectNodes("/XML");
 
                 _xlsPath = paramElementList[0]["XlsPath"].InnerText;
@@ -82,8 +82,7 @@ namespace Utils.OsztalekAtalakito
             // namespace ns.
             var doc = new XDocument();
             doc.Declaration = new XDeclaration("1.0", "utf-8", "");
-            var xe = new XElement(ns + "nyomtatvanyok");
-            doc.Add(xe);
+            doc.Add(new XElement(ns + "nyomtatvanyok"));
             var missing = Missing.Value;
             // Collects every rejected row; it is written to an error workbook next to the input
             // sheet whenever it has at least one row.
@@ -462,6 +461,6 @@ namespace Utils.OsztalekAtalakito
         /// <summary>
         /// Az xml névtere.
         /// </summary>
-        private static XNamespace ns = "http://www.apeh.hu/abev/nyomtatvanyok/2005/01";
+        private static XNamespace ns = GlobalVars.Constants.AbevNameSpace;
     }
 }

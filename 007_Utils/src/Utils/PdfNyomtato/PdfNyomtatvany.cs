@@ -24,7 +24,7 @@ namespace Utils.PdfNyomtato
                 var qp = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
 
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.LoadXml(qp.Paramter.ToString());
+                xmlDocument.LoadXml(qp.Paramter);
                 XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
                 string tipus = xnl[0]["Tipus"].InnerText;
@@ -62,12 +62,10 @@ namespace Utils.PdfNyomtato
                 var qp = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
 
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.LoadXml(qp.Paramter.ToString());
+                xmlDocument.LoadXml(qp.Paramter);
                 XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
-                M30Print m30 = new M30Print();
-
-                m30.PrintM30Pdf(xnl[0]["AktEv"].InnerText,xnl[0]["XmlAdat"].InnerText, xnl[0]["PdfDest"].InnerText, xnl[0]["Elolap"].InnerText, xnl[0]["Egyfile"].InnerText,
+                new M30Print().PrintM30Pdf(xnl[0]["AktEv"].InnerText,xnl[0]["XmlAdat"].InnerText, xnl[0]["PdfDest"].InnerText, xnl[0]["Elolap"].InnerText, xnl[0]["Egyfile"].InnerText,
                     xnl[0]["Alairas"].InnerText, xnl[0]["Pecset"].InnerText, xnl[0]["FajlnevbeEgyediazonosito"].InnerText);
 
                 return 1;
@@ -86,7 +84,7 @@ namespace Utils.PdfNyomtato
                 var qp = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
 
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.LoadXml(qp.Paramter.ToString());
+                xmlDocument.LoadXml(qp.Paramter);
                 XmlNodeList xnl = xmlDocument.DocumentElement.SelectNodes("/XML");
 
                 XmlNodeList fnevek = xmlDocument.SelectNodes("/XML/fnevek/fnev");

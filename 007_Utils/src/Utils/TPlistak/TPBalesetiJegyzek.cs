@@ -69,8 +69,7 @@ namespace Utils.TPlistak
 							datatable.Columns.Remove("aaa");
 
 							
-							ExcelHelper excelHelper = new ExcelHelper();
-							if (excelHelper.SaveDataSetAsExcel(datatable, path) == 1)
+							if (new ExcelHelper().SaveDataSetAsExcel(datatable, path) == 1)
                             {
                                 try
                                 {
@@ -79,14 +78,14 @@ namespace Utils.TPlistak
                                 }
                                 catch (Exception ex)
                                 {
-                                    MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    MessageBox.Show(ex.Message, "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 }
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(ex.Message.ToString(), "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show(ex.Message, "Hiba!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
                 else

@@ -25,7 +25,7 @@ namespace Utils._08XML
         public string szervezet { get; set; }
         public string valtozat;
         public bool _vanadat = false;
-        string aktEvShort = "2023".Substring(2);
+        string aktEvShort = Constants.AktualisEvStr.Substring(2);
         private List<T0804ext> dtT0804 { get; set; }
         private List<T0805> dtT0805 { get; set; }
         private List<T0806> dtT0806 { get; set; }
@@ -60,7 +60,7 @@ namespace Utils._08XML
         }
 
         public string[] Nyugdijkodok { get; set; }
-        private static XNamespace ns = "http://www.apeh.hu/abev/nyomtatvanyok/2005/01";
+        private static XNamespace ns = Constants.AbevNameSpace;
         public bool Make08Xml()
         {
             if (valtozat == "XML")
@@ -68,13 +68,12 @@ namespace Utils._08XML
                 try
                 {
                     xDoc.Declaration = new XDeclaration("1.0", "windows-1250", "");
-                    XElement root = new XElement(ns + "nyomtatvanyok");
-                    xDoc.Add(root);
+                    xDoc.Add(new XElement(ns + "nyomtatvanyok"));
                     XmlForAnyk();
                     if (Vanadat)
                     {
                         xDoc.Save(resultPath);
-                        if (((Config)Singletons.CegCfg).AsBool("beallitasok.AtadasANYKba.08", false) && resultPath != string.Empty) AtadasAnykba(resultPath);
+                        if (Singletons.CegCfg.AsBool("beallitasok.AtadasANYKba.08", false) && resultPath != string.Empty) AtadasAnykba(resultPath);
                         return true;
                     }
                     return false;
@@ -218,78 +217,67 @@ namespace Utils._08XML
                 if (Lap.ToString() == "_04")
                 {
                     Table.Clear();
-                    var a04Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0804.Where(x => ((T0804)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a04Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0804.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_05")
                 {
                     Table.Clear();
-                    var a05Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0805.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a05Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0805.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_06")
                 {
                     Table.Clear();
-                    var a06Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0806.Where(x => x.M08Azon.ToString() == Azon).ToList());
-                    Table = a06Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0806.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_07")
                 {
                     Table.Clear();
-                    var a07Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0807.Where(x => ((T0807)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a07Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0807.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_08")
                 {
                     Table.Clear();
-                    var a08Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0808.Where(x => ((T0808)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a08Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0808.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_09")
                 {
                     Table.Clear();
-                    var a09Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0809.Where(x => ((T0809)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a09Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0809.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_09_01")
                 {
                     Table.Clear();
-                    var a09_01Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080901.Where(x => ((T080901)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a09_01Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080901.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_09_02")
                 {
                     Table.Clear();
-                    var a09_02Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080902.Where(x => ((T080902)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a09_02Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT080902.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_10")
                 {
                     Table.Clear();
-                    var a10Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0810.Where(x => ((T0810)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a10Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0810.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_11")
                 {
                     Table.Clear();
-                    var a11Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0811.Where(x => ((T0811)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a11Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0811.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
 
                 if (Lap.ToString() == "_12")
                 {
                     Table.Clear();
-                    var a12Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0812.Where(x => ((T0812char)x).M08Azon.ToString() == Azon).ToList());
-                    Table = a12Table;
+                    Table = Helpers.IEnumToDataTable.IEnumToDataTable.ListToDataTable(dtT0812.Where(x => x.M08Azon.ToString() == Azon).ToList());
                 }
                 #endregion
                 if (Table.Rows.Count > 0)
@@ -444,7 +432,7 @@ namespace Utils._08XML
             }
             #region Mezok het
             XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyazonosito", aktEvShort + "08M"));
-            XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyverzio", ((Config)Singletons.CegCfg).AsString("NAV.XML.08Verzio", "")));
+            XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyverzio", Singletons.CegCfg.AsString("NAV.XML.08Verzio", "")));
             XML.adozo.Add(new XElement(ns + "nev", aLapAdatok["adozo_nev"]));
             XML.adozo.Add(new XElement(ns + "adoszam", aLapAdatok["adozo_adoszam"]));
             XML.adozo.Add(new XElement(ns + "adoazonosito", aLapAdatok["adozo_adoazonosito_jel"]));
@@ -547,7 +535,7 @@ namespace Utils._08XML
 
             XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyazonosito", aktEvShort + "08A"));
 
-            XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyverzio", ((Config)Singletons.CegCfg).AsString("NAV.XML.08Verzio", "")));
+            XML.nyomtatvanyInfo.Add(new XElement(ns + "nyomtatvanyverzio", Singletons.CegCfg.AsString("NAV.XML.08Verzio", "")));
             XML.adozo.Add(new XElement(ns + "nev", dt_08A.Rows[0]["nev"]));
             XML.adozo.Add(new XElement(ns + "adoszam", dt_08A.Rows[0]["adoszam"]));
             XML.adozo.Add(new XElement(ns + "adoazonosito", dt_08A.Rows[0]["adoazonosito_jel"]));
@@ -634,7 +622,7 @@ namespace Utils._08XML
                 case "oldalszam_10":
                 case "oldalszam_11":
                 case "oldalszam_12":
-                    mh.AddMezoWithValue(rowNum.ToString(), column.ColumnName.ToString(), rowNum, _08PageId, "");
+                    mh.AddMezoWithValue(rowNum.ToString(), column.ColumnName, rowNum, _08PageId, "");
                     break;
                 case "_08_nem_biztositott":
                 case "_0102bevallas_oka":
@@ -645,10 +633,10 @@ namespace Utils._08XML
                     mh.AddMezoWithColumName(row, column, column.ColumnName.Substring(1).ToLower(), rowNum, _08PageId, "", "");
                     break;
                 case "bevtol":
-                    mh.AddMezoWithValue(aLapAdatok["bevtol"], column.ColumnName.ToString().ToLower(), rowNum, _08PageId, "");
+                    mh.AddMezoWithValue(aLapAdatok["bevtol"], column.ColumnName.ToLower(), rowNum, _08PageId, "");
                     break;
                 case "bevig":
-                    mh.AddMezoWithValue(aLapAdatok["bevig"], column.ColumnName.ToString().ToLower(), rowNum, _08PageId, "");
+                    mh.AddMezoWithValue(aLapAdatok["bevig"], column.ColumnName.ToLower(), rowNum, _08PageId, "");
                     break;
                 case "lapszam_euny":
                 case "nev_euny":

@@ -39,13 +39,13 @@ namespace Utils._T1041XML
 
         private ANYK.MezoHelper mh = new ANYK.MezoHelper();
 
-        private string aktEvLong = "2023";
-        private string aktEvShort = "2023".Substring(2);
+        private string aktEvLong = GlobalVars.Constants.AktualisEvStr;
+        private string aktEvShort = GlobalVars.Constants.AktualisEvStr.Substring(2);
 
 
-        private string _aktEv = "2023";
+        private string _aktEv = GlobalVars.Constants.AktualisEvStr;
 
-        private static XNamespace ns = "http://www.apeh.hu/abev/nyomtatvanyok/2005/01";
+        private static XNamespace ns = GlobalVars.Constants.AbevNameSpace;
 
 
         private int _munkaltatodb = 0;
@@ -67,8 +67,7 @@ namespace Utils._T1041XML
             {
                 xDoc.Declaration = new XDeclaration("1.0", "windows-1250", "");
 
-                XElement xE = new XElement(ns + "nyomtatvanyok");
-                xDoc.Add(xE);
+                xDoc.Add(new XElement(ns + "nyomtatvanyok"));
 
               
                 XmlKeszit();
@@ -333,31 +332,20 @@ namespace Utils._T1041XML
                     _munkaltatodb = Convert.ToInt16(row["mdb"].ToString());
                     break;
                 case "csaladi_utonev1":
-                     string val1 = FirstFirstName(row[column].ToString().Trim());
+                    mh.AddMezoWithValue(FirstFirstName(row[column].ToString().Trim()), column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
 
-                    mh.AddMezoWithValue(val1, column.ColumnName.ToString().ToLower(), rowNum, Lapazonosito, "");
-
-                    string val2= SecondFirstName(row[column].ToString().Trim());
-                    mh.AddMezoWithValue(val2, "csaladi_utonev2", rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(SecondFirstName(row[column].ToString().Trim()), "csaladi_utonev2", rowNum, Lapazonosito, "");
                     break;
                 case "szulinev1":
-                    string val3 = FirstFirstName(row[column].ToString().Trim());
-                    
-                    mh.AddMezoWithValue(val3, column.ColumnName.ToString().ToLower(), rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(FirstFirstName(row[column].ToString().Trim()), column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
                    
 
-                    string val4 = SecondFirstName(row[column].ToString().Trim());
-
-                    mh.AddMezoWithValue(val4, "szulinev2", rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(SecondFirstName(row[column].ToString().Trim()), "szulinev2", rowNum, Lapazonosito, "");
                     break;
                 case "anyja1":
-                    string val5 = FirstFirstName(row[column].ToString().Trim());
+                    mh.AddMezoWithValue(FirstFirstName(row[column].ToString().Trim()), column.ColumnName.ToLower(), rowNum, Lapazonosito, "");
                     
-                    mh.AddMezoWithValue(val5, column.ColumnName.ToString().ToLower(), rowNum, Lapazonosito, "");
-                    
-                    string val6 = SecondFirstName(row[column].ToString().Trim());
-
-                    mh.AddMezoWithValue(val6, "anyja2", rowNum, Lapazonosito, "");
+                    mh.AddMezoWithValue(SecondFirstName(row[column].ToString().Trim()), "anyja2", rowNum, Lapazonosito, "");
                     break;
                 default:
                     if (Lapazonosito == "23potlap")

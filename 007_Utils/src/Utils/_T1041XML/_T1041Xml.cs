@@ -17,7 +17,7 @@ namespace Utils._T1041XML
             {
                 QueueParamter ejobs = Connection.LinqCon.GetTable<QueueParamter>().Where(s => s.Id == Guid.Parse(guid)).ToList().FirstOrDefault();
                 XmlDocument paramterXml = new XmlDocument();
-                paramterXml.LoadXml(ejobs.Paramter.ToString());
+                paramterXml.LoadXml(ejobs.Paramter);
 
                 XmlNodeList nodelist = paramterXml.DocumentElement.SelectNodes("/XML");
 
@@ -31,8 +31,7 @@ namespace Utils._T1041XML
                 muv.iktatoszam = nodelist[0]["Iktatoszam"].InnerText;
 
 
-                bool result = muv.Make1041Xml();
-                if (result)
+                if (muv.Make1041Xml())
                     return 1;
                 else
                     return 0;
