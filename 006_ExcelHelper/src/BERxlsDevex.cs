@@ -28,7 +28,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                result.msg = "Az xls mentése sikertelen! " + ex.Message.ToString();
+                result.msg = "Az xls mentése sikertelen! " + ex.Message;
                 result.succes = false;
             }
             return result;

@@ -13,7 +13,7 @@ namespace ExcelHelper
         public static AppDomain CreateDomain(string domainName)
         {
             AppDomainSetup adSetup = new AppDomainSetup();
-            adSetup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            adSetup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
             Evidence evidence = new Evidence();
             evidence.AddHost(new Zone(SecurityZone.MyComputer)); // AddHostEvidence<T> is missing under Mono
             return AppDomain.CreateDomain(domainName, evidence, adSetup);

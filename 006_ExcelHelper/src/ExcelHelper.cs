@@ -821,7 +821,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 
@@ -875,7 +875,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 
@@ -1004,7 +1004,7 @@ namespace ExcelHelper
 
             if (letrehoz)
             {
-                var cell = new Cell() { CellReference = (string)(columnName + rowIndex), CellValue = new CellValue(""), DataType = new DocumentFormat.OpenXml.EnumValue<CellValues>(CellValues.String) };
+                var cell = new Cell() { CellReference = columnName + rowIndex, CellValue = new CellValue(""), DataType = new DocumentFormat.OpenXml.EnumValue<CellValues>(CellValues.String) };
                 // When the row has fewer cells than the column index, the new cell is added at the
                 // end. Otherwise it is inserted after the last cell whose column, as
                 // GetColumnIndex numbers it, is not greater than the index.
@@ -1462,7 +1462,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 
@@ -1533,7 +1533,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 

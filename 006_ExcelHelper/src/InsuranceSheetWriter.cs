@@ -489,7 +489,7 @@ namespace ExcelHelper
             catch (Exception ex)
             {
                 // The exception message is appended with no separating space.
-                r.msg = "Az xls mentése sikertelen! (Céges fül)" + ex.Message.ToString();
+                r.msg = "Az xls mentése sikertelen! (Céges fül)" + ex.Message;
                 r.succes = false;
             }
             return r;
@@ -533,7 +533,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                r.msg = "Az xls mentése sikertelen! (Dolgozói fül - fejléc)" + ex.Message.ToString();
+                r.msg = "Az xls mentése sikertelen! (Dolgozói fül - fejléc)" + ex.Message;
                 r.succes = false;
             }
             return r;
@@ -573,7 +573,7 @@ namespace ExcelHelper
                 // This message names the employee tab header, exactly as the one in
                 // TPhaviDolgFejlecUzenet does, so the two failures cannot be told apart from msg
                 // alone.
-                r.msg = "Az xls mentése sikertelen! (Dolgozói fül - fejléc)" + ex.Message.ToString();
+                r.msg = "Az xls mentése sikertelen! (Dolgozói fül - fejléc)" + ex.Message;
                 r.succes = false;
             }
             return r;

@@ -69,7 +69,7 @@ namespace ExcelHelper
                 cellFormats.Count = (UInt32)cellFormats.ChildElements.Count;
                 // A new format's index is its position in CellFormats. With 16 formats already
                 // present, this one becomes index 16.
-                int cellformat1Id = (int)(cellFormats.ChildElements.Count - 1);
+                int cellformat1Id = cellFormats.ChildElements.Count - 1;
                 // add cellformat numberformat
                 CellFormat cellFormat2 = new CellFormat(new Alignment() { Horizontal = HorizontalAlignmentValues.Center, Vertical = VerticalAlignmentValues.Center })
                 {
@@ -84,7 +84,7 @@ namespace ExcelHelper
                 cellFormats.Count = (UInt32)cellFormats.ChildElements.Count;
                 // Same rule as above. This is the last appended format, so its index is the new
                 // count minus one.
-                int cellformat2Id = (int)(cellFormats.ChildElements.Count - 1);
+                int cellformat2Id = cellFormats.ChildElements.Count - 1;
                 // The styles must be saved before the cells refer to the new indexes.
                 wbPart.WorkbookStylesPart.Stylesheet.Save();
                 // képletek
