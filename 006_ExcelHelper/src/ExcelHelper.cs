@@ -701,7 +701,6 @@ namespace ExcelHelper
                     if ((fejlecSorok != null) && (fejlecSorok.Count() > 0) && (row1 != null))
                     {
                         Row row;
-                        Cell cell1;
                         MergeCells mergeCells = new MergeCells();
 
                         // Each title row takes the style given in fejlecFormaz by position. If
@@ -729,8 +728,7 @@ namespace ExcelHelper
                                 StyleIndex = (uint)formaInd
                             };
 
-                            cell1 = cell;
-                            row.Append(cell1);
+                            row.Append(cell);
 
                             // Every title row is put before the old first row, so the titles keep
                             // their given order. The cells that are already there keep their old
@@ -1015,8 +1013,7 @@ namespace ExcelHelper
                     vlst = row.Elements<Cell>().ToList();
                     for (var j = 0; j < vlst.Count; j++)
                     {
-                        String vAlpa  = vlst[j].CellReference.ToString();
-                        int? xc = ExcelHelper.GetColumnIndex(vAlpa);
+                        int? xc = ExcelHelper.GetColumnIndex(vlst[j].CellReference.ToString());
                         if (xc <= columnInd) xInd = j;
                     }
 

@@ -194,8 +194,7 @@ namespace ExcelHelper
 					// The new rows carry no RowIndex and the original rows are not renumbered, so
 					// the references E2 and A1 only hold if Excel reads the rows in document
 					// order.
-					DocumentFormat.OpenXml.Spreadsheet.Cell newcellE2 = new DocumentFormat.OpenXml.Spreadsheet.Cell() { CellReference = "E2" };
-					Cell cellE2 = newcellE2;
+					Cell cellE2 = new Cell() { CellReference = "E2" };
 					cellE2.CellValue = new CellValue("Baleseti keresőképtelenség");
 					cellE2.DataType = new EnumValue<CellValues>(CellValues.String);
 					// Style indexes 4 and 5 are fixed positions in the stylesheet, not the formats
@@ -204,22 +203,18 @@ namespace ExcelHelper
 					cellE2.StyleIndex = 4;
 					newRow1.Append(new OpenXmlElement[] { cellE2 });
 
-					// Same row object as newRow1, so E2, F2 and G2 all end up in the single row
-					// inserted second.
-					DocumentFormat.OpenXml.Spreadsheet.Row newRow1_F = newRow1;
 					Cell cellF2 = new Cell() { CellReference = "F2" };
 					// F2 and G2 get empty values so the E2:G2 merge has bordered cells to span.
 					cellF2.CellValue = new CellValue("");
 					cellF2.DataType = CellValues.String;
 					cellF2.StyleIndex = 4;
-					newRow1_F.Append(new OpenXmlElement[] { cellF2 });
+					newRow1.Append(new OpenXmlElement[] { cellF2 });
 
-					DocumentFormat.OpenXml.Spreadsheet.Row newRow1_G = newRow1;
 					Cell cellG2 = new Cell() { CellReference = "G2" };
 					cellG2.CellValue = new CellValue("");
 					cellG2.DataType = CellValues.String;
 					cellG2.StyleIndex = 4;
-					newRow1_G.Append(new OpenXmlElement[] { cellG2 });
+					newRow1.Append(new OpenXmlElement[] { cellG2 });
 
 					// Az első sor
 					Cell excelcellA1 = new Cell() { CellReference = "A1" };

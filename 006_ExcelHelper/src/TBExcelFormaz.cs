@@ -248,9 +248,8 @@ namespace ExcelHelper
                     {
                         CellReference = colIndex1 + r8
                     };
-                    Cell cellInsert = cellFelsorol;
-                    cellInsert.CellValue = new CellValue(c == 0 ? "Bérfizetési naptól eltérő napon kifizetett ellátások" : string.Empty);
-                    cellInsert.DataType = new EnumValue<CellValues>(CellValues.String);
+                    cellFelsorol.CellValue = new CellValue(c == 0 ? "Bérfizetési naptól eltérő napon kifizetett ellátások" : string.Empty);
+                    cellFelsorol.DataType = new EnumValue<CellValues>(CellValues.String);
                     row6.Append(cellFelsorol);
                 }
                 sheetData.Append(row6);
@@ -938,8 +937,7 @@ namespace ExcelHelper
                 // print-titles name is then added to it.
                 if (wbPart.Workbook.DefinedNames == null)
                 {
-                    DefinedNames eurDefinedNames = new DefinedNames();
-                    wbPart.Workbook.Append(eurDefinedNames);
+                    wbPart.Workbook.Append(new DefinedNames());
                 }
                 wbPart.Workbook.DefinedNames.Append(cn);
 
