@@ -37,7 +37,7 @@ namespace ExcelHelper
                     SheetData sheetData = workSheet.GetFirstChild<SheetData>();
                     WorkbookStylesPart stylesPart = myWorkbook.WorkbookPart.WorkbookStylesPart;
                     Stylesheet stylesheet = new Stylesheet();
-                    OpenXmlWriterHelper owhen = new OpenXmlWriterHelper();
+                    OpenXmlWriterHelper oWriter = new OpenXmlWriterHelper();
 
                     int aktHonap = Db.Utils.DBSupport.GetActMonth();
 
@@ -223,10 +223,10 @@ namespace ExcelHelper
                     SheetData sheetData = workSheet.GetFirstChild<SheetData>();
                     WorkbookStylesPart stylesPart = myWorkbook.WorkbookPart.WorkbookStylesPart;
                     Stylesheet stylesheet = new Stylesheet();
-                    OpenXmlWriterHelper owhen = new OpenXmlWriterHelper();
+                    OpenXmlWriterHelper oWriter = new OpenXmlWriterHelper();
                     // The custom stylesheet is written first, because the formats below are
                     // appended to the one it leaves in the styles part.
-                    owhen.SaveCustomStylesheet(wbPart);
+                    oWriter.SaveCustomStylesheet(wbPart);
 
                     CellFormats cfs = wbPart.WorkbookStylesPart.Stylesheet.CellFormats;
                     CellFormat cfit = new CellFormat()

@@ -1338,7 +1338,7 @@ namespace ExcelHelper
         public static List<DataTable> FillDataFromXls(List<XlsData> xlsData)
         {
             List<DataTable> dataTables = new List<DataTable>();
-            string tableName= "",originalColumnName="";
+            string columnName= "",originalColumnName="";
             List<string> usedColumnNames = new List<string>();
             try
             {
@@ -1384,13 +1384,13 @@ namespace ExcelHelper
                             // used is shared by every sheet in this call, so a name seen on an
                             // earlier sheet also gets the letters added here.
                             if (usedColumnNames.IndexOf(originalColumnName) > -1)
-                                tableName = originalColumnName + string.Format("_{0}", columnColIndex);
+                                columnName = originalColumnName + string.Format("_{0}", columnColIndex);
                             else
-                                tableName = originalColumnName;
+                                columnName = originalColumnName;
 
-                            dt.Columns.Add(tableName);
+                            dt.Columns.Add(columnName);
                             fields.Add(columnColIndex);
-                            usedColumnNames.Add(tableName);
+                            usedColumnNames.Add(columnName);
                         }
                         for (int ri = xlsData[xdti].rowFrom - 1; ri < rowIndTill; ri++)
                         {

@@ -28,10 +28,10 @@ namespace ExcelHelper
                     }
                     if (sheets.Count() == 0) return -1;
                     WorkbookPart workbookPart = spreadSheet.WorkbookPart;
-                    WorksheetPart workseetPar =
+                    WorksheetPart worksheetPart =
                         (WorksheetPart)spreadSheet.WorkbookPart.GetPartById(sheets.First().Id);
 
-                    Worksheet worksheet = workseetPar.Worksheet;
+                    Worksheet worksheet = worksheetPart.Worksheet;
                     SheetData sheetdata = worksheet.GetFirstChild<SheetData>();
                     OpenXmlWriterHelper oxh = new OpenXmlWriterHelper();
                     oxh.SaveCustomStylesheet(workbookPart);
@@ -44,7 +44,7 @@ namespace ExcelHelper
                     // Index of the centred format just appended, so the first title row can point
                     // at it; it depends on the append happening after SaveCustomStylesheet has
                     // rebuilt the styles.
-                    var indFolder = cellFormats.ChildElements.Count - 1;
+                    var cellFormatCKIndex = cellFormats.ChildElements.Count - 1;
                     workbookPart.WorkbookStylesPart.Stylesheet.Save();
 
                     var isSor = 0;
@@ -94,42 +94,42 @@ namespace ExcelHelper
                     // never decides anything.
                     if (dtFej != null && dtFej.Rows.Count > 0 && firstRow!=null) {
                         MergeCells merged = new MergeCells();
-                        UInt32 colInd;
+                        UInt32 styleInd;
                         for (int i = 0; i < dtFej.Rows.Count; i++) {
                             Row r = new Row();
                             // Only the first title row gets the centred format; the others use
                             // style 1.
-                            if (i == 0) colInd = (UInt32)indFolder;
-                            else colInd = 1;
+                            if (i == 0) styleInd = (UInt32)cellFormatCKIndex;
+                            else styleInd = 1;
                             r.Append(new Cell {
                                 CellReference = "A" + (i + 1).ToString(),
                                 CellValue = new CellValue(dtFej.Rows[i]["oszlA"].ToString()),//text A
                                 DataType = CellValues.String,
-                                StyleIndex = colInd
+                                StyleIndex = styleInd
                             });
                             r.Append(new Cell {
                                 CellReference = "B" + (i + 1).ToString(),
                                 CellValue = new CellValue(""),
                                 DataType = CellValues.String,
-                                StyleIndex = colInd
+                                StyleIndex = styleInd
                             });
                             r.Append(new Cell {
                                 CellReference = "C" + (i + 1).ToString(),
                                 CellValue = new CellValue(dtFej.Rows[i]["oszlB"].ToString()),//text B
                                 DataType = CellValues.String,
-                                StyleIndex = colInd
+                                StyleIndex = styleInd
                             });
                             r.Append(new Cell {
                                 CellReference = "D" + (i + 1).ToString(),
                                 CellValue = new CellValue(""),
                                 DataType = CellValues.String,
-                                StyleIndex = colInd
+                                StyleIndex = styleInd
                             });
                             r.Append(new Cell {
                                 CellReference = "E" + (i + 1).ToString(),
                                 CellValue = new CellValue(""),
                                 DataType = CellValues.String,
-                                StyleIndex = colInd
+                                StyleIndex = styleInd
                             });
                             // Every title row goes before the original first row, so they keep the
                             // DataTable's order, with row i ending up as sheet row i+1.
