@@ -189,19 +189,19 @@ namespace ExcelHelper
                 // összegsor
                 Row rOsszeg = new Row();
                 //Find the number of cells in the last row.
-                int headerRowCount = sheetData.Descendants<Row>().Count();
-                // headerRowCount now includes the three inserted rows. For example, 1 header and 5
+                int rowCount = sheetData.Descendants<Row>().Count();
+                // rowCount now includes the three inserted rows. For example, 1 header and 5
                 // data rows become 9 rows: data on rows 5 to 9, and the totals row on row 10.
-                Row headerRow = sheetData.Elements<Row>().ElementAt(headerRowCount - 1);
+                Row lastRow = sheetData.Elements<Row>().ElementAt(rowCount - 1);
                 // The number of columns in the totals rows and the listing title row is the cell
                 // count of the last existing row.
-                int lastCellIndex = headerRow.Elements<OpenXmlElement>().Count();
+                int lastCellIndex = lastRow.Elements<OpenXmlElement>().Count();
                 //Append cells to the data section of the worksheet.  
                 for (var c = 0; c < lastCellIndex; c++)
                 {
                     string colIndex = ExcelHelper.GetCellReference((uint)c);
                     Cell cellO = new Cell();
-                    cellO.CellReference = colIndex + (headerRowCount + 1);
+                    cellO.CellReference = colIndex + (rowCount + 1);
                     // Only columns C to J (indexes 2 to 9) hold amounts and get SUM formulas.
                     // Every other column gets a text cell, and column A carries the label.
                     if (c >= 2 && c <= 9)
@@ -211,7 +211,7 @@ namespace ExcelHelper
                         // ends at the last existing row. With 9 rows this gives SUM(C5:C9). With
                         // no data rows the total is 0, as a range back to row 4 would take in
                         // this totals cell itself.
-                        formula1.Text = headerRowCount >= 5 ? string.Format("SUM({0}{1}:{2}{3})", colIndex, 5, colIndex, headerRowCount.ToString()) : "0";
+                        formula1.Text = rowCount >= 5 ? string.Format("SUM({0}{1}:{2}{3})", colIndex, 5, colIndex, rowCount.ToString()) : "0";
                         DocumentFormat.OpenXml.Spreadsheet.CellValue cellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue();
                         cellO.Append(formula1);
                         // An empty CellValue next to the formula leaves the result to be
@@ -230,23 +230,23 @@ namespace ExcelHelper
                 sheetData.Append(rOsszeg);
 
                 // The totals label spans A:B, the same as the data rows above it.
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("A" + (headerRowCount + 1) + ":" + "B" + (headerRowCount + 1)) });
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("A" + (rowCount + 1) + ":" + "B" + (rowCount + 1)) });
 
                 Row row4 = new Row();
                 // An empty spacer row goes between the totals and the detail listing.
                 sheetData.Append(row4);
                 Row row6 = new Row();
-                // r8 tracks the next sheet row number, and rows are appended in the same order.
-                // Totals sit at headerRowCount + 1, the spacer at + 2, and the listing title at +
+                // sorSzam tracks the next sheet row number, and rows are appended in the same order.
+                // Totals sit at rowCount + 1, the spacer at + 2, and the listing title at +
                 // 3. With 9 rows, the title is on row 12.
-                uint r8 = (uint)headerRowCount + 3;
+                uint sorSzam = (uint)rowCount + 3;
                 // felsorolás tartalma
                 for (int c = 0; c < lastCellIndex; c++)
                 {
                     string colIndex1 = ExcelHelper.GetCellReference((uint)c);
                     Cell cellFelsorol = new Cell()
                     {
-                        CellReference = colIndex1 + r8
+                        CellReference = colIndex1 + sorSzam
                     };
                     cellFelsorol.CellValue = new CellValue(c == 0 ? "Bérfizetési naptól eltérő napon kifizetett ellátások" : string.Empty);
                     cellFelsorol.DataType = new EnumValue<CellValues>(CellValues.String);
@@ -255,12 +255,12 @@ namespace ExcelHelper
                 sheetData.Append(row6);
 
                 // ide jön be a mergesor a felsorolásokhoz
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("A" + r8 + ":" + "O" + r8) });
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("A" + sorSzam + ":" + "O" + sorSzam) });
 
-                // r9 is the first Név row of the detail section. The detail sum ranges start
-                // there. With the title on row 12, details start on row 13 and r9 is 14.
-                r8++;       // felsorolású sor az adattáblához
-                uint r9 = r8 + 1;
+                // elsoNevSor is the first Név row of the detail section. The detail sum ranges start
+                // there. With the title on row 12, details start on row 13 and elsoNevSor is 14.
+                sorSzam++;       // felsorolású sor az adattáblához
+                uint elsoNevSor = sorSzam + 1;
                 // felsorolás végi értekek
                 for (int k = 0; k < dtReszlet.Rows.Count; k++)
                 {
@@ -268,247 +268,247 @@ namespace ExcelHelper
                     Row rDatum = new Row();
                     rDatum.Append(new Cell()
                     {
-                        CellReference = "A" + r8.ToString(),
+                        CellReference = "A" + sorSzam.ToString(),
                         CellValue = new CellValue("Dátum"),
                         DataType = CellValues.String,
                         StyleIndex = 11
                     }, new Cell()
                     {
-                        CellReference = "B" + r8.ToString(),
+                        CellReference = "B" + sorSzam.ToString(),
                         CellValue = new CellValue(dtReszlet.Rows[k]["Erteknap"].ToString() != "0000.00.00" ? dtReszlet.Rows[k]["Erteknap"].ToString() : ""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }
                     );
                     sheetData.Append(rDatum);
-                    r8++;
+                    sorSzam++;
                     // 2. sor nev ertek
                     Row rNev = new Row();
                     rNev.Append(new Cell()
                     {
-                        CellReference = "A" + r8.ToString(),
+                        CellReference = "A" + sorSzam.ToString(),
                         CellValue = new CellValue("Név"),
                         DataType = CellValues.String,
                         StyleIndex = 11
                     }, new Cell()
                     {
-                        CellReference = "B" + r8.ToString(),
+                        CellReference = "B" + sorSzam.ToString(),
                         CellValue = new CellValue(dtReszlet.Rows[k]["Nev"].ToString()),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }
                     , new Cell()
                     {
-                        CellReference = "C" + r8.ToString(),
+                        CellReference = "C" + sorSzam.ToString(),
                         CellValue = new CellValue(System.Convert.ToInt32(dtReszlet.Rows[k]["tappenz"])),
                         DataType = CellValues.Number,
                         StyleIndex = 15
                     }
                     , new Cell()
                     {
-                        CellReference = "D" + r8.ToString(),
+                        CellReference = "D" + sorSzam.ToString(),
                         CellValue = new CellValue(System.Convert.ToInt32(dtReszlet.Rows[k]["kozeg"])),
                         DataType = CellValues.Number,
                         StyleIndex = 15
                     }
                     , new Cell()
                     {
-                        CellReference = "E" + r8.ToString(),
+                        CellReference = "E" + sorSzam.ToString(),
                         CellValue = new CellValue(System.Convert.ToInt32(dtReszlet.Rows[k]["gyap"])),
                         DataType = CellValues.Number,
                         StyleIndex = 15
                     }
                     , new Cell()
                     {
-                        CellReference = "F" + r8.ToString(),
+                        CellReference = "F" + sorSzam.ToString(),
                         CellValue = new CellValue(0),
                         DataType = CellValues.Number,
                         StyleIndex = 15
                     }
                     , new Cell()
                     {
-                        CellReference = "G" + r8.ToString(),
+                        CellReference = "G" + sorSzam.ToString(),
                         CellValue = new CellValue(System.Convert.ToInt32(dtReszlet.Rows[k]["baleset"])),
                         DataType = CellValues.Number,
                         StyleIndex = 15
                     }
                     , new Cell()
                     {
-                        CellReference = "H" + r8.ToString(),
+                        CellReference = "H" + sorSzam.ToString(),
                         CellValue = new CellValue(System.Convert.ToInt32(dtReszlet.Rows[k]["csed"])),
                         DataType = CellValues.Number,
                         StyleIndex = 15
                     }
                     , new Cell()
                     {
-                        CellReference = "I" + r8.ToString(),
+                        CellReference = "I" + sorSzam.ToString(),
                         CellValue = new CellValue(System.Convert.ToInt32(dtReszlet.Rows[k]["gyed"])),
                         DataType = CellValues.Number,
                         StyleIndex = 15
                     }
                     , new Cell()
                     {
-                        CellReference = "J" + r8.ToString(),
+                        CellReference = "J" + sorSzam.ToString(),
                         CellValue = new CellValue(System.Convert.ToInt32(dtReszlet.Rows[k]["tpharmad"])),
                         DataType = CellValues.Number,
                         StyleIndex = 15
                     }
                     , new Cell()
                     {
-                        CellReference = "K" + r8.ToString(),
+                        CellReference = "K" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }
                     , new Cell()
                     {
-                        CellReference = "L" + r8.ToString(),
+                        CellReference = "L" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }
                     , new Cell()
                     {
-                        CellReference = "M" + r8.ToString(),
+                        CellReference = "M" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }
                     , new Cell()
                     {
-                        CellReference = "N" + r8.ToString(),
+                        CellReference = "N" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }
                     , new Cell()
                     {
-                        CellReference = "O" + r8.ToString(),
+                        CellReference = "O" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }
                     );
                     sheetData.Append(rNev);
-                    r8++;
+                    sorSzam++;
                     // 3. sor TAJ
                     Row rTaj = new Row();
                     rTaj.Append(new Cell()
                     {
-                        CellReference = "A" + r8.ToString(),
+                        CellReference = "A" + sorSzam.ToString(),
                         CellValue = new CellValue("TAJ"),
                         DataType = CellValues.String,
                         StyleIndex = 11
                     }, new Cell()
                     {
-                        CellReference = "B" + r8.ToString(),
+                        CellReference = "B" + sorSzam.ToString(),
                         CellValue = new CellValue(dtReszlet.Rows[k]["TAJszam"].ToString()),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "C" + r8.ToString(),
+                        CellReference = "C" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "D" + r8.ToString(),
+                        CellReference = "D" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "E" + r8.ToString(),
+                        CellReference = "E" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "F" + r8.ToString(),
+                        CellReference = "F" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "G" + r8.ToString(),
+                        CellReference = "G" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "H" + r8.ToString(),
+                        CellReference = "H" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "I" + r8.ToString(),
+                        CellReference = "I" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "J" + r8.ToString(),
+                        CellReference = "J" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "K" + r8.ToString(),
+                        CellReference = "K" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "L" + r8.ToString(),
+                        CellReference = "L" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "M" + r8.ToString(),
+                        CellReference = "M" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "N" + r8.ToString(),
+                        CellReference = "N" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }, new Cell()
                     {
-                        CellReference = "O" + r8.ToString(),
+                        CellReference = "O" + sorSzam.ToString(),
                         CellValue = new CellValue(""),
                         DataType = CellValues.String,
                         StyleIndex = 3
                     }
                     );
                     sheetData.Append(rTaj);
-                    // At this point r8 is the TAJ row and r8 - 1 is the Név row. Each amount
+                    // At this point sorSzam is the TAJ row and sorSzam - 1 is the Név row. Each amount
                     // column C to O is merged down across both rows, so each amount shows once per
                     // payee.
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("C" + (r8 - 1) + ":" + "C" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("D" + (r8 - 1) + ":" + "D" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("E" + (r8 - 1) + ":" + "E" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("F" + (r8 - 1) + ":" + "F" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("G" + (r8 - 1) + ":" + "G" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("H" + (r8 - 1) + ":" + "H" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("I" + (r8 - 1) + ":" + "I" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("J" + (r8 - 1) + ":" + "J" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("K" + (r8 - 1) + ":" + "K" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("L" + (r8 - 1) + ":" + "L" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("M" + (r8 - 1) + ":" + "M" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("N" + (r8 - 1) + ":" + "N" + r8) });
-                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("O" + (r8 - 1) + ":" + "O" + r8) });
-                    r8++;
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("C" + (sorSzam - 1) + ":" + "C" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("D" + (sorSzam - 1) + ":" + "D" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("E" + (sorSzam - 1) + ":" + "E" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("F" + (sorSzam - 1) + ":" + "F" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("G" + (sorSzam - 1) + ":" + "G" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("H" + (sorSzam - 1) + ":" + "H" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("I" + (sorSzam - 1) + ":" + "I" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("J" + (sorSzam - 1) + ":" + "J" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("K" + (sorSzam - 1) + ":" + "K" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("L" + (sorSzam - 1) + ":" + "L" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("M" + (sorSzam - 1) + ":" + "M" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("N" + (sorSzam - 1) + ":" + "N" + sorSzam) });
+                    mergeCells1.Append(new MergeCell() { Reference = new StringValue("O" + (sorSzam - 1) + ":" + "O" + sorSzam) });
+                    sorSzam++;
                     // üres sor
                     Row ures = new Row();
                     sheetData.Append(ures);
                     // Skips past the empty separator row so the next payee starts on a fresh row
                     // number.
-                    r8++;
+                    sorSzam++;
                 }
 
                 // SUM képletek oszlopösszesen 
@@ -518,7 +518,7 @@ namespace ExcelHelper
                 {
                     string colIndex = ExcelHelper.GetCellReference((uint)c);
                     Cell cellO = new Cell();
-                    cellO.CellReference = colIndex + r8;
+                    cellO.CellReference = colIndex + sorSzam;
                     if (c >= 2 && c <= 9)
                     {
                         DocumentFormat.OpenXml.Spreadsheet.CellFormula formula1 = new DocumentFormat.OpenXml.Spreadsheet.CellFormula();
@@ -527,7 +527,7 @@ namespace ExcelHelper
                         // ignores the text and blank cells there. With one payee on rows 13 to 16,
                         // this gives SUM(C14:C16). With no payees the total is 0, as the range
                         // would run back over this totals cell itself.
-                        formula1.Text = dtReszlet.Rows.Count > 0 ? "SUM(" + colIndex + r9 + ":" + colIndex + (r8 - 1) + ")" : "0";
+                        formula1.Text = dtReszlet.Rows.Count > 0 ? "SUM(" + colIndex + elsoNevSor + ":" + colIndex + (sorSzam - 1) + ")" : "0";
                         DocumentFormat.OpenXml.Spreadsheet.CellValue cellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue();
                         cellO.Append(formula1);
                         cellO.Append(cellValue);
@@ -543,117 +543,117 @@ namespace ExcelHelper
                 }
                 sheetData.Append(rOsszes);
                 // Two empty rows follow the detail totals, then the postage line.
-                r8++;
+                sorSzam++;
 
                 // két üres sor
                 Row kelt0 = new Row();
                 sheetData.Append(kelt0);
-                r8++;
+                sorSzam++;
 
                 Row kelt1 = new Row();
                 sheetData.Append(kelt1);
-                r8++;
+                sorSzam++;
 
                 // On the postage line, E and J hold dotted lines to write on, and H holds the
                 // stamp mark. These use the centred format created above. The other cells use
                 // style 1.
                 Row rPostasor = new Row(new Cell()
                 {
-                    CellReference = "A" + r8,
+                    CellReference = "A" + sorSzam,
                     CellValue = new CellValue("Postaköltség összesen:"),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "B" + r8,
+                    CellReference = "B" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "C" + r8,
+                    CellReference = "C" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "D" + r8,
+                    CellReference = "D" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "E" + r8,
+                    CellReference = "E" + sorSzam,
                     CellValue = new CellValue("……………………………………………"),
                     DataType = CellValues.String,
                     StyleIndex = (UInt32)cellformat2Id
                 }, new Cell()
                 {
-                    CellReference = "F" + r8,
+                    CellReference = "F" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "G" + r8,
+                    CellReference = "G" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "H" + r8,
+                    CellReference = "H" + sorSzam,
                     CellValue = new CellValue("P. H."),
                     DataType = CellValues.String,
                     StyleIndex = (UInt32)cellformat2Id
                 }, new Cell()
                 {
-                    CellReference = "I" + r8,
+                    CellReference = "I" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "J" + r8,
+                    CellReference = "J" + sorSzam,
                     CellValue = new CellValue("……………………………………………"),
                     DataType = CellValues.String,
                     StyleIndex = (UInt32)cellformat2Id
                 }, new Cell()
                 {
-                    CellReference = "K" + r8,
+                    CellReference = "K" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "L" + r8,
+                    CellReference = "L" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "M" + r8,
+                    CellReference = "M" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "N" + r8,
+                    CellReference = "N" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "O" + r8,
+                    CellReference = "O" + sorSzam,
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 });
                 sheetData.Append(rPostasor);
                 // merge cell a postasorhoz
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("A" + r8 + ":" + "C" + r8) });
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("E" + r8 + ":" + "G" + r8) });
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("J" + r8 + ":" + "L" + r8) });
-                r8++;
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("A" + sorSzam + ":" + "C" + sorSzam) });
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("E" + sorSzam + ":" + "G" + sorSzam) });
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("J" + sorSzam + ":" + "L" + sorSzam) });
+                sorSzam++;
 
                 Row kelt3 = new Row();
                 Row aktRow = kelt3;
@@ -662,106 +662,106 @@ namespace ExcelHelper
                 // captions use the same merges as the dotted fields above them.
                 aktRow.Append(new Cell()
                 {
-                    CellReference = "A" + r8.ToString(),
+                    CellReference = "A" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "B" + r8.ToString(),
+                    CellReference = "B" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "C" + r8.ToString(),
+                    CellReference = "C" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "D" + r8.ToString(),
+                    CellReference = "D" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "E" + r8.ToString(),
+                    CellReference = "E" + sorSzam.ToString(),
                     CellValue = new CellValue("ügyintéző aláírása"),
                     DataType = CellValues.String,
                     StyleIndex = (UInt32)cellformat2Id
                 }, new Cell()
                 {
-                    CellReference = "F" + r8.ToString(),
+                    CellReference = "F" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "G" + r8.ToString(),
+                    CellReference = "G" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "H" + r8.ToString(),
+                    CellReference = "H" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = (UInt32)cellformat2Id
                 }, new Cell()
                 {
-                    CellReference = "I" + r8.ToString(),
+                    CellReference = "I" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "J" + r8.ToString(),
+                    CellReference = "J" + sorSzam.ToString(),
                     CellValue = new CellValue("felülvizsgáló aláírása"),
                     DataType = CellValues.String,
                     StyleIndex = (UInt32)cellformat2Id
                 }, new Cell()
                 {
-                    CellReference = "K" + r8.ToString(),
+                    CellReference = "K" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "L" + r8.ToString(),
+                    CellReference = "L" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "M" + r8.ToString(),
+                    CellReference = "M" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "N" + r8.ToString(),
+                    CellReference = "N" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }, new Cell()
                 {
-                    CellReference = "O" + r8.ToString(),
+                    CellReference = "O" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1      // postasor
                 }
                 );
                 sheetData.Append(kelt3);
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("H" + (r8 - 1) + ":" + "I" + r8) });
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("E" + r8 + ":" + "G" + r8) });
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("J" + r8 + ":" + "L" + r8) });
-                r8++;
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("H" + (sorSzam - 1) + ":" + "I" + sorSzam) });
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("E" + sorSzam + ":" + "G" + sorSzam) });
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("J" + sorSzam + ":" + "L" + sorSzam) });
+                sorSzam++;
 
                 Row kelt4 = new Row();
                 // An empty row goes between the signatures and the date line.
                 sheetData.Append(kelt4);
-                r8++;
+                sorSzam++;
 
                 // Kelt sor
                 Row kelt2 = new Row();
@@ -771,98 +771,98 @@ namespace ExcelHelper
                 // labels in E, F and G.
                 aktRow.Append(new Cell()
                 {
-                    CellReference = "A" + r8.ToString(),
+                    CellReference = "A" + sorSzam.ToString(),
                     CellValue = new CellValue("Kelt, ……………………..…………………,"),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "B" + r8.ToString(),
+                    CellReference = "B" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "C" + r8.ToString(),
+                    CellReference = "C" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "D" + r8.ToString(),
+                    CellReference = "D" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "E" + r8.ToString(),
+                    CellReference = "E" + sorSzam.ToString(),
                     CellValue = new CellValue("év"),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "F" + r8.ToString(),
+                    CellReference = "F" + sorSzam.ToString(),
                     CellValue = new CellValue("hó"),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "G" + r8.ToString(),
+                    CellReference = "G" + sorSzam.ToString(),
                     CellValue = new CellValue("nap"),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "H" + r8.ToString(),
+                    CellReference = "H" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "I" + r8.ToString(),
+                    CellReference = "I" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "J" + r8.ToString(),
+                    CellReference = "J" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "K" + r8.ToString(),
+                    CellReference = "K" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "L" + r8.ToString(),
+                    CellReference = "L" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "M" + r8.ToString(),
+                    CellReference = "M" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "N" + r8.ToString(),
+                    CellReference = "N" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }, new Cell()
                 {
-                    CellReference = "O" + r8.ToString(),
+                    CellReference = "O" + sorSzam.ToString(),
                     CellValue = new CellValue(""),
                     DataType = CellValues.String,
                     StyleIndex = 1
                 }
                 );
                 sheetData.Append(kelt2);
-                mergeCells1.Append(new MergeCell() { Reference = new StringValue("A" + r8 + ":" + "C" + r8) });
+                mergeCells1.Append(new MergeCell() { Reference = new StringValue("A" + sorSzam + ":" + "C" + sorSzam) });
 
                 // mergecells hozzáadása
                 _wsProp.InsertAfter(mergeCells1, _wsProp.Elements<SheetData>().First());
