@@ -718,7 +718,7 @@ namespace ExcelHelper
                                 else if (i == 2)
                                     formaInd = (int)CellaStilusEnum.Bold;
                                 else
-                                    formaInd = 1;
+                                    formaInd = (int)CellaStilusEnum.Nemformazott;
 
                             Cell cell = new Cell()
                             {
