@@ -277,7 +277,7 @@ namespace ExcelHelper
 
                     int rowNum = 0;
                     
-                    // The first row gets cfInd and every later row gets format 3. The loop at 275
+                    // The first row gets cfInd and every later row gets format 3. The loop below
                     // later sets the first row to format 2.
                     foreach (Row row in sheetData.Elements<Row>())
                     {
