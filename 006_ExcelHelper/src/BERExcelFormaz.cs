@@ -37,7 +37,7 @@ namespace ExcelHelper
                     SheetData sheetData = workSheet.GetFirstChild<SheetData>();
                     WorkbookStylesPart stylesPart = myWorkbook.WorkbookPart.WorkbookStylesPart;
                     Stylesheet stylesheet = new Stylesheet();
-                    OpenXmlWriterHelper owhen = new OpenXmlWriterHelper();
+                    OpenXmlWriterHelper oWriter = new OpenXmlWriterHelper();
 
                     int aktHonap = Db.Utils.DBSupport.GetActMonth();
 
@@ -223,10 +223,10 @@ namespace ExcelHelper
                     SheetData sheetData = workSheet.GetFirstChild<SheetData>();
                     WorkbookStylesPart stylesPart = myWorkbook.WorkbookPart.WorkbookStylesPart;
                     Stylesheet stylesheet = new Stylesheet();
-                    OpenXmlWriterHelper owhen = new OpenXmlWriterHelper();
+                    OpenXmlWriterHelper oWriter = new OpenXmlWriterHelper();
                     // The custom stylesheet is written first, because the formats below are
                     // appended to the one it leaves in the styles part.
-                    owhen.SaveCustomStylesheet(wbPart);
+                    oWriter.SaveCustomStylesheet(wbPart);
 
                     CellFormats cfs = wbPart.WorkbookStylesPart.Stylesheet.CellFormats;
                     CellFormat cfit = new CellFormat()
@@ -277,7 +277,7 @@ namespace ExcelHelper
 
                     int rowNum = 0;
                     
-                    // The first row gets cfInd and every later row gets format 3. The loop at 275
+                    // The first row gets cfInd and every later row gets format 3. The loop below
                     // later sets the first row to format 2.
                     foreach (Row row in sheetData.Elements<Row>())
                     {

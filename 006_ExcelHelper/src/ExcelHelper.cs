@@ -701,7 +701,6 @@ namespace ExcelHelper
                     if ((fejlecSorok != null) && (fejlecSorok.Count() > 0) && (row1 != null))
                     {
                         Row row;
-                        Cell cell1;
                         MergeCells mergeCells = new MergeCells();
 
                         // Each title row takes the style given in fejlecFormaz by position. If
@@ -719,7 +718,7 @@ namespace ExcelHelper
                                 else if (i == 2)
                                     formaInd = (int)CellaStilusEnum.Bold;
                                 else
-                                    formaInd = 1;
+                                    formaInd = (int)CellaStilusEnum.Nemformazott;
 
                             Cell cell = new Cell()
                             {
@@ -729,8 +728,7 @@ namespace ExcelHelper
                                 StyleIndex = (uint)formaInd
                             };
 
-                            cell1 = cell;
-                            row.Append(cell1);
+                            row.Append(cell);
 
                             // Every title row is put before the old first row, so the titles keep
                             // their given order. The cells that are already there keep their old
@@ -821,7 +819,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 
@@ -875,7 +873,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 
@@ -1004,7 +1002,7 @@ namespace ExcelHelper
 
             if (letrehoz)
             {
-                var cell = new Cell() { CellReference = (string)(columnName + rowIndex), CellValue = new CellValue(""), DataType = new DocumentFormat.OpenXml.EnumValue<CellValues>(CellValues.String) };
+                var cell = new Cell() { CellReference = columnName + rowIndex, CellValue = new CellValue(""), DataType = new DocumentFormat.OpenXml.EnumValue<CellValues>(CellValues.String) };
                 // When the row has fewer cells than the column index, the new cell is added at the
                 // end. Otherwise it is inserted after the last cell whose column, as
                 // GetColumnIndex numbers it, is not greater than the index.
@@ -1015,8 +1013,7 @@ namespace ExcelHelper
                     vlst = row.Elements<Cell>().ToList();
                     for (var j = 0; j < vlst.Count; j++)
                     {
-                        String vAlpa  = vlst[j].CellReference.ToString();
-                        int? xc = ExcelHelper.GetColumnIndex(vAlpa);
+                        int? xc = ExcelHelper.GetColumnIndex(vlst[j].CellReference.ToString());
                         if (xc <= columnInd) xInd = j;
                     }
 
@@ -1341,7 +1338,7 @@ namespace ExcelHelper
         public static List<DataTable> FillDataFromXls(List<XlsData> xlsData)
         {
             List<DataTable> dataTables = new List<DataTable>();
-            string tableName= "",originalColumnName="";
+            string columnName= "",originalColumnName="";
             List<string> usedColumnNames = new List<string>();
             try
             {
@@ -1387,13 +1384,13 @@ namespace ExcelHelper
                             // used is shared by every sheet in this call, so a name seen on an
                             // earlier sheet also gets the letters added here.
                             if (usedColumnNames.IndexOf(originalColumnName) > -1)
-                                tableName = originalColumnName + string.Format("_{0}", columnColIndex);
+                                columnName = originalColumnName + string.Format("_{0}", columnColIndex);
                             else
-                                tableName = originalColumnName;
+                                columnName = originalColumnName;
 
-                            dt.Columns.Add(tableName);
+                            dt.Columns.Add(columnName);
                             fields.Add(columnColIndex);
-                            usedColumnNames.Add(tableName);
+                            usedColumnNames.Add(columnName);
                         }
                         for (int ri = xlsData[xdti].rowFrom - 1; ri < rowIndTill; ri++)
                         {
@@ -1462,7 +1459,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 
@@ -1533,7 +1530,7 @@ namespace ExcelHelper
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 
