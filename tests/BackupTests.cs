@@ -126,7 +126,7 @@ namespace Bridario.Tests
                 string saved = File.ReadAllText(Path.Combine(host, "Config_AutoBackup.xml"));
                 Assert.DoesNotContain(Login.Password, saved);
 
-                var run = Process.Start(new ProcessStartInfo("mono", $"\"{host}/ServiceHost.exe\" \"{root}/001_AutoBackupServicePlugin/bin/Debug\"") { UseShellExecute = false, RedirectStandardOutput = true });
+                var run = Process.Start(new ProcessStartInfo("mono", $"\"{host}/ServiceHost.exe\" \"{root}/AutoBackupServicePlugin/bin/Debug\"") { UseShellExecute = false, RedirectStandardOutput = true });
                 string output = run.StandardOutput.ReadToEnd();
                 run.WaitForExit();
 
